@@ -1,4 +1,4 @@
-using Dordatra.LCC.UI;
+using DordaTra.LCC.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

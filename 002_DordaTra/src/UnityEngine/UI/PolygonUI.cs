@@ -1,4 +1,4 @@
-using Dordatra.Common.Utils;
+using DordaTra.Common.Utils;
 
 namespace UnityEngine.UI
 {

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
+using Transform = UnityEngine.Transform;
 using DordaTra.LCC.App;
 using DordaTra.LCC.Axis.Controller;
 using DordaTra.LCC.Model;

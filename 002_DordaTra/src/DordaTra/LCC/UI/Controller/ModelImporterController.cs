@@ -12,8 +12,6 @@ using TriLibCore.SFB;
 using TriLibCore.Textures;
 using TriLibCore.Utils;
 using UnityEngine;
-using UnityEngine.Play.File;
-using UnityEngine.Play.Req;
 using DordaTra.LCC.App;
 using DordaTra.LCC.Model;
 using DordaTra.LCC.Res;

@@ -1,7 +1,6 @@
 namespace DordaTra.LCC.UI.View
 {
     using DordaTra.LCC.App;
-    using DordaTra.LCC.Const;
     using UnityEngine;
 
     /// <summary>

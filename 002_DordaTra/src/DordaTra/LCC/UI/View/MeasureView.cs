@@ -1,9 +1,9 @@
 using System.Collections;
 using UnityEngine;
+using Transform = UnityEngine.Transform;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using DordaTra.LCC.App;
-using DordaTra.LCC.DataCenter;
 using DordaTra.LCC.UI.Controller;
 using DordaTra.LCC.Model;
 

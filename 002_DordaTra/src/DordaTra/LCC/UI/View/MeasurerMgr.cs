@@ -7,7 +7,6 @@ using DordaTra.Common.Observers;
 using DordaTra.Common.Observers.Interfaces;
 using DordaTra.Common.Utils;
 using DordaTra.LCC.UI.Controller;
-using DordaTra.LCC.DataCenter;
 
 namespace DordaTra.LCC.UI.View
 {

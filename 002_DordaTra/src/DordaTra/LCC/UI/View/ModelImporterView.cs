@@ -16,7 +16,6 @@ using DordaTra.Common.Observers.Interfaces;
 using DordaTra.Common.Utils;
 using DordaTra.LCC.App;
 using DordaTra.LCC.Axis.Controller;
-using DordaTra.LCC.LCCFormat;
 using DordaTra.LCC.Localization;
 using DordaTra.LCC.Model;
 using DordaTra.LCC.Res;

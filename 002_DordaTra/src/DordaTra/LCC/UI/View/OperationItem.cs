@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using DordaTra.LCC.Measurement;
 
 namespace DordaTra.LCC.UI.View
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Threading.Tasks;
 using UnityEngine;
+using Transform = UnityEngine.Transform;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;

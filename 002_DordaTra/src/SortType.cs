@@ -1,0 +1,8 @@
+/// <summary>
+/// 排序方式
+/// </summary>
+public enum SortType
+{
+    Asc,
+    Desc
+}

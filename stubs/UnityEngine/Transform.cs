@@ -1,0 +1,273 @@
+// Unity engine stand-in: Transform (hierarchy and local/world position, rotation and scale).
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Transform : Component, IEnumerable
+    {
+        internal Vector3 m_LocalPosition = Vector3.zero;
+        internal Quaternion m_LocalRotation = Quaternion.identity;
+        internal Vector3 m_LocalScale = Vector3.one;
+        internal Transform m_Parent;
+        internal readonly List<Transform> m_Children = new List<Transform>();
+
+        internal Transform() { }
+
+        public bool hasChanged { get; set; }
+
+        public Vector3 localPosition
+        {
+            get => m_LocalPosition;
+            set { m_LocalPosition = value; hasChanged = true; }
+        }
+
+        public Quaternion localRotation
+        {
+            get => m_LocalRotation;
+            set { m_LocalRotation = value.normalized; hasChanged = true; }
+        }
+
+        public Vector3 localScale
+        {
+            get => m_LocalScale;
+            set { m_LocalScale = value; hasChanged = true; }
+        }
+
+        public Vector3 localEulerAngles
+        {
+            get => m_LocalRotation.eulerAngles;
+            set => localRotation = Quaternion.Euler(value);
+        }
+
+        public Vector3 position
+        {
+            get => m_Parent == null ? m_LocalPosition : m_Parent.localToWorldMatrix.MultiplyPoint3x4(m_LocalPosition);
+            set => localPosition = m_Parent == null ? value : m_Parent.worldToLocalMatrix.MultiplyPoint3x4(value);
+        }
+
+        public Quaternion rotation
+        {
+            get => m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation;
+            set => localRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value;
+        }
+
+        public Vector3 eulerAngles
+        {
+            get => rotation.eulerAngles;
+            set => rotation = Quaternion.Euler(value);
+        }
+
+        public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
+
+        public Vector3 forward
+        {
+            get => rotation * Vector3.forward;
+            set => rotation = Quaternion.LookRotation(value);
+        }
+
+        public Vector3 up
+        {
+            get => rotation * Vector3.up;
+            set => rotation = Quaternion.FromToRotation(Vector3.up, value);
+        }
+
+        public Vector3 right
+        {
+            get => rotation * Vector3.right;
+            set => rotation = Quaternion.FromToRotation(Vector3.right, value);
+        }
+
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                var local = Matrix4x4.TRS(m_LocalPosition, m_LocalRotation, m_LocalScale);
+                return m_Parent == null ? local : m_Parent.localToWorldMatrix * local;
+            }
+        }
+
+        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+
+        public Transform parent
+        {
+            get => m_Parent;
+            set => SetParent(value, true);
+        }
+
+        public Transform root => m_Parent == null ? this : m_Parent.root;
+
+        public int childCount => m_Children.Count;
+
+        public Transform GetChild(int index) => m_Children[index];
+
+        public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
+
+        public void SetSiblingIndex(int index)
+        {
+            if (m_Parent == null) return;
+            var list = m_Parent.m_Children;
+            list.Remove(this);
+            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
+        }
+
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+
+        public void SetParent(Transform p) => SetParent(p, true);
+
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == m_Parent) return;
+            Vector3 pos = position;
+            Quaternion rot = rotation;
+            Vector3 scale = lossyScale;
+            bool wasActive = gameObject.activeInHierarchy;
+            m_Parent?.m_Children.Remove(this);
+            m_Parent = p;
+            p?.m_Children.Add(this);
+            if (worldPositionStays)
+            {
+                rotation = rot;
+                position = pos;
+                var ps = p == null ? Vector3.one : p.lossyScale;
+                localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+            }
+            bool isActive = gameObject.activeInHierarchy;
+            if (wasActive != isActive) Engine.HierarchyActiveChanged(gameObject, isActive);
+        }
+
+        private static float Div(float a, float b) => b == 0f ? a : a / b;
+
+        public void SetPositionAndRotation(Vector3 pos, Quaternion rot)
+        {
+            rotation = rot;
+            position = pos;
+        }
+
+        public void SetLocalPositionAndRotation(Vector3 pos, Quaternion rot)
+        {
+            localRotation = rot;
+            localPosition = pos;
+        }
+
+        public Transform Find(string n)
+        {
+            Transform current = this;
+            foreach (var part in n.Split('/'))
+            {
+                Transform next = null;
+                foreach (var c in current.m_Children)
+                {
+                    if (c.gameObject.name == part) { next = c; break; }
+                }
+                if (next == null) return null;
+                current = next;
+            }
+            return current;
+        }
+
+        public Transform FindChild(string n) => Find(n);
+
+        public bool IsChildOf(Transform p)
+        {
+            for (var t = this; t != null; t = t.m_Parent)
+            {
+                if (t == p) return true;
+            }
+            return false;
+        }
+
+        public void DetachChildren()
+        {
+            foreach (var c in m_Children.ToArray()) c.SetParent(null, true);
+        }
+
+        public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
+
+        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
+
+        public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
+
+        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
+
+        public Vector3 TransformDirection(Vector3 d) => rotation * d;
+
+        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+
+        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
+
+        public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
+
+        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
+        {
+            position += relativeTo == Space.World ? translation : TransformDirection(translation);
+        }
+
+        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
+
+        public void Translate(Vector3 translation, Transform relativeTo)
+        {
+            position += relativeTo ? relativeTo.TransformDirection(translation) : translation;
+        }
+
+        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
+        {
+            var q = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
+            else rotation = q * rotation;
+        }
+
+        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
+
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
+        {
+            if (relativeTo == Space.Self) localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
+
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            var q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+
+        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+
+        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            var dir = worldPosition - position;
+            if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, worldUp);
+        }
+
+        public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
+
+        /// <summary>Hands this transform's place in the hierarchy and its values to a replacement.</summary>
+        internal void MoveInto(Transform other)
+        {
+            other.m_LocalPosition = m_LocalPosition;
+            other.m_LocalRotation = m_LocalRotation;
+            other.m_LocalScale = m_LocalScale;
+            other.m_Parent = m_Parent;
+            if (m_Parent != null) m_Parent.m_Children[m_Parent.m_Children.IndexOf(this)] = other;
+            foreach (var c in m_Children)
+            {
+                c.m_Parent = other;
+                other.m_Children.Add(c);
+            }
+            m_Children.Clear();
+        }
+    }
+
+    public enum Space
+    {
+        World,
+        Self
+    }
+}
