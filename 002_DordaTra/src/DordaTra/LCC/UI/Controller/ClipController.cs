@@ -21,7 +21,7 @@ namespace DordaTra.LCC.UI.Controller
         /// <summary>
         /// 是否正在裁剪
         /// </summary>
-        public bool IsClipping => ClipMgr.Instance.ClipBoxStatus != ClipBoxStatus.Hide;
+        public bool IsClipping => ClipMgr.Instance.ClipBoxStatus != ClipBoxStatus.None;
 
         private void Awake()
         {

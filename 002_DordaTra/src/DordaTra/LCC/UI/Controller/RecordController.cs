@@ -39,13 +39,13 @@ namespace DordaTra.LCC.UI.Controller
             get => _recordStatus;
         }
 
-        public bool RecordingEnable => _recordStatus != RecordStatus.Disable;
+        public bool RecordingEnable => _recordStatus != RecordStatus.None;
         public bool IsRecording => _recording;
         public bool HasPauseRecord = false;
 
         public int SequenceId { get; set; }
 
-        private RecordStatus _recordStatus = RecordStatus.Disable;
+        private RecordStatus _recordStatus = RecordStatus.None;
 
         private bool _recording = false;
 

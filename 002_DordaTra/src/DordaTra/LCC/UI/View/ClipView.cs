@@ -41,7 +41,7 @@ namespace DordaTra.LCC.UI.View
 
         private ClipMgr clipMgr => SingletonMono<ClipMgr>.Instance;
 
-        LCCAttributes lccAttrs => SingletonMono<LCCCtrlMgr>.Instance.LCCAttrs;
+        LCCAttrs lccAttrs => SingletonMono<LCCCtrlMgr>.Instance.LCCAttrs;
 
         /// <summary>
         /// Setting the category records an undo step first, but only when the category being left

@@ -372,7 +372,7 @@ namespace DordaTra.LCC.UI.View
             m_Hover.gameObject.SetActive(show);
             m_EditPanelRoot.gameObject.SetActive(false);
 
-            markType = show ? MarkType.Edit : MarkType.Normal;
+            markType = show ? MarkType.Edit : MarkType.None;
 
             markStatus = show ? MarkStatus.WaitAdd : MarkStatus.None;
             SingletonMono<LCCCtrlMgr>.Instance.Raycastable = show;
@@ -1020,7 +1020,7 @@ namespace DordaTra.LCC.UI.View
         #region operations
         private void RecalcPointsPos()
         {
-            if (markType == MarkType.Normal)
+            if (markType == MarkType.None)
                 return;
 
             RecalcPointsPosOnCanvas();

@@ -423,7 +423,7 @@ namespace DordaTra.LCC.UI.View
 
             // Recenters the model's meshes around their combined center and adds colliders so the
             // model can be picked.
-            GameObject tranformModel = GeometryUtil.CalculateTotalCenter(model);
+            Vector3 tranformModel = GeometryUtil.CalculateTotalCenter(model);
             GeometryUtil.AdjustMeshes(tranformModel, model);
             GeometryUtil.AddMeshColliderOnMesh(model);
 

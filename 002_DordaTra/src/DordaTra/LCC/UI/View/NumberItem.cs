@@ -69,18 +69,18 @@ namespace DordaTra.LCC.UI.View
                         {
                             switch (SingletonMono<AppMgr>.Instance.Info.measurementUnitCategory)
                             {
-                                case DordaTra.LCC.App.MeasurementUnitCategory.Metric:
+                                case (int)DordaTra.LCC.App.MeasurementUnitCategory.Meter:
                                     // Two decimals for metric, centimetres and feet; inches use
                                     // three. Example: 1.5 shows as 1.50 with the metre unit text.
                                     m_NumberTMP.text = $"{value:F2}{I2.Loc.LocalizationManager.GetTranslation("MEASURE_METER", true, 0, true)}";
                                     break;
-                                case DordaTra.LCC.App.MeasurementUnitCategory.CM:
+                                case (int)DordaTra.LCC.App.MeasurementUnitCategory.Centimeter:
                                     m_NumberTMP.text = $"{DordaTra.Common.Utils.MathematicsUtil.Meter2Centimeter(value):F2}{I2.Loc.LocalizationManager.GetTranslation("MEASURE_CENTIMETER", true, 0, true)}";
                                     break;
-                                case DordaTra.LCC.App.MeasurementUnitCategory.Feet:
+                                case (int)DordaTra.LCC.App.MeasurementUnitCategory.Feet:
                                     m_NumberTMP.text = $"{DordaTra.Common.Utils.MathematicsUtil.Meter2Feet(value):F2}{I2.Loc.LocalizationManager.GetTranslation("MEASURE_FEET", true, 0, true)}";
                                     break;
-                                case DordaTra.LCC.App.MeasurementUnitCategory.Inches:
+                                case (int)DordaTra.LCC.App.MeasurementUnitCategory.Inch:
                                     m_NumberTMP.text = $"{DordaTra.Common.Utils.MathematicsUtil.Meter2Inch(value):F3}{I2.Loc.LocalizationManager.GetTranslation("MEASURE_INCH", true, 0, true)}";
                                     break;
                                 default:
@@ -92,18 +92,18 @@ namespace DordaTra.LCC.UI.View
                         {
                             switch (SingletonMono<AppMgr>.Instance.Info.measurementUnitCategory)
                             {
-                                case DordaTra.LCC.App.MeasurementUnitCategory.Metric:
+                                case (int)DordaTra.LCC.App.MeasurementUnitCategory.Meter:
                                     // Area uses squared units from the same conversion helpers,
                                     // with the same decimal counts as distance.
                                     m_NumberTMP.text = $"{value:F2}{I2.Loc.LocalizationManager.GetTranslation("MEASURE_SQUARE_METER", true, 0, true)}";
                                     break;
-                                case DordaTra.LCC.App.MeasurementUnitCategory.CM:
+                                case (int)DordaTra.LCC.App.MeasurementUnitCategory.Centimeter:
                                     m_NumberTMP.text = $"{DordaTra.Common.Utils.MathematicsUtil.SquareMeter2SquareCentimeter(value):F2}{I2.Loc.LocalizationManager.GetTranslation("MEASURE_SQUARE_CENTIMETER", true, 0, true)}";
                                     break;
-                                case DordaTra.LCC.App.MeasurementUnitCategory.Feet:
+                                case (int)DordaTra.LCC.App.MeasurementUnitCategory.Feet:
                                     m_NumberTMP.text = $"{DordaTra.Common.Utils.MathematicsUtil.SquareMeter2SquareFeet(value):F2}{I2.Loc.LocalizationManager.GetTranslation("MEASURE_SQUARE_FEET", true, 0, true)}";
                                     break;
-                                case DordaTra.LCC.App.MeasurementUnitCategory.Inches:
+                                case (int)DordaTra.LCC.App.MeasurementUnitCategory.Inch:
                                     m_NumberTMP.text = $"{DordaTra.Common.Utils.MathematicsUtil.SquareMeter2SquareInch(value):F3}{I2.Loc.LocalizationManager.GetTranslation("MEASURE_SQUARE_INCH", true, 0, true)}";
                                     break;
                                 default:

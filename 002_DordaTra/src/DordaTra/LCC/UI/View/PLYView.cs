@@ -174,7 +174,7 @@ namespace DordaTra.LCC.UI.View
 				m_MoveSelectedImg.gameObject.SetActive(false);
 				return;
 			}
-			else if(_isMove == false && AxisController.Instance.TransformType == TransformType.None ||
+			else if(_isMove == false && AxisController.Instance.TransformType == TransformType.Move ||
 				_isRotate == false && AxisController.Instance.TransformType == TransformType.Rotate) 
 			{
 				CreateAxis();
@@ -201,7 +201,7 @@ namespace DordaTra.LCC.UI.View
 				return;
 			}
 			else if(_isRotate == false && AxisController.Instance.TransformType == TransformType.Rotate ||
-				_isMove == false && AxisController.Instance.TransformType == TransformType.None)
+				_isMove == false && AxisController.Instance.TransformType == TransformType.Move)
 			{
 				CreateAxis();
 			}

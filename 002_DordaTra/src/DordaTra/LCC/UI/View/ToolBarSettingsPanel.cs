@@ -128,7 +128,7 @@ namespace DordaTra.LCC.UI.View
         /// </summary>
         private void OnClipBoxStatusChangedHandler(ClipBoxStatus clipBoxStatus)
         {
-            if (clipBoxStatus == ClipBoxStatus.Close)
+            if (clipBoxStatus == ClipBoxStatus.None)
             {
                 m_CollisionTgl.interactable = true;
             }
