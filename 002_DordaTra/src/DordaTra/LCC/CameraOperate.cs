@@ -1,11 +1,13 @@
+using System;
 using UnityEngine;
+using DordaTra.Common.Utils;
 
 namespace DordaTra.LCC
 {
     /// <summary>
     /// Free-fly camera that moves and turns its own transform directly.
     /// </summary>
-    public class FreeCamOperation : MonoBehaviour
+    public class CameraOperate : MonoBehaviour
     {
         [SerializeField, Range(1, 50)]
         private float movementSpeed = 10f;
@@ -21,8 +23,29 @@ namespace DordaTra.LCC
         private Vector3 mouseStart;
         private Vector3 traStart;
 
+        /// <summary>
+        /// No input is handled while false; a drag or look in progress ends.
+        /// </summary>
+        public bool IsEnable { get; set; } = true;
+        public bool RotateNeedPressAlt { get; set; }
+        public bool ScrollOnUI { get; set; }
+        public bool UseCharacterController { get; set; }
+        /// <summary>
+        /// Scales the right-button pan.
+        /// </summary>
+        public float MoveSpeed { get; set; } = 1f;
+        public event Action OnOperateHandler;
+
         void Update()
         {
+            if (!IsEnable)
+            {
+                isMoving = false;
+                if (isRotating) StopLooking();
+                return;
+            }
+            Vector3 startPos = transform.position;
+            Quaternion startRot = transform.rotation;
             // Only left Shift selects the fast speed.
             moveSpeed = Input.GetKey(KeyCode.LeftShift) ? fastMovementSpeed : movementSpeed;
             if (Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.LeftArrow))
@@ -59,10 +82,10 @@ namespace DordaTra.LCC
             {
                 transform.position = transform.position + (-Vector3.up * moveSpeed * Time.deltaTime);
             }
-            if (isRotating)
+            if (isRotating && (!RotateNeedPressAlt || Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt)))
             {
-                // Mouse-look is active only while the middle button is held; roll is always reset
-                // to 0.
+                // Mouse-look is active only while the middle button is held (and Alt when
+                // RotateNeedPressAlt); roll is always reset to 0.
                 float newRotationX = transform.localEulerAngles.y + Input.GetAxis("Mouse X") * freeLookSensitivity;
                 float newRotationY = transform.localEulerAngles.x - Input.GetAxis("Mouse Y") * freeLookSensitivity;
                 transform.localEulerAngles = new Vector3(newRotationY, newRotationX, 0f);
@@ -82,7 +105,7 @@ namespace DordaTra.LCC
             }
 
             float axis = Input.GetAxis("Mouse ScrollWheel");
-            if (axis != 0)
+            if (axis != 0 && (ScrollOnUI || !UIUtil.IsPointerOverUIObject(Input.mousePosition)))
             {
                 // Scrolling moves along the view direction: a scroll value of 0.1 with sensitivity
                 // 10 moves 1 unit.
@@ -99,6 +122,19 @@ namespace DordaTra.LCC
             if (isMoving)
             {
                 Move();
+            }
+            if (UseCharacterController)
+            {
+                // Collision: the move of this frame stops 0.2 short of the first collider on its way.
+                Vector3 step = transform.position - startPos;
+                if (step.sqrMagnitude > 0f && Physics.Raycast(startPos, step, out RaycastHit hit, step.magnitude + 0.2f))
+                {
+                    transform.position = startPos + step.normalized * Mathf.Max(0f, hit.distance - 0.2f);
+                }
+            }
+            if (transform.position != startPos || transform.rotation != startRot)
+            {
+                OnOperateHandler?.Invoke();
             }
         }
 
@@ -125,9 +161,9 @@ namespace DordaTra.LCC
         private void Move()
         {
             Vector3 offset = Input.mousePosition - mouseStart;
-            // Position is recomputed from the drag start each frame: 100 px at speed 10 gives 10
-            // units. Toggling Shift mid-drag rescales the whole offset.
-            transform.position = traStart + transform.up * -offset.y * 0.01f * moveSpeed + transform.right * -offset.x * 0.01f * moveSpeed;
+            // Position is recomputed from the drag start each frame: 100 px at speed 10 and
+            // MoveSpeed 1 gives 10 units. Toggling Shift mid-drag rescales the whole offset.
+            transform.position = traStart + (transform.up * -offset.y * 0.01f * moveSpeed + transform.right * -offset.x * 0.01f * moveSpeed) * MoveSpeed;
         }
     }
 }
