@@ -344,6 +344,10 @@ namespace UnityEngine
 
         public Texture GetTexture(string name) => Get<Texture>(name);
 
+        public void SetTextureScale(string name, Vector2 value) => m_Values[name + "_ST_scale"] = value;
+
+        public void SetTextureScale(int id, Vector2 value) => m_Values[Key(id) + "_ST_scale"] = value;
+
         public Texture GetTexture(int id) => Get<Texture>(Key(id));
 
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
