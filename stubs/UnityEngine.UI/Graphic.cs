@@ -1,5 +1,5 @@
 // UI stand-in: Graphic (colour, material, raycast target and the raycast filters above it), MaskableGraphic,
-// VertexHelper and ICanvasRaycastFilter. Nothing is drawn: the dirty calls are no-ops and meshes are only kept.
+// VertexHelper and ICanvasRaycastFilter. Nothing is drawn: the dirty calls are no-ops and meshes are only counted.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -67,12 +67,10 @@ namespace UnityEngine.UI
 
     public class VertexHelper
     {
-        private readonly List<UIVertex> m_Verts = new List<UIVertex>();
+        private readonly List<Vector3> m_Verts = new List<Vector3>();
         private readonly List<int> m_Indices = new List<int>();
 
         public int currentVertCount => m_Verts.Count;
-
-        public int currentIndexCount => m_Indices.Count;
 
         public void Clear()
         {
@@ -80,16 +78,9 @@ namespace UnityEngine.UI
             m_Indices.Clear();
         }
 
-        public void AddVert(Vector3 position, Color32 color, Vector2 uv0) => m_Verts.Add(new UIVertex { position = position, color = color, uv0 = uv0 });
+        public void AddVert(Vector3 position, Color32 color, Vector2 uv0) => m_Verts.Add(position);
 
         public void AddTriangle(int idx0, int idx1, int idx2) => m_Indices.AddRange(new[] { idx0, idx1, idx2 });
-    }
-
-    public struct UIVertex
-    {
-        public Vector3 position;
-        public Color32 color;
-        public Vector4 uv0;
     }
 }
 
