@@ -350,6 +350,8 @@ namespace UnityEngine
 
         public Texture GetTexture(int id) => Get<Texture>(Key(id));
 
+        public bool SetPass(int pass) => true;
+
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
 
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);

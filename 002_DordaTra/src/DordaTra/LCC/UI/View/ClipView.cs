@@ -6,6 +6,7 @@ namespace DordaTra.LCC.UI.View
     using System.Collections;
     using TMPro;
     using UnityEngine;
+    using Transform = UnityEngine.Transform;
     using UnityEngine.Events;
     using UnityEngine.EventSystems;
     using UnityEngine.SceneManagement;

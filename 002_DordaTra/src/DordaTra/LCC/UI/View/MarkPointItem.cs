@@ -2,6 +2,7 @@ namespace DordaTra.LCC.UI.View {
     using System;
     using TMPro;
     using UnityEngine;
+    using Transform = UnityEngine.Transform;
     using UnityEngine.EventSystems;
     using UnityEngine.UI;
     using DordaTra.LCC.App;

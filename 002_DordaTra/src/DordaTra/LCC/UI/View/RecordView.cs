@@ -1288,7 +1288,7 @@ namespace DordaTra.LCC.UI.View
                 float distance = 0;
                 // Path time is measured from the first keyframe, not from the range start, because
                 // the samples begin there.
-                var elapsedTime = startFrameTime + currentFrame - validStartFrameTime;//秒
+                float elapsedTime = startFrameTime + currentFrame - validStartFrameTime;//秒
                 Debugger.Log($"播放第{currentFrame}s");
                 while (true)
                 {
