@@ -62,7 +62,7 @@ namespace UnityEngine.AddressableAssets
             if (!s_Types.TryGetValue(name, out var type))
             {
                 type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
-                s_Types[name] = type;
+                if (type != null) s_Types[name] = type;
             }
             return type;
         }
