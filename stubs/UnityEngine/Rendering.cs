@@ -204,7 +204,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        [SerializeField] private Vector3[] m_Positions = Array.Empty<Vector3>();
+        [SerializeField] private Vector3[] m_Positions = new Vector3[2];
         [SerializeField] private float m_StartWidth = 1f;
         [SerializeField] private float m_EndWidth = 1f;
         [SerializeField] private Color m_StartColor = Color.white;
