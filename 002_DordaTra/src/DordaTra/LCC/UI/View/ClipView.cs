@@ -17,7 +17,6 @@ namespace DordaTra.LCC.UI.View
     using DordaTra.LCC.Clip;
     using DordaTra.LCC.Localization;
     using DordaTra.LCC.Model;
-    using DordaTra.LCC.Networking;
     using DordaTra.LCC.Res;
     using DordaTra.LCC.UI.Controller;
 
