@@ -11,7 +11,7 @@ using UnityEngine.U2D;
 
 namespace UnityEngine.AddressableAssets
 {
-    internal static class AssetCatalog
+    public static class AssetCatalog
     {
         private const int MaxDepth = 8;
         private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -55,6 +55,15 @@ namespace UnityEngine.AddressableAssets
                 throw new Exception($"InvalidKeyException: key '{key}' holds a {asset?.GetType().Name ?? "nothing"}, not a {type.Name}");
             }
             return asset;
+        }
+
+        /// <summary>Host: fills the null serialized references under a scene object as a prefab's are filled.</summary>
+        public static void FillReferences(GameObject root)
+        {
+            foreach (var c in root.GetComponentsInChildren<Component>(true))
+            {
+                if (!(c is Transform)) Fill(c, new List<Type> { c.GetType() }, 0);
+            }
         }
 
         internal static Type FindType(string name)

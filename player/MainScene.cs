@@ -1,0 +1,133 @@
+// The main scene as the editor would hold it: its objects, the references between them and the few values it sets.
+using System;
+using System.Reflection;
+using Cinemachine;
+using Com.Dordatra.Record;
+using DordaTra.LCC;
+using DordaTra.LCC.App;
+using DordaTra.LCC.Axis.Controller;
+using DordaTra.LCC.Clip;
+using DordaTra.LCC.Controller;
+using DordaTra.LCC.FrameBuffer;
+using DordaTra.LCC.Res;
+using DordaTra.LCC.UI;
+using DordaTra.LCC.UI.Controller;
+using LCCCore;
+using RenderHeads.Media.AVProMovieCapture;
+using RuntimeGizmos;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.EventSystems;
+
+namespace DordaTra.Player
+{
+    public static class MainScene
+    {
+        private static readonly BindingFlags Fields = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+        /// <summary>Sets a serialized field as the scene file would.</summary>
+        private static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, Fields | BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    f.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        private static readonly System.Collections.Generic.List<GameObject> s_Roots = new System.Collections.Generic.List<GameObject>();
+
+        /// <summary>A scene root, built inactive and woken when the whole scene is there, as a loaded scene is.</summary>
+        private static GameObject Root(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            s_Roots.Add(go);
+            return go;
+        }
+
+        public static void Build()
+        {
+            s_Roots.Clear();
+            var eventSystem = Root("EventSystem");
+            eventSystem.AddComponent<EventSystem>();
+
+            var camGo = Root("Main Camera");
+            camGo.tag = "MainCamera";
+            var cam = camGo.AddComponent<Camera>();
+            var brain = camGo.AddComponent<CinemachineBrain>();
+            var frameBuffer = camGo.AddComponent<CameraFrameBuffer>();
+            var cameraOperate = camGo.AddComponent<CameraOperate>();
+            camGo.AddComponent<AudioListener>();
+
+            var orbitGo = Root("OrbitCamera");
+            var orbit = orbitGo.AddComponent<OrbitCameraControl>();
+
+            var freeLookGo = Root("FreeLookCamera");
+            var freeLook = freeLookGo.AddComponent<CinemachineFreeLook>();
+            freeLookGo.AddComponent<FreeLookInputAxisProvider>();
+            var cinemachineCollider = freeLookGo.AddComponent<CinemachineCollider>();
+
+            var app = Root("App");
+            var appMgr = app.AddComponent<AppMgr>();
+            Set(appMgr, "m_MainCamera", cam);
+            Set(appMgr, "m_CameraFrameBuffer", frameBuffer);
+            Set(appMgr, "m_CameraOperate", cameraOperate);
+            Set(appMgr, "m_CinemachineBrain", brain);
+            Set(appMgr, "m_OrbitCameraControl", orbit);
+            Set(appMgr, "m_CinemachineFreeLook", freeLook);
+            Set(appMgr, "m_CinemachineCollider", cinemachineCollider);
+            float hFov = 2f * Mathf.Atan(Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad) * cam.aspect) * Mathf.Rad2Deg;
+            Set(appMgr, "m_CameraFov", new Vector2(hFov, cam.fieldOfView));
+            var rightHandZUp = new GameObject("RightHandZUp").transform;
+            rightHandZUp.SetParent(app.transform, false);
+            // Right-handed Z-up (x right, y forward, z up) placed in the engine's left-handed Y-up world.
+            rightHandZUp.localRotation = Quaternion.Euler(-90f, 0f, 0f);
+            rightHandZUp.localScale = new Vector3(1f, -1f, 1f);
+            Set(appMgr, "m_RightHandZUpTrans", rightHandZUp);
+
+            app.AddComponent<ResMgr>();
+            app.AddComponent<UIMgr>();
+            var lccGo = Root("LCC");
+            var lccCtrlMgr = lccGo.AddComponent<LCCCtrlMgr>();
+            Set(lccCtrlMgr, "m_LCCManager", lccGo.AddComponent<LCCManager>());
+
+            var axisGo = Root("Axis");
+            var axis = axisGo.AddComponent<AxisController>();
+            Set(axis, "m_TransformGizmo", camGo.AddComponent<TransformGizmo>());
+            Root("Role").AddComponent<RoleController>();
+            Root("Clip").AddComponent<ClipMgr>();
+
+            var controllers = Root("Controllers");
+            foreach (var type in typeof(ToolBarController).Assembly.GetTypes())
+            {
+                if (type.Namespace == typeof(ToolBarController).Namespace && typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract)
+                {
+                    controllers.AddComponent(type);
+                }
+            }
+            var record = controllers.GetComponent<RecordController>();
+            Set(record, "m_VideoRecorder", controllers.AddComponent<VideoRecorder>());
+            Set(record, "m_CaptureFromCamera", camGo.AddComponent<CaptureFromCamera>());
+            controllers.AddComponent<DragDropHandler>();
+
+            var entry = Root("AppEntry");
+            entry.AddComponent<AppEntry>();
+
+            foreach (var root in s_Roots)
+            {
+                AssetCatalog.FillReferences(root);
+            }
+            foreach (var root in s_Roots)
+            {
+                root.SetActive(true);
+            }
+            s_Roots.Clear();
+        }
+    }
+}
