@@ -12,7 +12,6 @@ using DordaTra.LCC.UI.View;
 using System.Collections.Generic;
 using Com.Unity.Common.Utils;
 using Com.Dordatra.Monitor;
-using Com.Dordatra.Monitor.Utils;
 
 namespace DordaTra.LCC.App
 {
