@@ -44,7 +44,8 @@ namespace UnityEngine
 
         internal static void Unregister(GameObject go) => s_GameObjects.Remove(go);
 
-        internal static IEnumerable<GameObject> AllGameObjects() => s_GameObjects.Where(g => !g.m_Destroyed && !g.IsAssetTree).ToArray();
+        /// <summary>Every live scene object (prefab assets excluded).</summary>
+        public static IEnumerable<GameObject> AllGameObjects() => s_GameObjects.Where(g => !g.m_Destroyed && !g.IsAssetTree).ToArray();
 
         /// <summary>Runs the [RuntimeInitializeOnLoadMethod] methods of the given assemblies.</summary>
         public static void RunInitializeOnLoadMethods(params Assembly[] assemblies)
