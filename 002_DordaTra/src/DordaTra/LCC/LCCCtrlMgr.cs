@@ -17,7 +17,6 @@ using Newtonsoft.Json;
 using Debug = UnityEngine.Debugger;
 using Com.Dordatra.Record;
 using DordaTra.Common.Observers.Interfaces;
-using Com.Unity.Common.Utils;
 using DordaTra.Common.Observers;
 using DordaTra.Common.Utils;
 using DordaTra.LCC.App;

@@ -1,0 +1,40 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace DordaTra.Tests
+{
+    public class LaunchTests
+    {
+        [Fact]
+        public void FullArgumentOpensTheToolBarWithTheScene()
+        {
+            var meta = PlayerRun.MakeLcc(PlayerRun.NewRoot("launch"));
+            var output = PlayerRun.Run($"type=edit|lccUrl={meta}|language=English|apiUrl=http://127.0.0.1:9", new[] { "frames 40", "dump" });
+            var dump = PlayerRun.LastDump(output);
+            Assert.Contains("view ToolBarView", dump);
+            Assert.Contains(dump, l => l.EndsWith("m_FullPathTmp: " + meta));
+            Assert.Contains(dump, l => l.EndsWith("m_RelocateHintTmp: Spawn point"));
+            Assert.Contains("param:[apiUrl:http://127.0.0.1:9]", output);
+        }
+
+        [Fact]
+        public void WithoutTypeTheIllegalLaunchBoxQuits()
+        {
+            var output = PlayerRun.Run(null, new[] { "frames 20", "dump", "click MessageBoxView/m_OKbtn", "frames 5", "dump" });
+            Assert.Contains("view StartupView", PlayerRun.LastDump(output));
+            Assert.Contains("Please start this program from the main application.", output);
+            Assert.Contains("application quit !", output);
+            Assert.DoesNotContain("> frames 5", output);
+        }
+
+        [Fact]
+        public void LanguageArgumentPicksTheTexts()
+        {
+            var meta = PlayerRun.MakeLcc(PlayerRun.NewRoot("japanese"));
+            var output = PlayerRun.Run($"type=edit|lccUrl={meta}|language=Japanese", new[] { "frames 40", "dump" });
+            Assert.DoesNotContain(PlayerRun.LastDump(output), l => l.EndsWith("m_RelocateHintTmp: Spawn point"));
+            Assert.Contains(PlayerRun.LastDump(output), l => l.Contains("m_RelocateHintTmp: ") && l.Any(c => c > 0x3000));
+        }
+    }
+}
