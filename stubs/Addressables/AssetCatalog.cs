@@ -136,6 +136,7 @@ namespace UnityEngine.AddressableAssets
             if (node["layer"] != null) go.layer = (int)node["layer"];
             if (node["position"] is JArray p) go.transform.localPosition = new Vector3((float)p[0], (float)p[1], (float)p[2]);
             if (node["scale"] is JArray s) go.transform.localScale = new Vector3((float)s[0], (float)s[1], (float)s[2]);
+            if (node["size"] is JArray z && go.transform is RectTransform r) r.sizeDelta = new Vector2((float)z[0], (float)z[1]);
             foreach (var name in node["components"]?.ToObject<string[]>() ?? new string[0])
             {
                 var type = FindType(name) ?? throw new Exception($"catalog: component type '{name}' not found");
@@ -152,6 +153,8 @@ namespace UnityEngine.AddressableAssets
         private static GameObject NewChild(GameObject parent, string name, bool inactive)
         {
             var go = parent.transform is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+            // A blank UI element has no extent, so it hides nothing behind it from the pointer.
+            if (go.transform is RectTransform rt) rt.sizeDelta = Vector2.zero;
             go.layer = parent.layer;
             go.transform.SetParent(parent.transform, false);
             if (inactive) go.SetActive(false);
