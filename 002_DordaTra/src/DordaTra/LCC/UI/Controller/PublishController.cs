@@ -159,7 +159,7 @@ namespace DordaTra.LCC.UI.Controller
             if (string.IsNullOrEmpty(_currentPublishId)) return;
 
             // Set before the request so progress responses already in flight are ignored from now
-            // on.
+            // on; a failed stop clears it again.
             _interruptPublish = true;
             var queryData = new Dictionary<string, string>();
             queryData.Add("publishId", _currentPublishId);
@@ -346,9 +346,12 @@ namespace DordaTra.LCC.UI.Controller
                     break;
                 case 404:
                 case 500:
-                    OnPublishInterruptHandler?.Invoke(false);
-                    break;
                 default:
+                    // The publish goes on after a failed stop, so the progress polling dropped
+                    // while the stop was pending starts again.
+                    _interruptPublish = false;
+                    CancelInvoke("InternalPublishProgress");
+                    InternalPublishProgress();
                     OnPublishInterruptHandler?.Invoke(false);
                     break;
             }

@@ -225,11 +225,13 @@ namespace DordaTra.LCC.UI.View
 
         private void OnCancelBtnClickHandler()
         {
-            _cancelAction?.Invoke();
-            // Both callbacks are cleared so a later close cannot run a stale action.
+            var cancelAction = _cancelAction;
+            // Both callbacks are cleared so a later close cannot run a stale action, and the box
+            // is closed before the action runs, so a message the action shows stays open.
             _okAction = null;
             _cancelAction = null;
             Close();
+            cancelAction?.Invoke();
         }
 
         private void OnOkBtnClickHandler()
@@ -237,10 +239,11 @@ namespace DordaTra.LCC.UI.View
             // A pending auto-hide is cancelled first, so a manual click and the timer cannot both
             // close the dialog and run okAction twice.
             CancelInvoke(nameof(OnOkBtnClickHandler));
-            _okAction?.Invoke();
+            var okAction = _okAction;
             _okAction = null;
             _cancelAction = null;
             Close();
+            okAction?.Invoke();
         }
     }
 }
