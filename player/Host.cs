@@ -155,6 +155,8 @@ namespace DordaTra.Player
                     if (!string.IsNullOrEmpty(field.text)) sb.AppendLine($"  {PathOf(field.transform, view.transform)} [input]: {field.text}");
                 }
             }
+            var rect = ApplicationWindowCustomizeMgr.GetCurrentWindowRect();
+            sb.AppendLine($"window {rect.Left} {rect.Top} {rect.Right} {rect.Bottom}");
             var cam = Camera.main;
             if (cam != null)
             {

@@ -36,5 +36,20 @@ namespace DordaTra.Tests
             Assert.DoesNotContain(PlayerRun.LastDump(output), l => l.EndsWith("m_RelocateHintTmp: Spawn point"));
             Assert.Contains(PlayerRun.LastDump(output), l => l.Contains("m_RelocateHintTmp: ") && l.Any(c => c > 0x3000));
         }
+
+        [Fact]
+        public void TitleBarMaximisesRestoresDragsAndQuits()
+        {
+            var meta = PlayerRun.MakeLcc(PlayerRun.NewRoot("window"));
+            var output = PlayerRun.Run($"type=edit|lccUrl={meta}", new[]
+            {
+                "frames 40", "click TitleBarView/m_MaximizeBtn", "dump", "click TitleBarView/m_MaximizeBtn", "dump",
+                "click TitleBarView/m_MaximizeBtn", "mouse 300 1060 down", "mouse 340 1060", "mouse 380 1060 up", "dump",
+                "click TitleBarView/m_MinimizeBtn", "click TitleBarView/m_ExitBtn", "frames 5", "dump",
+            });
+            var windows = output.Split('\n').Where(l => l.StartsWith("window ")).Select(l => l.Trim()).ToArray();
+            Assert.Equal(new[] { "window 0 0 1920 1040", "window 0 0 1920 1080", "window 0 0 1920 1080" }, windows);
+            Assert.DoesNotContain("> frames 5", output);
+        }
     }
 }
