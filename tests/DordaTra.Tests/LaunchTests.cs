@@ -51,5 +51,19 @@ namespace DordaTra.Tests
             Assert.Equal(new[] { "window 0 0 1920 1040", "window 0 0 1920 1080", "window 0 0 1920 1080" }, windows);
             Assert.DoesNotContain("> frames 5", output);
         }
+
+        [Fact]
+        public void DebugModeShowsTheFrameRateAndKeepsALogFile()
+        {
+            var meta = PlayerRun.MakeLcc(PlayerRun.NewRoot("debug"));
+            var persist = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(meta)), "persist");
+            File.WriteAllText(Path.Combine(PlayerRun.Bin, "config.ini"), "{\"debug\":true}");
+            var output = PlayerRun.Run($"type=edit|lccUrl={meta}", new[] { "frames 60", "dump" }, persist, keepConfig: true);
+            File.Delete(Path.Combine(PlayerRun.Bin, "config.ini"));
+            var dump = PlayerRun.LastDump(output);
+            Assert.Contains(dump, l => l.StartsWith("fps ") && float.Parse(l.Substring(4), System.Globalization.CultureInfo.InvariantCulture) > 10);
+            Assert.Contains(dump, l => l.StartsWith("log ") && l.Contains("Load LCC Path:" + meta));
+            Assert.Contains("Load LCC Path:", File.ReadAllText(Directory.GetFiles(Path.Combine(persist, "logs")).Single()));
+        }
     }
 }
