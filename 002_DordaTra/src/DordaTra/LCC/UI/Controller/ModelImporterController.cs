@@ -218,13 +218,12 @@ namespace DordaTra.LCC.UI.Controller
         }
 
         /// <summary>
-        /// Any mode change closes the importer view. Normal mode keeps loaded models and drops the
-        /// cache; Transition mode destroys everything loaded.
+        /// Normal mode keeps loaded models, drops the cache and shows the model list; Transition
+        /// mode destroys everything loaded and hides the list.
         /// </summary>
         private void OnLCCModeChangedHandler(LCCMode lccMode)
         {
             Debugger.Log($"OnLCCModeChangedHandler:{lccMode}");
-            ModelImportStatus = ModelImportStatus.None;
             switch (lccMode)
             {
                 case LCCMode.Normal:

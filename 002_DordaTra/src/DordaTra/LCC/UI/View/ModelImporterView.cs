@@ -265,7 +265,7 @@ namespace DordaTra.LCC.UI.View
             AxisController.Instance.OnAxisOperateStartHandler -= OnAxisOperateStartHandler;
             AxisController.Instance.OnAxisOperateFinishHandler -= OnAxisOperateFinishHandler;
 
-            Facade.Instance.RegisterObserver("ui/record/record_view", OnViewChangedHandler);
+            Facade.Instance.RemoveObserver("ui/record/record_view", OnViewChangedHandler);
         }
 
         private void OnViewChangedHandler(INotification note)
@@ -707,7 +707,7 @@ namespace DordaTra.LCC.UI.View
                 foreach (ModelAsset modelAsset in models)
                 {
                     string path = LCCCtrlMgr.Instance.BaseDir + "/" + modelAsset.path;
-                    // Missing files are only logged; no load is requested for them.
+                    // A missing file is logged and counted as a failed load; no load is requested for it.
                     if (File.Exists(path))
                     {
                         Debugger.Log("load path:" + path);
@@ -716,6 +716,7 @@ namespace DordaTra.LCC.UI.View
                     else
                     {
                         Debugger.LogError($"path:{path} not exist!");
+                        LoadFailHandler(modelAsset);
                     }
                 }
             }
@@ -1054,7 +1055,7 @@ namespace DordaTra.LCC.UI.View
                 Debug.Log("path:" + path);
                 if (Verification(path))
                 {
-                    if (path.EndsWith("obj") || path.EndsWith("fbx".ToUpper()))
+                    if (path.EndsWith("obj") || path.EndsWith("obj".ToUpper()))
                     {
                         if (ModelImporterController.Instance.IsMissMTLOrTexture(path))
                         {
@@ -1129,6 +1130,7 @@ namespace DordaTra.LCC.UI.View
             else
             {
                 MessageBoxView.ShowOKMessage(ScriptLocalization.COMMON_ERROR_TIP, LocalizationManager.GetTranslation("MODEL_IMPORTER_LOAD_FAIL"));
+                ToolBarController.Instance.Interactable = true;
             }
         }
 
