@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using DordaTra.LCC.Network;
+using UnityEngine;
 using Xunit;
 
 namespace DordaTra.Tests
@@ -76,6 +78,25 @@ namespace DordaTra.Tests
             var host = new Uri(api.Url).Authority;
             Assert.Contains($"m_MessageTMP: The scene will be published to the local {host} server.", output);
             Assert.Contains(PlayerRun.LastDump(output), l => l.EndsWith("m_MessageTMP: Publish this scene?"));
+        }
+
+        private static ApiResult<T> Get<T>(string url)
+        {
+            ApiResult<T> result = null;
+            NetworkUtility.CreateGetTTPRequest<T>(r => result = r, url).Send();
+            for (int i = 0; i < 500 && result == null; i++) Engine.Frame();
+            return result;
+        }
+
+        [Fact]
+        public void NetworkUtilityGivesBodiesStatusCodesAndFiveHundredWhenDown()
+        {
+            using var api = new Api();
+            var guid = Get<GUIDData>(api.Url + "/api/v1/editor/gen/guid");
+            Assert.Equal(200, guid.code);
+            Assert.True(System.Guid.TryParse(guid.data.guid, out _));
+            Assert.Equal(404, Get<GUIDData>(api.Url + "/api/v1/editor/nothing").code);
+            Assert.Equal(500, Get<GUIDData>("http://127.0.0.1:9/api/v1/editor/gen/guid").code);
         }
     }
 }
