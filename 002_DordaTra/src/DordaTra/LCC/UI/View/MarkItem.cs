@@ -93,11 +93,11 @@ namespace DordaTra.LCC.UI.View {
             m_SelectBtn.onClick.RemoveListener(OnSelectBtnClickHandler);
         }
 
-        /// <summary>
-        /// This handler does not check _markData, so it throws NullReferenceException if markData
-        /// was never set.
-        /// </summary>
         private void OnSelectBtnClickHandler() {
+            if (_markData == null) {
+                return;
+            }
+
             selected = true;
 
             onSelectedHandler?.Invoke(_markData.id);

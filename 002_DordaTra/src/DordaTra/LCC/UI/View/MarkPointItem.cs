@@ -115,7 +115,11 @@ namespace DordaTra.LCC.UI.View {
             transform.localPosition = pos;
         }
 
+        /// <summary>
+        /// Full size up to m_MaxFar from the camera, smaller in proportion beyond it.
+        /// </summary>
         public void RefreshScale() {
+            scale = Mathf.Min(1f, m_MaxFar / Vector3.Distance(Camera.main.transform.position, worldPos));
         }
 
         private void OnPointEnterHandler(PointerEventData eventData) {

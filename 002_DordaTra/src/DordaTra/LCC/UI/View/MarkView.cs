@@ -710,7 +710,7 @@ namespace DordaTra.LCC.UI.View
                             return false;
                         }
 
-                        if (AddMarkItem())
+                        if (AddMarkItem(title, description, linkUrl, linkName))
                         {
                             Debug.Log($"add mark success!");
                         }
@@ -729,7 +729,7 @@ namespace DordaTra.LCC.UI.View
 
                         // A mark that already has media may be saved with every text field empty.
                         // Only marks with no media need some content.
-                        if (markData.medias == null || markData.medias.Length == 0)
+                        if (markData.GetFirstMediaItem() == null)
                         {
                             if (string.IsNullOrEmpty(title)
                                 && string.IsNullOrEmpty(description)
@@ -806,17 +806,17 @@ namespace DordaTra.LCC.UI.View
             return true;
         }
 
-        private bool AddMarkItem()
+        private bool AddMarkItem(string title, string description, string linkUrl, string linkName)
         {
             //添加新标注
             int id = SingletonMono<MarkController>.Instance.markInfo.GetNextId();
             MarkData markData = new MarkData
             {
                 id = id,
-                title = m_TitleInputField.text,
-                description = m_DescriptionField.text,
-                link = m_LinkInputField.text,
-                linkTitle = m_LinkNameInputField.text,
+                title = title,
+                description = description,
+                link = linkUrl,
+                linkTitle = linkName,
                 markPosition = SingletonMono<LCCCtrlMgr>.Instance.WorldToLCCObjectSpace(_point).ToArray(),
                 viewPosition = SingletonMono<AppMgr>.Instance.CameraPosRightUpZ.ToArray(),
                 viewRotation = SingletonMono<AppMgr>.Instance.CameraRotationRightUpZ.ToArray(),
@@ -981,7 +981,7 @@ namespace DordaTra.LCC.UI.View
                         Quaternion rotation = Quaternion.identity;
                         if (markData.viewEuler != null)
                         {
-                            rotation = Quaternion.Euler(SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(markData.viewEuler.ToVector3()));
+                            rotation = SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(Quaternion.Euler(markData.viewEuler.ToVector3()));
                         }
                         else
                         {
@@ -998,7 +998,7 @@ namespace DordaTra.LCC.UI.View
                         Quaternion rotation = Quaternion.identity;
                         if (markData.viewEuler != null)
                         {
-                            rotation = Quaternion.Euler(SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(markData.viewEuler.ToVector3()));
+                            rotation = SingletonMono<LCCCtrlMgr>.Instance.LCCObjectToWorldSpace(Quaternion.Euler(markData.viewEuler.ToVector3()));
                         }
                         else
                         {
