@@ -326,9 +326,8 @@ namespace DordaTra.LCC
         private void LoadLCCPath(string path, bool needNotify = true)
         {
             Debug.Log("Load LCC Path:"+path);
-            // The extension check is case-sensitive, so ".PLY" is not treated as a PLY file.
             // SavedPath depends on IsPLY being set first.
-            IsPLY = path.EndsWith(".ply");
+            IsPLY = path.ToLower().EndsWith(".ply");
             SavedPath = path;
             _needNotify = needNotify;
             // PLY metadata is read only after the renderer finishes loading, because meta.lcc may

@@ -350,7 +350,8 @@ namespace DordaTra.LCC.UI.Controller
         }
 
         /// <summary>
-        /// Returns false for a missing file, an unsupported extension, or a failed transition load.
+        /// Returns false for a missing file, an unsupported extension, a path SetFilePath refuses, or
+        /// a failed transition load.
         /// Only the transition failure shows a message box.
         /// </summary>
         public bool LoadFile(string path)
@@ -362,7 +363,7 @@ namespace DordaTra.LCC.UI.Controller
                 if (path.EndsWith("lcc") || path.EndsWith("ply"))
                 {
                     Debug.Log($"load file:{path}");
-                    SingletonMono<LCCCtrlMgr>.Instance.SetFilePath(path);
+                    if (!SingletonMono<LCCCtrlMgr>.Instance.SetFilePath(path)) return false;
                     SingletonMono<AppMgr>.Instance.LCCMode = LCCMode.Normal;
                     return true;
                 }

@@ -154,6 +154,7 @@ namespace DordaTra.LCC.UI.View
                         case LCCMode.Normal:
                             m_TransitionTgl.gameObject.SetActive(false);
                             m_LocateBtn.interactable = value;
+                            m_PathConfirmBtn.interactable = true;
                             m_OpenFileBtn.interactable = true;
                             m_ClipTgl.interactable = true;
                             m_RecordTgl.interactable = true;
@@ -168,6 +169,7 @@ namespace DordaTra.LCC.UI.View
                             break;
                         case LCCMode.Transition:
                             m_LocateBtn.interactable = false;
+                            m_PathConfirmBtn.interactable = true;
                             m_OpenFileBtn.interactable = true;
 
                             m_TransitionTgl.gameObject.SetActive(true);
@@ -649,11 +651,13 @@ namespace DordaTra.LCC.UI.View
                     {
                         _quitMeasureAction = SaveAsPLY;
                         SingletonMono<MessageBoxController>.Instance.ShowMessage(MessageBoxType.Whether, I2.Loc.LocalizationManager.GetTranslation("MEASURE_QUIT"), I2.Loc.LocalizationManager.GetTranslation("MEASURE_QUIT_TIP"), QuitMeasureHandler);
+                        return;
                     }
                     else if (SingletonMono<MarkController>.Instance.IsMarking)
                     {
                         _quitMarkAction = SaveAsPLY;
                         SingletonMono<MessageBoxController>.Instance.ShowMessage(MessageBoxType.Whether, I2.Loc.LocalizationManager.GetTranslation("MARK_QUIT"), I2.Loc.LocalizationManager.GetTranslation("MARK_QUIT_TIP"), QuitMarkHandler);
+                        return;
                     }
                     else if (SingletonMono<ClipController>.Instance.IsClipping)
                     {
@@ -668,11 +672,13 @@ namespace DordaTra.LCC.UI.View
                     {
                         _quitMeasureAction = SaveAsLCC;
                         SingletonMono<MessageBoxController>.Instance.ShowMessage(MessageBoxType.Whether, I2.Loc.LocalizationManager.GetTranslation("MEASURE_QUIT"), I2.Loc.LocalizationManager.GetTranslation("MEASURE_QUIT_TIP"), QuitMeasureHandler);
+                        return;
                     }
                     else if (SingletonMono<MarkController>.Instance.IsMarking)
                     {
                         _quitMarkAction = SaveAsLCC;
                         SingletonMono<MessageBoxController>.Instance.ShowMessage(MessageBoxType.Whether, I2.Loc.LocalizationManager.GetTranslation("MARK_QUIT"), I2.Loc.LocalizationManager.GetTranslation("MARK_QUIT_TIP"), QuitMarkHandler);
+                        return;
                     }
                     else if (SingletonMono<ClipController>.Instance.IsClipping)
                     {
@@ -917,7 +923,7 @@ namespace DordaTra.LCC.UI.View
                         {
                             SingletonMono<CaptureController>.Instance.HideCapture();
                         }
-                    });
+                    }, SingletonMono<CaptureController>.Instance.HideCapture);
                 }
                 else
                 {
