@@ -56,7 +56,12 @@ namespace DordaTra.Tests
                 throw new TimeoutException("player did not end:\n" + output);
             }
             p.WaitForExit();
-            lock (output) return output.ToString();
+            lock (output)
+            {
+                // No run may reach the fixed address the code names; apiUrl points at this machine.
+                if (output.ToString().Contains("127.0.0.1:12999")) throw new InvalidOperationException("the run called the fixed API address:\n" + output);
+                return output.ToString();
+            }
         }
 
         /// <summary>The lines of the last dump in the output.</summary>
