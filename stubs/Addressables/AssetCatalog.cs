@@ -199,7 +199,7 @@ namespace UnityEngine.AddressableAssets
 
         private static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
-        /// <summary>A reference is given as a path from the node ("" or "." is the node itself); other values as JSON.</summary>
+        /// <summary>A reference is given as a path from the node ("" or "." is the node itself), an asset (material, texture...) by its key; other values as JSON.</summary>
         private static object Convert(JToken value, Type type, GameObject at)
         {
             if (value.Type == JTokenType.Null) return null;
@@ -211,7 +211,8 @@ namespace UnityEngine.AddressableAssets
                 Array.Copy(items, array, items.Length);
                 return type.IsArray ? array : Activator.CreateInstance(type, array);
             }
-            return IsReference(type) ? Resolve(at, (string)value, type) : value.ToObject(type);
+            if (IsReference(type)) return Resolve(at, (string)value, type);
+            return typeof(Object).IsAssignableFrom(type) && value.Type == JTokenType.String ? Load((string)value, type) : value.ToObject(type);
         }
 
         private static object Resolve(GameObject at, string path, Type type)
