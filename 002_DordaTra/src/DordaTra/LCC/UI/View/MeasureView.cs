@@ -312,8 +312,10 @@ namespace DordaTra.LCC.UI.View
 
         public override void OnClose()
         {
-            // Closing routes through measureType so the raycast, scrolling and coroutine teardown
-            // in the None case always runs.
+            // The group being drawn is finished and saved first; closing then routes through
+            // measureType so the raycast, scrolling and coroutine teardown in the None case
+            // always runs.
+            m_MeasurerMgr.FinishDraw();
             measureType = MeasureType.None;
 
             SingletonMono<AppMgr>.Instance.CameraOperateEnable = true;
@@ -344,7 +346,7 @@ namespace DordaTra.LCC.UI.View
                 // the None case.
                 if (measureType == MeasureType.None) yield break;
 
-                // Right clicks are ignored while all groups are operating, so finishing a shape
+                // Right clicks are ignored while any group is operating, so finishing a shape
                 // cannot interrupt an edit.
                 if (!m_MeasurerMgr.IsOperating)
                 {

@@ -66,17 +66,16 @@ namespace DordaTra.LCC.UI.View
         }
 
         /// <summary>
-        /// True only when every group is operating, and also true when the dictionary is empty, so
-        /// an empty manager counts as operating.
+        /// True if any group is operating; false when there are no groups.
         /// </summary>
         public bool IsOperating
         {
             get
             {
-                bool result = true;
+                bool result = false;
                 foreach (var item in _measurerItemDic)
                 {
-                    result &= item.Value.IsOperating;
+                    result |= item.Value.IsOperating;
                 }
                 return result;
             }
@@ -297,6 +296,7 @@ namespace DordaTra.LCC.UI.View
             MeasurerItem measurerItem = m_MeasurerItemTemplate.gameObject.GenerateCopy<MeasurerItem>(transform);
             measurerItem.GroupIndex = groupIndex;
             measurerItem.OnDrawStartHandler += OnMeasurerItemDrawStartHandler;
+            measurerItem.OnPointSelectedHandler += OnMeasurerItemPointSelectedHandler;
             measurerItem.OnGeometryItemOperationHandler += OnGeometryItemOperationHandler;
             return measurerItem;
         }
@@ -335,6 +335,11 @@ namespace DordaTra.LCC.UI.View
         void OnMeasurerItemDrawStartHandler(int groupIndex)
         {
             onDrawStartHandler?.Invoke(groupIndex);
+        }
+
+        void OnMeasurerItemPointSelectedHandler(int index, Vector3 point)
+        {
+            onPointSelectedHandler?.Invoke(index, point);
         }
     }
 }
