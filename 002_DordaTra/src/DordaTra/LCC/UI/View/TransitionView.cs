@@ -1039,6 +1039,9 @@ namespace DordaTra.LCC.UI.View
                 {
                     TransitionController.Instance.RemoveSpaceLCC(guid);
                     RemoveSpaceItem(guid);
+                    RemoveDoorItem(guid);
+                    _pointDic.Remove(guid);
+                    _canvasPosDic.Remove(guid);
                     UpdateToSpaces();
                 }
                 else
@@ -1478,7 +1481,7 @@ namespace DordaTra.LCC.UI.View
                         if (TransitionController.Instance.SaveLCCTransition())
                         {
                             Door newDoor = link.GetDoor(door.guid);
-                            newDoor.position = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(door.position);
+                            newDoor.position = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(newDoor.position);
                             doorItem.Door = newDoor;
                             // On success the item's door data is replaced. _pointDic keeps the
                             // dragged world position.
