@@ -1339,7 +1339,7 @@ namespace DordaTra.LCC.UI.View
             }
             if(m_ToSpaceDropdown.options.Count > 0)
             {
-                m_ToSpaceDropdown.value = 1;
+                m_ToSpaceDropdown.value = 0;
             }
         }
 
