@@ -84,7 +84,12 @@ namespace DordaTra.Tests
         {
             ApiResult<T> result = null;
             NetworkUtility.CreateGetTTPRequest<T>(r => result = r, url).Send();
-            for (int i = 0; i < 500 && result == null; i++) Engine.Frame();
+            var clock = Stopwatch.StartNew();
+            while (result == null && clock.Elapsed.TotalSeconds < 20)
+            {
+                Engine.Frame();
+                System.Threading.Thread.Sleep(5);
+            }
             return result;
         }
 
