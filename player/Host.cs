@@ -42,6 +42,10 @@ namespace DordaTra.Player
                 case "mouse":
                     Mouse(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries));
                     break;
+                case "scroll":
+                    Input.Scroll(Parse(rest));
+                    Engine.RunFrames(1);
+                    break;
                 case "key":
                     Key(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries));
                     break;
@@ -138,7 +142,7 @@ namespace DordaTra.Player
             return null;
         }
 
-        /// <summary>The open views and the texts they show, the camera pose, and in debug mode the on-screen log and frame rate.</summary>
+        /// <summary>The open views with the texts they show, toggles on and slider values, the camera pose, the avatar's, and in debug mode the on-screen log and frame rate.</summary>
         public static void Dump(TextWriter output)
         {
             var sb = new StringBuilder();
@@ -154,6 +158,14 @@ namespace DordaTra.Player
                 {
                     if (!string.IsNullOrEmpty(field.text)) sb.AppendLine($"  {PathOf(field.transform, view.transform)} [input]: {field.text}");
                 }
+                foreach (var toggle in view.GetComponentsInChildren<Toggle>())
+                {
+                    if (toggle.isOn) sb.AppendLine($"  {PathOf(toggle.transform, view.transform)} [on]");
+                }
+                foreach (var slider in view.GetComponentsInChildren<Slider>())
+                {
+                    if (slider.value != 0f) sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "  {0} [slider]: {1:0.###}", PathOf(slider.transform, view.transform), slider.value));
+                }
             }
             var cam = Camera.main;
             if (cam != null)
@@ -161,6 +173,8 @@ namespace DordaTra.Player
                 var t = cam.transform;
                 sb.AppendLine($"camera {F(t.position)} {F(t.eulerAngles)}");
             }
+            var role = GameObject.FindWithTag("Player");
+            if (role != null) sb.AppendLine($"role {F(role.transform.position)} {F(role.transform.eulerAngles)}");
             if (OutLogger.instance.logScreen)
             {
                 sb.AppendLine($"fps {FpsMonitorManager.Instance?.Fps:F1}");

@@ -40,6 +40,14 @@ namespace DordaTra.Player
             throw new MissingFieldException(target.GetType().Name, field);
         }
 
+        /// <summary>Clears a reference the scene leaves unset, dropping the blank child filled in for it.</summary>
+        private static void Unset(Component target, string field)
+        {
+            var f = target.GetType().GetField(field, Fields);
+            UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(target)).gameObject);
+            f.SetValue(target, null);
+        }
+
         private static readonly System.Collections.Generic.List<GameObject> s_Roots = new System.Collections.Generic.List<GameObject>();
 
         /// <summary>A scene root, built inactive and woken when the whole scene is there, as a loaded scene is.</summary>
@@ -67,6 +75,10 @@ namespace DordaTra.Player
 
             var orbitGo = Root("OrbitCamera");
             var orbit = orbitGo.AddComponent<OrbitCameraControl>();
+            // The scene's orbit limits: pitch as far as the six-direction views go (straight up and down), distance down to
+            // AppMgr's orbit radius (1), so a smooth camera move through the orbit rig ends at its pose.
+            orbit.rotationClamp = new Vector2(-90f, 90f);
+            orbit.zoomClamp = new Vector2(1f, 100f);
 
             var freeLookGo = Root("FreeLookCamera");
             var freeLook = freeLookGo.AddComponent<CinemachineFreeLook>();
@@ -92,7 +104,7 @@ namespace DordaTra.Player
             Set(appMgr, "m_RightHandZUpTrans", rightHandZUp);
 
             app.AddComponent<ResMgr>();
-            app.AddComponent<UIMgr>();
+            var uiMgr = app.AddComponent<UIMgr>();
             var lccGo = Root("LCC");
             var lccCtrlMgr = lccGo.AddComponent<LCCCtrlMgr>();
             Set(lccCtrlMgr, "m_LCCManager", lccGo.AddComponent<LCCManager>());
@@ -123,6 +135,10 @@ namespace DordaTra.Player
             {
                 AssetCatalog.FillReferences(root);
             }
+            // Left unset in the scene: the orbit rig's follow target (it orbits the pivot AppMgr sets) and UIMgr's UI camera
+            // (made on first use).
+            Unset(orbit, "target");
+            Unset(uiMgr, "m_UiCamera");
             foreach (var root in s_Roots)
             {
                 root.SetActive(true);

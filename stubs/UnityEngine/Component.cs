@@ -10,6 +10,9 @@ namespace UnityEngine
 
         public GameObject gameObject => m_GameObject;
 
+        // Runs once when AddComponent puts the component on its GameObject (e.g. a MeshCollider takes the MeshFilter's mesh).
+        internal virtual void OnAdded() { }
+
         public Transform transform => m_GameObject?.transform;
 
         public new string name

@@ -99,6 +99,7 @@ namespace UnityEngine
             c.m_GameObject = this;
             c.name = name;
             m_Components.Add(c);
+            c.OnAdded();
             if (activeInHierarchy) Engine.AwakeAndEnable(c);
             return c;
         }

@@ -235,6 +235,8 @@ namespace UnityEngine
 
         public MeshColliderCookingOptions cookingOptions { get; set; }
 
+        internal override void OnAdded() => m_SharedMesh = GetComponent<MeshFilter>()?.sharedMesh;
+
         internal override Bounds LocalBounds() => m_SharedMesh != null ? m_SharedMesh.bounds : base.LocalBounds();
 
         internal override bool LocalRaycast(Ray localRay, out float distance, out Vector3 localNormal)

@@ -131,7 +131,12 @@ namespace DordaTra.LCC
             currentRotationY += axis.y * rotationSpeed;
             if (limitRotateRange)
             {
-                // Only pitch is clamped; yaw turns freely and is wrapped into -180..180 below.
+                // Only pitch is clamped, after wrapping eulerAngles' 0..360 into -180..180 (350 is
+                // 10 up); yaw turns freely and is wrapped into -180..180 below.
+                if (currentRotationX > 180f)
+                {
+                    currentRotationX -= 360f;
+                }
                 currentRotationX = Mathf.Clamp(currentRotationX, rotationClamp.x, rotationClamp.y);
             }
             if (currentRotationY > 180f)

@@ -56,6 +56,9 @@ namespace DordaTra.LCC.UI.View
             // Collision shows on only if it is enabled and collision data exists, so a stored true
             // without data reads as off.
             this.m_CollisionTgl.SetIsOnWithoutNotify(info.isCollision && LCCCtrlMgr.Instance.HasCollision);
+            // Start subscribes to clip box changes only on the first show, so a clip box opened
+            // before that is read here.
+            OnClipBoxStatusChangedHandler(ClipMgr.Instance.ClipBoxStatus);
             this.m_GridPlaneTgl.SetIsOnWithoutNotify(info.showGridPlane);
             // Same rule for the trajectory: it needs both the stored flag and pose data.
             this.m_AcquisitionTrajectoryTgl.SetIsOnWithoutNotify(info.acquisitionTrajectory && LCCCtrlMgr.Instance.HasPose);

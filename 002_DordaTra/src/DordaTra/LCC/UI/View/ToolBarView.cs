@@ -164,6 +164,12 @@ namespace DordaTra.LCC.UI.View
                             m_PublishBtn.interactable = true;
 
                             SetPerspectiveTypeEnable(true);
+                            // The Avatar perspective keeps measure, mark, clip and record
+                            // disabled, so its state is applied again over the lines above.
+                            if (SingletonMono<AppMgr>.Instance.PerspectiveType == PerspectiveType.Avatar)
+                            {
+                                OnPerspectiveTypeChangedHandler(PerspectiveType.Avatar);
+                            }
 
                             break;
                         case LCCMode.Transition:
@@ -1050,14 +1056,8 @@ namespace DordaTra.LCC.UI.View
             switch (SingletonMono<AppMgr>.Instance.PerspectiveType)
             {
                 case PerspectiveType.SelfMode:
-                    Interactable = true;
-                    break;
                 case PerspectiveType.Avatar:
                     Interactable = true;
-                    // Interactable = true re-enables measure, mark, clip and record, which the
-                    // Avatar perspective keeps disabled, so the Avatar state is applied again
-                    // afterwards.
-                    OnPerspectiveTypeChangedHandler(PerspectiveType.Avatar);
                     break;
             }
             _isLocating = false;
@@ -1694,6 +1694,7 @@ namespace DordaTra.LCC.UI.View
             // Collision is restored only when recording had switched it off.
             if(_isCollisionOn)
             {
+                _isCollisionOn = false;
                 SingletonMono<AppMgr>.Instance.Info.isCollision = true;
                 SingletonMono<ToolBarController>.Instance.SetCollision(true);
             }    
