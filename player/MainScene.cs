@@ -102,6 +102,12 @@ namespace DordaTra.Player
             rightHandZUp.localRotation = Quaternion.Euler(-90f, 0f, 0f);
             rightHandZUp.localScale = new Vector3(1f, -1f, 1f);
             Set(appMgr, "m_RightHandZUpTrans", rightHandZUp);
+            // The hidden, textured template of the capture trajectory lines.
+            var poseLine = new GameObject("PoseLine").AddComponent<LineRenderer>();
+            poseLine.transform.SetParent(app.transform, false);
+            poseLine.sharedMaterial = new Material(Shader.Find("Standard"));
+            poseLine.gameObject.SetActive(false);
+            Set(appMgr, "m_PoseLineRenderer", poseLine);
 
             app.AddComponent<ResMgr>();
             var uiMgr = app.AddComponent<UIMgr>();
