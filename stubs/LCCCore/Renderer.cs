@@ -228,14 +228,17 @@ namespace LCCCore
         }
 
         /// <summary>
-        /// Writes the points inside (inside = true) or outside the box given by world2Local (see the
-        /// class note) on a worker thread, reporting 0.1 .. 1 to onProgress, or -1 on failure. PLY:
-        /// path is the .ply file or a folder (then point_cloud.ply in it); LCC: path is the new scene folder.
+        /// Writes the points inside (inside = true) or outside the box on a worker thread, reporting 0.1 .. 1
+        /// to onProgress, or -1 on failure. A point is in the box when it lies within the world corners
+        /// (vertices) along the box axes (the SDK's coarse cull) and within the box given by world2Local (see
+        /// the class note). PLY: path is the .ply file or a folder (then point_cloud.ply in it); LCC: path is
+        /// the new scene folder.
         /// </summary>
         public void SaveClip(Matrix4x4 world2Local, Vector3[] vertices, Vector3[] axes, string path, Action<float> onProgress, DestFileType destFileType, bool inside)
         {
             if (!m_Loaded) throw new InvalidOperationException("LCCCore: nothing loaded");
             var toBox = world2Local * Transform.localToWorldMatrix;
+            var toWorld = Transform.localToWorldMatrix;
             var points = m_Points;
             var source = (m_Path, m_Meta, m_DataType);
             Task.Run(() =>
@@ -247,7 +250,7 @@ namespace LCCCore
                     for (int i = 0; i < points.Length; i++)
                     {
                         var q = toBox.MultiplyPoint3x4(points[i]);
-                        bool inBox = Mathf.Abs(q.x) <= 0.5f && Mathf.Abs(q.y) <= 0.5f && Mathf.Abs(q.z) <= 0.5f;
+                        bool inBox = Mathf.Abs(q.x) <= 0.5f && Mathf.Abs(q.y) <= 0.5f && Mathf.Abs(q.z) <= 0.5f && WithinCorners(toWorld.MultiplyPoint3x4(points[i]), vertices, axes);
                         if (inBox == inside) kept.Add(points[i]);
                         if ((i + 1) % step == 0) onProgress?.Invoke(Mathf.Min(0.9f, 0.1f * ((i + 1) / step)));
                     }
@@ -260,6 +263,21 @@ namespace LCCCore
                     onProgress?.Invoke(-1f);
                 }
             });
+        }
+
+        private static bool WithinCorners(Vector3 p, Vector3[] vertices, Vector3[] axes)
+        {
+            foreach (var axis in axes)
+            {
+                float min = float.PositiveInfinity, max = float.NegativeInfinity, d = Vector3.Dot(p, axis);
+                foreach (var v in vertices)
+                {
+                    min = Mathf.Min(min, Vector3.Dot(v, axis));
+                    max = Mathf.Max(max, Vector3.Dot(v, axis));
+                }
+                if (d < min - 1e-4f || d > max + 1e-4f) return false;
+            }
+            return true;
         }
 
         /// <summary>Writes all points (PLY, path as in SaveClip) or the scene folder's files (LCC) and then calls onComplete; throws on failure.</summary>

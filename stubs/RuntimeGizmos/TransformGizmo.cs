@@ -1,4 +1,4 @@
-// RuntimeGizmos stand-in: the transform gizmo moves, rotates or scales its targets by a left-button drag started near its pivot on screen.
+// RuntimeGizmos stand-in: the transform gizmo moves, rotates or scales its targets by a left-button drag started near its pivot on screen (All: on a ring around it rotates).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -8,6 +8,8 @@ namespace RuntimeGizmos
     public class TransformGizmo : MonoBehaviour
     {
         private const float GrabPixels = 20f;
+        // All: the rotate ring's screen radius around the pivot (a press on it rotates, near the pivot moves).
+        private const float RingPixels = 100f;
 
         public TransformSpace space = TransformSpace.Global;
         public TransformType transformType = TransformType.Move;
@@ -26,6 +28,7 @@ namespace RuntimeGizmos
         private readonly List<Transform> _targets = new List<Transform>();
         private Vector3 _pivotPoint;
         private bool _dragging;
+        private TransformType _dragType;
         private Vector3 _lastMouse;
         private Vector3 _lastHit;
 
@@ -73,9 +76,12 @@ namespace RuntimeGizmos
             if (!_dragging && Input.GetMouseButtonDown(0))
             {
                 var screen = cam.WorldToScreenPoint(_pivotPoint);
-                if (screen.z > 0f && new Vector2(screen.x - mouse.x, screen.y - mouse.y).magnitude <= GrabPixels)
+                float dist = new Vector2(screen.x - mouse.x, screen.y - mouse.y).magnitude;
+                bool ring = transformType == TransformType.All && Mathf.Abs(dist - RingPixels) <= GrabPixels;
+                if (screen.z > 0f && (dist <= GrabPixels || ring))
                 {
                     _dragging = true;
+                    _dragType = ring ? TransformType.Rotate : transformType;
                     _lastMouse = mouse;
                     _lastHit = Hit(cam, mouse);
                     OnOneOperateStartHandler?.Invoke();
@@ -93,7 +99,7 @@ namespace RuntimeGizmos
         {
             var delta = mouse - _lastMouse;
             _lastMouse = mouse;
-            switch (transformType)
+            switch (_dragType)
             {
                 case TransformType.Rotate:
                     if (delta.x == 0f) return false;

@@ -731,9 +731,9 @@ namespace DordaTra.LCC
                 var path = dir;
                 switch (destFileType)
                 {
-                    case DestFileType.PLY:
-                        break;
                     case DestFileType.LCC:
+                        break;
+                    case DestFileType.PLY:
                         path = dir +"/" + fileName;
                         break;
                 }
@@ -856,9 +856,9 @@ namespace DordaTra.LCC
                 var path = dir;
                 switch (destFileType)
                 {
-                    case DestFileType.PLY:
-                        break;
                     case DestFileType.LCC:
+                        break;
+                    case DestFileType.PLY:
                         path = dir +"/" + fileName;
                         break;
                 }

@@ -574,8 +574,9 @@ namespace DordaTra.LCC.Clip
                 Bounds bounds = new Bounds(v, vs * 2);
 
                 // The eight corners of the box come from the extents of the saved box, built
-                // around the origin. They are then moved into world space through the current
-                // empty box transform.
+                // around the origin. They are then moved into world space by the saved box's
+                // position and rotation (the extents already carry its size).
+                Matrix4x4 boxToWorld = Matrix4x4.TRS(v, quaternion, Vector3.one);
                 vertices[0] = new Vector3(-bounds.extents.x, bounds.extents.y, -bounds.extents.z);
                 vertices[1] = new Vector3(bounds.extents.x, bounds.extents.y, -bounds.extents.z);
                 vertices[2] = new Vector3(bounds.extents.x, -bounds.extents.y, -bounds.extents.z);
@@ -584,14 +585,14 @@ namespace DordaTra.LCC.Clip
                 vertices[5] = new Vector3(bounds.extents.x, bounds.extents.y, bounds.extents.z);
                 vertices[6] = new Vector3(bounds.extents.x, -bounds.extents.y, bounds.extents.z);
                 vertices[7] = new Vector3(-bounds.extents.x, -bounds.extents.y, bounds.extents.z);
-                vertices[0] = LocalToWorldMatrix.MultiplyPoint(vertices[0]);
-                vertices[1] = LocalToWorldMatrix.MultiplyPoint(vertices[1]);
-                vertices[2] = LocalToWorldMatrix.MultiplyPoint(vertices[2]);
-                vertices[3] = LocalToWorldMatrix.MultiplyPoint(vertices[3]);
-                vertices[4] = LocalToWorldMatrix.MultiplyPoint(vertices[4]);
-                vertices[5] = LocalToWorldMatrix.MultiplyPoint(vertices[5]);
-                vertices[6] = LocalToWorldMatrix.MultiplyPoint(vertices[6]);
-                vertices[7] = LocalToWorldMatrix.MultiplyPoint(vertices[7]);
+                vertices[0] = boxToWorld.MultiplyPoint(vertices[0]);
+                vertices[1] = boxToWorld.MultiplyPoint(vertices[1]);
+                vertices[2] = boxToWorld.MultiplyPoint(vertices[2]);
+                vertices[3] = boxToWorld.MultiplyPoint(vertices[3]);
+                vertices[4] = boxToWorld.MultiplyPoint(vertices[4]);
+                vertices[5] = boxToWorld.MultiplyPoint(vertices[5]);
+                vertices[6] = boxToWorld.MultiplyPoint(vertices[6]);
+                vertices[7] = boxToWorld.MultiplyPoint(vertices[7]);
                 Vector3[] axis = new Vector3[] {
                     m_EmptyBox.right,
                     m_EmptyBox.up,
