@@ -165,6 +165,9 @@ namespace LCCCore
             ClipType = clipType;
             ClipMatrix = clipInvMat;
             ClipInside = inside;
+            if (clipType == ClipType.None) return;
+            var box = clipInvMat.inverse;
+            Debug.Log($"LCCCore: clip {clipType} inside:{inside} centre {box.MultiplyPoint3x4(Vector3.zero):F3} size ({box.GetColumn(0).magnitude:F3}, {box.GetColumn(1).magnitude:F3}, {box.GetColumn(2).magnitude:F3}) rotation {Quaternion.LookRotation(box.GetColumn(2), box.GetColumn(1)).eulerAngles:F1}");
         }
 
         public void SetEnvironment(bool on) => Environment = on;

@@ -99,7 +99,7 @@ namespace DordaTra.LCC.Clip
 
         public Transform Root => m_Root;
 
-        public bool Dragable { get; set; }
+        public bool Dragable { get; set; } = true;
 
         #region UI控制相关
 
@@ -773,9 +773,9 @@ namespace DordaTra.LCC.Clip
                                     // apart. With a size of 2 and the default 0.01, a move of 2.5
                                     // is limited to 1.99. The other five cases do the same on
                                     // their own axis, with the sign matching their side.
-                                    if (_lastSize.z - diffVec.z < m_MinFaceDistance)
+                                    if (_lastSize.z - Vector3.Dot(diffVec, m_Root.forward) < m_MinFaceDistance)
                                     {
-                                        diffVec.z = _lastSize.z - m_MinFaceDistance;
+                                        diffVec = m_Root.forward * (_lastSize.z - m_MinFaceDistance);
                                     }
 
                                     newPos = _dragBeforeGameObjPos + diffVec;
@@ -796,9 +796,9 @@ namespace DordaTra.LCC.Clip
                                     break;
                                 case DirectionType.Back:
                                     diffVec = Vector3.Project(curPosition, m_Root.forward) - Vector3.Project(_dragBeforeGameObjPos, m_Root.forward);
-                                    if (_lastSize.z + diffVec.z < m_MinFaceDistance)
+                                    if (_lastSize.z + Vector3.Dot(diffVec, m_Root.forward) < m_MinFaceDistance)
                                     {
-                                        diffVec.z = m_MinFaceDistance - _lastSize.z;
+                                        diffVec = m_Root.forward * (m_MinFaceDistance - _lastSize.z);
                                     }
 
                                     newPos = _dragBeforeGameObjPos + diffVec;
@@ -850,9 +850,9 @@ namespace DordaTra.LCC.Clip
                                     break;
                                 case DirectionType.Left:
                                     diffVec = Vector3.Project(curPosition, m_Root.right) - Vector3.Project(_dragBeforeGameObjPos, m_Root.right);
-                                    if (_lastSize.x - diffVec.x < m_MinFaceDistance)
+                                    if (_lastSize.x - Vector3.Dot(diffVec, m_Root.right) < m_MinFaceDistance)
                                     {
-                                        diffVec.x = _lastSize.x - m_MinFaceDistance;
+                                        diffVec = m_Root.right * (_lastSize.x - m_MinFaceDistance);
                                     }
 
                                     newPos = _dragBeforeGameObjPos + diffVec;
@@ -868,9 +868,9 @@ namespace DordaTra.LCC.Clip
                                     break;
                                 case DirectionType.Right:
                                     diffVec = Vector3.Project(curPosition, m_Root.right) - Vector3.Project(_dragBeforeGameObjPos, m_Root.right);
-                                    if (_lastSize.x + diffVec.x < m_MinFaceDistance)
+                                    if (_lastSize.x + Vector3.Dot(diffVec, m_Root.right) < m_MinFaceDistance)
                                     {
-                                        diffVec.x = m_MinFaceDistance - _lastSize.x;
+                                        diffVec = m_Root.right * (m_MinFaceDistance - _lastSize.x);
                                     }
 
                                     newPos = _dragBeforeGameObjPos + diffVec;

@@ -388,12 +388,9 @@ namespace DordaTra.LCC.Clip
                 Bounds b = _clipBoxItem.Bounds;
                 b.center = pos;
                 _clipBoxItem.Bounds = b;
-                UpdateClipBox();
-                // The empty box is updated after UpdateClipBox has already used
-                // WorldToLocalMatrix. That clip call therefore sees the transform from before this
-                // change.
                 m_EmptyBox.rotation = _clipBoxItem.Rotation;
                 m_EmptyBox.position = b.center;
+                UpdateClipBox();
             }
         }
 
