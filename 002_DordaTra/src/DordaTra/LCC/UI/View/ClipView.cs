@@ -378,6 +378,9 @@ namespace DordaTra.LCC.UI.View
                     {
                         Debugger.LogException(e);
                     }
+                    // The point is turned into the box's axes about its centre, so the unrotated
+                    // bounds can test it.
+                    bool inBox = bounds.Contains(t + Quaternion.Inverse(r) * (spawnPoint - t));
                     switch (clipBox.clipType)
                     {
                         case "inner":
@@ -385,7 +388,7 @@ namespace DordaTra.LCC.UI.View
                                 // Inner clipping keeps what is inside the box, so a spawn point
                                 // outside it would be cut away. The same warning appears for outer
                                 // clipping when the point is inside.
-                                if (!bounds.Contains(spawnPoint))
+                                if (!inBox)
                                 {
                                     Debugger.Log($"出生点：{spawnPoint}在内裁剪包围盒外了");
                                     MessageBoxView.ShowOKMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("CLIP_BORN_POSITION_CLIPED"));
@@ -395,7 +398,7 @@ namespace DordaTra.LCC.UI.View
                             }
                         case "outer":
                             {
-                                if (bounds.Contains(spawnPoint))
+                                if (inBox)
                                 {
                                     Debugger.Log($"出生点：{spawnPoint}在外裁剪包围盒内了");
                                     MessageBoxView.ShowOKMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("CLIP_BORN_POSITION_CLIPED"));
