@@ -79,7 +79,7 @@ namespace DordaTra.LCC.UI.View
 			AxisController.Instance.OnAxisChangedHandler -= OnAxisChangedHandler;
 			AxisController.Instance.OnAxisOperateStartHandler -= OnAxisOperateStartHandler;
 			AxisController.Instance.OnAxisOperateFinishHandler -= OnAxisOperateFinishHandler;
-			Common.Observers.Facade.Instance.RegisterObserver("ui/record/record_view", OnViewChangedHandler);
+			Common.Observers.Facade.Instance.RemoveObserver("ui/record/record_view", OnViewChangedHandler);
 			RemoveAxis();
 		}
 
