@@ -917,10 +917,9 @@ namespace DordaTra.LCC
         {
             var splatsCount = _lccData.GetSplatsCount((int)SourceType.SRC_SOG);
             // The estimate is 32 * 5 + 64 * 3 = 352 bytes per splat. For example, 10,000,000
-            // splats give 3,520,000,000 / 1024 / 1024 ≈ 3357 MB. The product is computed in the
-            // type returned by GetSplatsCount, which as an int overflows above about 6.1 million
-            // splats.
-            var mbSize = (int) ((splatsCount * 32 * 5 + splatsCount * 64 * 3) / 1024 / 1024);
+            // splats give 3,520,000,000 / 1024 / 1024 ≈ 3357 MB. The product is computed in long,
+            // as an int would overflow above about 6.1 million splats.
+            var mbSize = (int) (((long)splatsCount * 32 * 5 + (long)splatsCount * 64 * 3) / 1024 / 1024);
             
             Debug.Log($"splatsCount:{splatsCount}, mbSize:{mbSize}");
             return mbSize;
