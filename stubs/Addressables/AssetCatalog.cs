@@ -107,6 +107,7 @@ namespace UnityEngine.AddressableAssets
             else
             {
                 root = GameObject.CreateAsset("");
+                ((RectTransform)root.transform).sizeDelta = Vector2.zero;
                 root.layer = 5;
             }
             root.name = (string)entry["name"] ?? type.Name;

@@ -104,7 +104,8 @@ namespace UnityEngine.UI
         {
             if (m_Interactable)
             {
-                onEndDrag.Invoke(MoveTo(eventData));
+                // Not moved again: the pointer-up before it may already have placed the item.
+                onEndDrag.Invoke(transform.localPosition);
             }
         }
     }

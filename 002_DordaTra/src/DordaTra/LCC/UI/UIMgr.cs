@@ -100,7 +100,8 @@ namespace DordaTra.LCC.UI
                     Destroy(go);
                     return null;
                 }
-                if (go.transform is RectTransform rt)
+                // A root without a size fills the canvas; a sized one keeps its rect, as the prefab gives it.
+                if (go.transform is RectTransform rt && rt.sizeDelta == Vector2.zero)
                 {
                     rt.anchorMin = Vector2.zero;
                     rt.anchorMax = Vector2.one;

@@ -486,11 +486,9 @@ namespace DordaTra.LCC.UI.View
                             Debugger.Log($"{command.FrameData.FrameIndex} already exist!");
                             return;
                         }
-                        // The recreated frame takes the current camera pose, not the deleted
-                        // frame's pose.
                         frameItem1 = GenreateFrameItem();
-                        frameItem1.CameraPos = App.AppMgr.Instance.CameraPos;
-                        frameItem1.CameraRotation = App.AppMgr.Instance.CameraRotation;
+                        frameItem1.CameraPos = command.FrameData.Pos;
+                        frameItem1.CameraRotation = command.FrameData.Rotation;
                         frameItem1.FrameIndex = command.FrameData.FrameIndex;
                         frameItem1.FixedFrameTime = CalcFixedFrameTime(frameItem1.FrameIndex);
                         FindFrameIndexOnGraduationItem(frameItem1);
@@ -1003,7 +1001,7 @@ namespace DordaTra.LCC.UI.View
                     }
                 }
                 // The final branch handles a drop beyond the right end of the last item.
-                if (frameIndex.x == _total && pos.x >= rangeRight.y)
+                if (i == _total && pos.x >= rangeRight.y)
                 {
                     frameIndex.x = i;
                     frameIndex.y = m_PerGraduationItemDuration;
