@@ -1,4 +1,4 @@
-// UI stand-in: the layout names the code uses. There is no layout pass: rebuilding does nothing.
+// UI stand-in: the layout names the code uses. Rebuilding does nothing; the one layout pass is a horizontal group's.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -9,18 +9,11 @@ namespace UnityEngine.UI
     }
 
     public class ContentSizeFitter : UIBehaviour { }
-}
 
-namespace UnityEngine.UI
-{
     /// <summary>The layout pass of a horizontal group (child size not controlled, middle left): the active children side by
     /// side from the left edge, each keeping its own width, run in LateUpdate so it is done by the end of the frame.</summary>
     public class HorizontalLayoutGroup : UIBehaviour
     {
-        [SerializeField] protected float m_Spacing;
-
-        public float spacing { get => m_Spacing; set => m_Spacing = value; }
-
         protected virtual void LateUpdate()
         {
             var rect = ((RectTransform)transform).rect;
@@ -30,7 +23,7 @@ namespace UnityEngine.UI
                 if (!child.gameObject.activeSelf || !(child is RectTransform rt)) continue;
                 var size = rt.rect.size;
                 rt.localPosition = new Vector3(x + size.x * rt.pivot.x, rect.center.y + size.y * (rt.pivot.y - 0.5f), rt.localPosition.z);
-                x += size.x + m_Spacing;
+                x += size.x;
             }
         }
     }
