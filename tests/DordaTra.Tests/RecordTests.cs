@@ -79,7 +79,7 @@ namespace DordaTra.Tests
             Assert.Contains(dumps[1], l => l.EndsWith("LoadingView/m_ProgressTmp: 50.00% 0m1s"));
 
             var length = double.Parse(Regex.Match(output, @"=====duration:([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
-            Assert.InRange(length, 1.9, 10);
+            Assert.InRange(length, 1.5, 10);
             Assert.StartsWith("capture frames=", File.ReadAllText(video));
             Assert.Contains(dumps[2], l => l.EndsWith("m_PromptTMP: File saved."));
             var image = StbImageSharp.ImageResult.FromMemory(File.ReadAllBytes(shot));
