@@ -143,7 +143,7 @@ namespace DordaTra.Tests
             {
                 "frames 40", "click ToolBarView/m_MeatureBtn", "frames 30", "click ToolBarView/m_MarkTgl", "frames 2", "dump",
                 "key Escape", "frames 2", "dump", "click ToolBarView/m_MarkTgl", "frames 2", "key Return", "frames 30", "dump",
-                "answer", "click ToolBarView/m_PLYMenuItem/m_MenuBtn", "frames 2", "dump", "key Return", "frames 2",
+                "answer", "click ToolBarView/m_FileBtn", "click ToolBarView/m_SaveAsMenuItem/m_MenuBtn", "click ToolBarView/m_PLYMenuItem/m_MenuBtn", "frames 2", "dump", "key Return", "frames 2",
                 "click ToolBarView/m_CopyBtn", "frames 2", "dump",
             });
             Assert.Contains("  MessageBoxView/m_TitleTMP: Quit measuring", Dump(output, 0));
