@@ -43,7 +43,8 @@ namespace DordaTra.Player
         /// <summary>Clears a reference the scene leaves unset, dropping the blank child filled in for it.</summary>
         private static void Unset(Component target, string field)
         {
-            var f = target.GetType().GetField(field, Fields);
+            FieldInfo f = null;
+            for (var t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(field, Fields);
             UnityEngine.Object.DestroyImmediate(((Component)f.GetValue(target)).gameObject);
             f.SetValue(target, null);
         }
@@ -114,6 +115,7 @@ namespace DordaTra.Player
             var lccGo = Root("LCC");
             var lccCtrlMgr = lccGo.AddComponent<LCCCtrlMgr>();
             Set(lccCtrlMgr, "m_LCCManager", lccGo.AddComponent<LCCManager>());
+            Set(lccCtrlMgr, "m_ColliderRoot", Root("ColliderRoot").transform);
 
             var axisGo = Root("Axis");
             var axis = axisGo.AddComponent<AxisController>();
@@ -141,9 +143,11 @@ namespace DordaTra.Player
             {
                 AssetCatalog.FillReferences(root);
             }
-            // Left unset in the scene: the orbit rig's follow target (it orbits the pivot AppMgr sets) and UIMgr's UI camera
-            // (made on first use).
+            // Left unset in the scene: the orbit rig's follow target (it orbits the pivot AppMgr sets), the free-look rig's
+            // targets (the role sets them) and UIMgr's UI camera (made on first use).
             Unset(orbit, "target");
+            Unset(freeLook, "m_Follow");
+            Unset(freeLook, "m_LookAt");
             Unset(uiMgr, "m_UiCamera");
             foreach (var root in s_Roots)
             {

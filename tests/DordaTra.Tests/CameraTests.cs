@@ -9,9 +9,9 @@ namespace DordaTra.Tests
     public class CameraTests
     {
         private const string Floor = "ply\nformat ascii 1.0\nelement vertex 4\nproperty float x\nproperty float y\nproperty float z\n" +
-            "element face 2\nproperty list uchar int vertex_indices\nend_header\n-1 -1 0\n1 -1 0\n1 1 0\n-1 1 0\n3 0 1 2\n3 0 2 3\n";
+            "element face 2\nproperty list uchar int vertex_indices\nend_header\n-1 -1 0\n3 -1 0\n3 1 0\n-1 1 0\n3 0 1 2\n3 0 2 3\n";
 
-        /// <summary>A scene whose attrs.lcp names a 2x2 floor quad (right-handed Z-up, z = 0) as its collision mesh.</summary>
+        /// <summary>A scene whose attrs.lcp names a 4x2 floor quad (right-handed Z-up, x -1..3, z = 0) as its collision mesh.</summary>
         private static string SceneWithFloor(string name)
         {
             var meta = PlayerRun.MakeLcc(PlayerRun.NewRoot(name), attrs: "{\"collider\":{\"simpleMesh\":{\"type\":\"ply\",\"path\":\"floor.ply\"}}}");
@@ -36,16 +36,16 @@ namespace DordaTra.Tests
         [Fact]
         public void EachPerspectiveMovesTheCameraOnInput()
         {
-            var output = Run(SceneWithFloor("cam-rigs"), "frames 40\nkey W down\nframes 3\nkey W up\ndump\nkey F down\nframes 20\nkey F up\ndump\n" +
+            var output = Run(SceneWithFloor("cam-rigs"), "frames 40\nkey W down\nframes 3\nkey W up\ndump\nkey D down\nframes 10\nkey D up\nkey F down\nframes 20\nkey F up\ndump\n" +
                 "click ToolBarView/m_PerspectiveBtn\nclick ToolBarView/m_PivotModeBtn\nframes 100\ndump\n" +
                 "mouse 960 540 down\nmouse 1060 540\nmouse 1160 540\nmouse 1160 540 up\nframes 100\ndump\n" +
                 "click ToolBarView/m_PerspectiveBtn\nclick ToolBarView/m_AvatarBtn\nframes 120\ndump\nkey S down\nframes 25\nkey S up\nframes 5\ndump");
             var cam = Poses(output);
             Near(cam[0], 0, 1.6f, 0.8f, 0, 0);                 // W for 4 frames at 10/s
-            Near(cam[1], 0, 0.2f, 0.8f);                       // F stops 0.2 above the floor (collision)
-            Near(cam[2], 0, 0.2f, 0.8f, 0, 0);                 // the orbit rig takes over where the camera was
+            Near(cam[1], 2.2f, 0.2f, 0.8f);                    // D, then F stops 0.2 above the floor (collision)
+            Near(cam[2], 2.2f, 0.2f, 0.8f, 0, 0);              // the orbit rig takes over where the camera was
             Assert.True(cam[3][4] > 30 && cam[3][4] < 50, "the drag turns the orbit around its pivot 1 ahead");
-            Near(new[] { (float)Math.Sqrt(cam[3][0] * cam[3][0] + (cam[3][2] - 1.8f) * (cam[3][2] - 1.8f)) }, 1);
+            Near(new[] { (float)Math.Sqrt((cam[3][0] - 2.2f) * (cam[3][0] - 2.2f) + (cam[3][2] - 1.8f) * (cam[3][2] - 1.8f)) }, 1);
             Assert.Contains(output, l => l.EndsWith("m_RelocateHintTmp: Reset center point"));
             var role = Poses(output, "role");
             Near(role[0], 0, 0, 0);
@@ -79,7 +79,7 @@ namespace DordaTra.Tests
             Assert.Contains(output, l => l.Contains("PublishResponseHandler:500"));
             Assert.DoesNotContain(output, l => l == "view MeasureView" || l == "view MarkView");
             var role = Poses(output, "role");
-            Near(role[1], 0, 0, -1.62f);                        // walked off the 2x2 floor
+            Near(role[1], 0, 0, -1.62f);                        // walked off the floor
             Near(role[2], 0, 0, 0);                             // 2 s off the ground: back at the born point
         }
 
@@ -113,7 +113,9 @@ namespace DordaTra.Tests
             var config = File.ReadAllText(Path.Combine(PlayerRun.Bin, "config.ini"));
             Assert.Contains("\"isCollision\":false,\"showGridPlane\":true,\"acquisitionTrajectory\":true,\"translationSpeed\":0.25,\"movingSpeed\":0.75", config);
             Assert.Contains("\"renderQuality\":2,\"measurementUnitType\":2,\"measurementUnitCategory\":3", config);
-            var dump = PlayerRun.LastDump(string.Join("\n", Run(meta, "frames 40\nclick ToolBarView/m_SettingsTgl\nframes 2\ndump", keepConfig: true)));
+            output = Run(meta, "frames 40\nclick ToolBarView/m_SettingsTgl\nframes 2\ndump\nmouse 960 540 down 1\nmouse 980 540\nmouse 980 540 up 1\ndump", keepConfig: true);
+            Near(Poses(output).Last(), -0.5f, 1.6f, 0);         // a 20 px pan at the saved speed 0.25
+            var dump = PlayerRun.LastDump(string.Join("\n", output));
             Assert.Contains("  ToolBarView/m_ToolBarSettingsPanel/m_GridPlaneTgl [on]", dump);
             Assert.Contains("  ToolBarView/m_ToolBarSettingsPanel/m_UltraTgl [on]", dump);
             Assert.Contains("  ToolBarView/m_ToolBarSettingsPanel/m_MoveSpeedSlider [slider]: 0.75", dump);

@@ -21,8 +21,9 @@ namespace DordaTra.Tests
         [Fact]
         public void WithoutTypeTheIllegalLaunchBoxQuits()
         {
-            var output = PlayerRun.Run(null, new[] { "frames 20", "dump", "click MessageBoxView/m_OKbtn", "frames 5", "dump" });
+            var output = PlayerRun.Run(null, new[] { "frames 2", "dump", "frames 20", "dump", "click MessageBoxView/m_OKbtn", "frames 5", "dump" });
             Assert.Contains("view StartupView", PlayerRun.LastDump(output));
+            Assert.Single(output.Split('\n').Where(l => l.StartsWith("camera (")).Distinct());   // no input, no camera move
             Assert.Contains("Please start this program from the main application.", output);
             Assert.Contains("application quit !", output);
             Assert.DoesNotContain("> frames 5", output);

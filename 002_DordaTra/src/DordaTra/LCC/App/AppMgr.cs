@@ -177,8 +177,7 @@ namespace DordaTra.LCC.App
         {
             set
             {
-                // Speed goes to the controller of the current mode only. In other modes the value
-                // is dropped and is not carried over on a mode switch.
+                // Speed goes to the controller of the current mode; a mode switch applies the saved speed again.
                 switch (PerspectiveType)
                 {
                     case PerspectiveType.SelfMode:
@@ -274,6 +273,7 @@ namespace DordaTra.LCC.App
                 // The new type must be stored before the second switch, because
                 // CameraOperateEnable and RefreshCollisionStatus read _perspectiveType.
                 _perspectiveType = value;
+                TranslationSpeed = Info.translationSpeed;
 
                 switch (value)
                 {
