@@ -103,6 +103,9 @@ namespace DordaTra.Tests
                     // Viewer: the camera steps 1 m right, the door follows on screen; a click on it jumps.
                     "click ToolBarView/m_TransitionBtn", "frames 5", "key D down", "frames 4", "key D up", "frames 5",
                     "mouse 748 540 down", "mouse 748 540 up", "frames 60", "dump",
+                    // Back in the editor, the Room item shown offers no delete button.
+                    "click ToolBarView/m_TransitionBtn", "frames 40", "mouse 240 100", "mouse 310 140 down", "mouse 310 140 up", "frames 2",
+                    "click MessageBoxView/m_OKbtn", "frames 5",
                 });
             foreach (var guid in new[] { "g-hall", "g-room" })
             {
@@ -117,6 +120,7 @@ namespace DordaTra.Tests
             Assert.Contains("camera (0.000, 1.600, 1.000) (0.000, 0.000, 0.000)", dump);
             Assert.Contains(dump, l => l.EndsWith("m_DoorNameTMP: To hall"));
             Assert.DoesNotContain("view CaptureView", dump);
+            Assert.True(Directory.Exists(Path.Combine(dir, "g-room")));
         }
 
         [Fact]
@@ -127,8 +131,8 @@ namespace DordaTra.Tests
                 new[]
                 {
                     "click TransitionView/m_AddTransitionOKBtn", "frames 10",
-                    // Hover the Room item (the topmost) to show its delete button, click it and confirm.
-                    "mouse 960 100", "mouse 1030 140 down", "mouse 1030 140 up", "frames 2", "click MessageBoxView/m_OKbtn", "frames 5", "dump",
+                    // Hover the Room item (the second) to show its delete button, click it and confirm.
+                    "mouse 240 100", "mouse 310 140 down", "mouse 310 140 up", "frames 2", "click MessageBoxView/m_OKbtn", "frames 5", "dump",
                 });
             Assert.False(Directory.Exists(Path.Combine(dir, "g-room")));
             Assert.Equal(JsonValueKind.Undefined, Space(dir, "g-room").ValueKind);

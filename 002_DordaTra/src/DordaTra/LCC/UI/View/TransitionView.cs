@@ -626,7 +626,7 @@ namespace DordaTra.LCC.UI.View
                     foreach (KeyValuePair<string, SpaceItem> pair in _spaceItemDic)
                     {
                         pair.Value.Editable = true;
-                        pair.Value.Deletable = true;
+                        pair.Value.Deletable = pair.Key != TransitionController.Instance.CurrentLCCTransitionSpace.guid;
                     }
                     // The start-point locate status begins half a second after entering edit mode,
                     // presumably so the click that switched modes does not also place a point.
