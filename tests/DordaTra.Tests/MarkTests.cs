@@ -46,13 +46,16 @@ namespace DordaTra.Tests
             var meta = PlayerRun.MakeLcc(root, attrs: Attrs("\"title\":\"A title of twenty-five c\""));
             var big = Path.Combine(root, "big.png");
             File.WriteAllBytes(big, Png.Concat(new byte[5 * 1024 * 1024]).ToArray());
+            using (var video = File.Create(Path.Combine(root, "big.mp4"))) video.SetLength(50 * 1024 * 1024 + 1);
             var output = Run(meta, "click MarkView/m_SelectBtn", "click MarkView/m_EditBtn", "frames 2", "click MarkView/m_OKBtn", "frames 2",
                 "dump", "click MessageBoxView/m_OKbtn", "answer " + big, "click MarkView/m_AddMediaBtn", "frames 3", "dump",
+                "click MessageBoxView/m_OKbtn", "answer " + Path.Combine(root, "big.mp4"), "click MarkView/m_AddMediaBtn", "frames 3", "dump",
                 "click MessageBoxView/m_OKbtn", "type MarkView/m_TitleInputField 0123456789abcdefghijKLMNO", "click MarkView/m_OKBtn", "frames 2");
 
             var dumps = output.Split("== dump");
             Assert.Contains("MessageBoxView/m_MessageTMP: The title can have at most 20 characters.", dumps[1]);
             Assert.Contains("MessageBoxView/m_MessageTMP: The file is too large (videos up to 50 MB, images up to 5 MB).", dumps[2]);
+            Assert.Contains("MessageBoxView/m_MessageTMP: The file is too large (videos up to 50 MB, images up to 5 MB).", dumps[3]);
             Assert.Equal("0123456789abcdefghij", (string)Marks(meta).Single()["title"]);
             Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(meta), "assets")));
         }

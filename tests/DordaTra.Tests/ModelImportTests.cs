@@ -80,8 +80,9 @@ namespace DordaTra.Tests
             var meta = PlayerRun.MakeLcc(root);
             var obj = MakeCube(Path.Combine(root, "src"), "cube", Path.Combine(root, "src", "tex.png"));
             var output = Run(meta, OpenImporter.Concat(new[] { "answer " + obj, "click ModelImporterView/m_ImportBtn", "click ModelImporterView/m_OKBtn",
-                "frames 10", "dump", "click ModelImporterView/m_MoveBtn", "mouse 960 432 down", "mouse 1010 432", "mouse 1060 432", "mouse 1060 432 up", "frames 2" }).ToArray());
+                "frames 10", "dump", "click ModelImporterView/m_OKBtn", "click ModelImporterView/m_MoveBtn", "mouse 960 432 down", "mouse 1010 432", "mouse 1060 432", "mouse 1060 432 up", "frames 2" }).ToArray());
             Assert.Contains(PlayerRun.LastDump(output), l => l.EndsWith("m_ModelListContentRoot/cube.obj/m_ModelNameTmp: cube.obj"));
+            Assert.Contains("! no active object at ModelImporterView/m_OKBtn", output);
             var model = (JObject)Assert.Single(Models(meta));
             var dir = Path.Combine(Path.GetDirectoryName(meta), "assets", "models", (string)model["id"]);
             Assert.Equal($"assets/models/{model["id"]}/cube.obj", (string)model["path"]);

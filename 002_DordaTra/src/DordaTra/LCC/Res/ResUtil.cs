@@ -85,7 +85,7 @@ namespace DordaTra.LCC.Res
 
         public static bool ExceedMaxSize(string path, float maxSize)
         {
-            return GetFileSize(path) > maxSize;
+            return GetFileSize(path) > (double)maxSize;
         }
 
         /// <summary>
