@@ -807,7 +807,7 @@ namespace DordaTra.LCC.UI.Controller
                     size += GetModelFullSize(modelPath, modelAsset);
                     Debugger.Log($"{modelPath}:{size}----{m_MaxSize}");
                 }
-                if (size > m_MaxSize)
+                if (size > (double)m_MaxSize)
                 {
                     return true;
                 }

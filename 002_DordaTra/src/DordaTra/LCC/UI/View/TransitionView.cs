@@ -719,6 +719,7 @@ namespace DordaTra.LCC.UI.View
             spaceItem.Selected = transitionSpace.guid == TransitionController.Instance.CurrentLCCTransitionSpace.guid;
             // Only Slave spaces can be deleted, which keeps the Master space from being removed.
             spaceItem.Deletable = transitionSpace.GetRelationType() == RelationType.Slave;
+            spaceItem.Editable = TransitionController.Instance.TransitionStatus == TransitionStatus.Edit;
             spaceItem.OnSpaceDeleteHandler += OnSpaceDeleteHandler;
             spaceItem.OnSpaceSelectedHandler += OnSpaceSelectedHandler;
             spaceItem.OnSpaceNameModifiedHandler += OnSpaceNameModifiedHandler;
