@@ -200,7 +200,7 @@ namespace UnityEngine.AddressableAssets
 
         private static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
-        /// <summary>A reference is given as a path from the node ("" or "." is the node itself), an asset (material, texture...) by its key; other values as JSON.</summary>
+        /// <summary>A reference is given as a path from the node ("" or "." is the node itself, ".." its parent), an asset (material, texture...) by its key; other values as JSON.</summary>
         private static object Convert(JToken value, Type type, GameObject at)
         {
             if (value.Type == JTokenType.Null) return null;
@@ -218,7 +218,7 @@ namespace UnityEngine.AddressableAssets
 
         private static object Resolve(GameObject at, string path, Type type)
         {
-            var target = path == "" || path == "." ? at : at.transform.Find(path)?.gameObject;
+            var target = path == "" || path == "." ? at : path == ".." ? at.transform.parent.gameObject : at.transform.Find(path)?.gameObject;
             if (target == null) throw new Exception($"catalog: no '{path}' under '{at.name}'");
             if (type == typeof(GameObject)) return target;
             return target.GetComponent(type) ?? (type.IsAbstract ? null : Add(target, type));

@@ -283,11 +283,14 @@ namespace LCCCore
             return true;
         }
 
-        /// <summary>Writes all points (PLY, path as in SaveClip) or the scene folder's files (LCC) and then calls onComplete; throws on failure.</summary>
+        /// <summary>
+        /// Writes the points the active clip box keeps, all of them without one (PLY, path as in SaveClip), or, unclipped, the
+        /// scene folder's files (LCC), and then calls onComplete; throws on failure.
+        /// </summary>
         public void Export(string path, Action onComplete, DestFileType destFileType)
         {
             if (!m_Loaded) throw new InvalidOperationException("LCCCore: nothing loaded");
-            if (destFileType == DestFileType.LCC && m_DataType == DataType.Lcc)
+            if (destFileType == DestFileType.LCC && m_DataType == DataType.Lcc && ClipType == ClipType.None)
             {
                 var target = Directory.CreateDirectory(path.TrimEnd('/', '\\')).FullName;
                 File.Copy(m_Path, Path.Combine(target, MetaFile), true);
@@ -295,7 +298,14 @@ namespace LCCCore
             }
             else
             {
-                Write(m_Points, path, destFileType, m_Path, m_Meta, m_DataType);
+                var kept = new List<Vector3>();
+                var toBox = ClipMatrix * Transform.localToWorldMatrix;
+                foreach (var p in m_Points)
+                {
+                    var q = toBox.MultiplyPoint3x4(p);
+                    if (ClipType == ClipType.None || (Mathf.Abs(q.x) <= 0.5f && Mathf.Abs(q.y) <= 0.5f && Mathf.Abs(q.z) <= 0.5f) == ClipInside) kept.Add(p);
+                }
+                Write(kept.ToArray(), path, destFileType, m_Path, m_Meta, m_DataType);
             }
             onComplete?.Invoke();
         }

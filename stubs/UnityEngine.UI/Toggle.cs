@@ -20,8 +20,7 @@ namespace UnityEngine.UI
 
         [SerializeField] private bool m_IsOn;
 
-        // Not serialized: a plain prefab must not get a group of its own for each toggle.
-        private ToggleGroup m_Group;
+        [SerializeField] private ToggleGroup m_Group;
 
         public ToggleGroup group { get => m_Group; set => SetGroup(value, true); }
 

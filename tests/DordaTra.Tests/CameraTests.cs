@@ -110,6 +110,7 @@ namespace DordaTra.Tests
             Assert.Contains("SetAcquisitionTrajectory True", output);
             Assert.DoesNotContain(output, l => l.Contains("at DordaTra.LCC.App.AppMgr.DrawPoses"));
             Assert.Contains("SetMaxSplats:13500000", output);
+            Assert.DoesNotContain("  ToolBarView/m_ToolBarSettingsPanel/m_BalanceTgl [on]", output);
             var config = File.ReadAllText(Path.Combine(PlayerRun.Bin, "config.ini"));
             Assert.Contains("\"isCollision\":false,\"showGridPlane\":true,\"acquisitionTrajectory\":true,\"translationSpeed\":0.25,\"movingSpeed\":0.75", config);
             Assert.Contains("\"renderQuality\":2,\"measurementUnitType\":2,\"measurementUnitCategory\":3", config);

@@ -55,7 +55,8 @@ namespace DordaTra.Tests
         {
             var dir = Path.Combine(PlayerRun.NewRoot("clip-draw"), "scene");
             var meta = Scene(dir, splats: 7000000);
-            var output = Run("lccUrl=" + meta, Draw().Concat(SaveInner).ToArray());
+            // Inner, Outer, Inner: one choice, each taking a single click.
+            var output = Run("lccUrl=" + meta, Draw().Concat(new[] { "click ClipView/m_InnerClipTgl", "click ClipView/m_OuterClipTgl" }).Concat(SaveInner).ToArray());
             Assert.Contains("splatsCount:7000000, mbSize:2349", output);
             var dumps = Dumps(output);
             Assert.Contains("m_GuideTmp: Click in the scene to place the first corner.", dumps[0]);
@@ -138,6 +139,11 @@ namespace DordaTra.Tests
             var inside = Grid().Where(p => p.X > 0 && p.X < 1.835f && p.Y > 7.153f && p.Y < 10.13f && p.Z < -0.235f);
             Assert.Equal(36, inside.Count());
             Assert.Equal(inside.OrderBy(p => (p.X, p.Y, p.Z)), kept.OrderBy(p => (p.X, p.Y, p.Z)));
+            // Reopened, the saved clip applies again and Save as keeps the same points.
+            File.Delete(target);
+            Run("lccUrl=" + meta, "frames 40", "click ToolBarView/m_FileBtn", "click ToolBarView/m_SaveAsMenuItem/m_MenuBtn", "answer " + target,
+                "click ToolBarView/m_PLYMenuItem/m_MenuBtn", "frames 90");
+            Assert.Equal(bytes, File.ReadAllBytes(target));
         }
 
         [Fact]
