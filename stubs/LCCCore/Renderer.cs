@@ -54,7 +54,7 @@ namespace LCCCore
         public int MaxSplats { get; private set; }
         public float MaxDistance { get; private set; }
 
-        /// <summary>Reads the scene now and calls onLoaded at the start of the next frame; a failed read is logged and never calls back.</summary>
+        /// <summary>Reads the scene now, starts it in normal rendering (logged) and calls onLoaded at the start of the next frame; a failed read is logged and never calls back.</summary>
         public void Load(string path, PlatformType platformType, Action onLoaded)
         {
             Engine.FrameStarted -= DeliverLoaded;
@@ -69,6 +69,8 @@ namespace LCCCore
                 Debug.LogError($"LCCCore: load {path} failed: {e.Message}");
                 return;
             }
+            SwitchRenderMode(RenderMode.RM_SPLAT, null);
+            Debug.Log($"LCCCore: load {path} ({RenderMode})");
             m_OnLoaded = onLoaded;
             Engine.FrameStarted += DeliverLoaded;
         }

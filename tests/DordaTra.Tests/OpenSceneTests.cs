@@ -45,7 +45,7 @@ namespace DordaTra.Tests
             var meta = Scene(root, "scene");
             var output = PlayerRun.Run($"{Arg}|lccUrl={first}", new[]
             {
-                "frames 40", $"type ToolBarView/m_FilePathInputField {meta}", "frames 3", "dump", "frames 30",
+                "frames 40", "click ToolBarView/m_PointcloudTgl", $"type ToolBarView/m_FilePathInputField {meta}", "frames 3", "dump", "frames 30",
                 "click ToolBarView/m_RelocateBtn", "click ToolBarView/m_LocateBtn", "click ToolBarView/m_CancelLocateBtn", "click ToolBarView/m_PathConfirmBtn", "frames 30", "dump",
             });
             Assert.Contains(Dump(output, 0), l => l.StartsWith("  LoadingView/m_ProgressTmp: "));
@@ -56,6 +56,7 @@ namespace DordaTra.Tests
             Assert.Contains("SetMaxSplats:9000000", output);
             Assert.Contains("HasPose:True", output);
             Assert.Contains("HasCollision:True", output);
+            Assert.Contains($"LCCCore: load {meta} (RM_SPLAT)", output);
             Assert.Equal(2, Regex.Matches(output, "Load LCC Path:" + Regex.Escape(meta)).Count);
         }
 
@@ -132,6 +133,7 @@ namespace DordaTra.Tests
             Assert.Contains("view TransitionView", dump);
             Assert.Contains(dump, l => l.EndsWith("m_spaceNameTmp: Hall"));
             Assert.Contains(dump, l => l.EndsWith("m_FullPathTmp: " + Path.Combine(root, "linked", "m1", "meta.lcc")));
+            Assert.Contains(dump, l => l.StartsWith("camera (1.000, 1.500, 2.000)"));
         }
 
         [Fact]
@@ -139,13 +141,14 @@ namespace DordaTra.Tests
         {
             var root = PlayerRun.NewRoot("open-tools");
             var meta = Scene(root, "scene");
+            var persist = Path.Combine(root, "persist");
             var output = PlayerRun.Run($"{Arg}|lccUrl={meta}", new[]
             {
                 "frames 40", "click ToolBarView/m_MeatureBtn", "frames 30", "click ToolBarView/m_MarkTgl", "frames 2", "dump",
                 "key Escape", "frames 2", "dump", "click ToolBarView/m_MarkTgl", "frames 2", "key Return", "frames 30", "dump",
                 "answer", "click ToolBarView/m_FileBtn", "click ToolBarView/m_SaveAsMenuItem/m_MenuBtn", "click ToolBarView/m_PLYMenuItem/m_MenuBtn", "frames 2", "dump", "key Return", "frames 2",
                 "click ToolBarView/m_CopyBtn", "frames 2", "dump",
-            });
+            }, persist);
             Assert.Contains("  MessageBoxView/m_TitleTMP: Quit measuring", Dump(output, 0));
             Assert.Contains("view MeasureView", Dump(output, 1));
             Assert.DoesNotContain("view MarkView", Dump(output, 1));
@@ -157,6 +160,7 @@ namespace DordaTra.Tests
             Assert.Contains("[SFB] Save file", output.Substring(answered));
             Assert.Contains("  MessageBoxView/m_PromptTMP: Copied to the clipboard.", Dump(output, 4));
             Assert.DoesNotContain("[Exception]", output);
+            Assert.Contains("! no active object at ToolBarView/m_HelpPanel", PlayerRun.Run($"{Arg}|lccUrl={meta}", new[] { "frames 40", "click ToolBarView/m_HelpPanel" }, persist));
         }
     }
 }

@@ -376,6 +376,7 @@ namespace DordaTra.LCC.UI.Controller
                     if (SingletonMono<TransitionController>.Instance.LoadLCCTransition())
                     {
                         SingletonMono<TransitionController>.Instance.OpenMasterTransitionSpace();
+                        SingletonMono<AppMgr>.Instance.ResetCameraTransform();
                         SingletonMono<AppMgr>.Instance.LCCMode = LCCMode.Transition;
                         return true;
                     }

@@ -255,6 +255,7 @@ namespace DordaTra.LCC.UI.View
                 SingletonMono<AppMgr>.Instance.SavedFirstOpen = 1;
             }
             m_ToolBarSettingsPanel.gameObject.SetActive(m_SettingsTgl.isOn);
+            m_HelpPanel.SetActive(m_HelpTgl.isOn);
         }
 
         #endregion
