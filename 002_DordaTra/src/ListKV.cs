@@ -232,7 +232,8 @@ public class ListKV<T, K> : IList<KeyValuePair<T, K>>, IList
     {
         for (int i = Count - 1; i >= 0; i--)
         {
-            if (_list[i].Value.Equals(k))
+            // A null stored value is compared without calling Equals on it.
+            if (EqualityComparer<K>.Default.Equals(_list[i].Value, k))
             {
                 return true;
             }

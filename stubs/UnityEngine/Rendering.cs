@@ -148,7 +148,19 @@ namespace UnityEngine
 
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])value.Clone(); }
 
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
+        private bool _ownsMaterial;
+
+        /// <summary>As in the engine, the first read gives this renderer its own copy of the shared material.</summary>
+        public Material material
+        {
+            get
+            {
+                if (!_ownsMaterial && sharedMaterial != null) sharedMaterial = new Material(sharedMaterial);
+                _ownsMaterial = true;
+                return sharedMaterial;
+            }
+            set => sharedMaterial = value;
+        }
 
         public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
 

@@ -1399,10 +1399,8 @@ namespace DordaTra.LCC
 
             LoadingController.Instance.CloseLoadingView();
             CollisionUpgradeHandler();
-            // _upgradeCollisionTask is disposed here, but _readCollisionTask is the field that is
-            // cleared.
             _upgradeCollisionTask.Dispose();
-            _readCollisionTask = null;
+            _upgradeCollisionTask = null;
         }
 
         [ContextMenu("GenerateCollision")]
@@ -1435,6 +1433,12 @@ namespace DordaTra.LCC
                     break;
                 }
                 yield return null;
+            }
+            // A file that fails to parse is logged and gives no collision.
+            if (_readCollisionTask.IsFaulted)
+            {
+                Debug.LogException(_readCollisionTask.Exception);
+                _vertices = null;
             }
             // The task has finished here, so _vertices and _indices are fully written before the
             // main thread reads them. If either is still null, GenerateMeshCollider sets
@@ -1563,10 +1567,10 @@ namespace DordaTra.LCC
             }
             else
             {
-                // This runs on a thread-pool task through Task.Run, yet it sets HasCollision,
-                // whose setter calls Destroy and AppMgr. The other path leaves _vertices null, so
-                // GenerateMeshCollider sets it to false again on the main thread.
-                HasCollision = false;
+                // This runs on a thread-pool task through Task.Run, so HasCollision, whose setter
+                // calls Destroy and AppMgr, is not set here: with _vertices null,
+                // GenerateMeshCollider sets it to false on the main thread.
+                _vertices = null;
             }
         }
 

@@ -67,6 +67,8 @@ namespace DordaTra.LCC
         void Start()
         {
             _radius = 0.9f * m_CapsuleCollider.radius;
+            // The place the character starts at is its first safe point.
+            _lastPosition = transform.position;
             PlayIdle();
             
             deltaTimeQueue = new Queue<float>();
@@ -118,6 +120,20 @@ namespace DordaTra.LCC
         {
             SpaceAction -= Jump;
             SpaceAction += Jump;
+        }
+
+        // A key press lasts one rendered frame, so it is read here and not in FixedUpdate, which
+        // may run no or several times in a frame.
+        void Update()
+        {
+            if (Input.GetKeyDown(KeyCode.Space) && SpaceAction != null)
+            {
+                SpaceAction();
+            }
+            if (Input.GetKeyDown(KeyCode.Return) && EnterAction != null)
+            {
+                EnterAction();
+            }
         }
 
         private Queue<float> deltaTimeQueue;
@@ -208,15 +224,6 @@ namespace DordaTra.LCC
                 // backs up.
                 Quaternion playerRotation = Quaternion.LookRotation(InputForward == ForwardMode.Player && Vector3.Dot(inputLook, m_currentVleocity) < 0 ? -m_currentVleocity : m_currentVleocity);
                 transform.rotation = Quaternion.Slerp(rotation, playerRotation, Damper.Damp(1, m_VelocityDamping, deltaTime));
-            }
-
-            if (Input.GetKeyDown(KeyCode.Space) && SpaceAction != null)
-            {
-                SpaceAction();
-            }
-            if (Input.GetKeyDown(KeyCode.Return) && EnterAction != null)
-            {
-                EnterAction();
             }
 
             // Fall recovery runs only while physics drives the body. Kinematic mode skips ground

@@ -32,7 +32,8 @@ namespace UnityEngine.UI
 
         private string _text;
 
-        private void Start()
+        // The references are looked up in Awake, as OnEnable, which uses them, runs before Start.
+        private void Awake()
         {
             if (m_Img == null)
             {

@@ -25,8 +25,7 @@ namespace DordaTra.Common.PostEffect
             {
                 m_Offset = value;
                 // Turns the pixel offset into a fraction of the screen, so 240 px on a 1080-high
-                // screen gives about 0.222. _uvOffset is set only here, so Start sends zero until
-                // this setter has run.
+                // screen gives about 0.222. Start runs this with the serialized offset.
                 _uvOffset = new Vector2(m_Offset.x / Screen.width, m_Offset.y / Screen.height);
                 if (mat)
                 {
@@ -106,7 +105,13 @@ namespace DordaTra.Common.PostEffect
             mat.SetFloat("_HoleRadius", m_HoleRadius);
             mat.SetFloat("_ZoomFactor", m_ZoomFactor);
             mat.SetFloat("_EdgeFactor", m_EdgeFactor);
-            mat.SetVector("_UVOffset", _uvOffset);
+            offset = m_Offset;
+        }
+
+        // The copy made in Awake belongs to this component.
+        private void OnDestroy()
+        {
+            Destroy(mat);
         }
 
         private void Update()
@@ -150,6 +155,12 @@ namespace DordaTra.Common.PostEffect
         private void Awake()
         {
             mat = Instantiate(m_Mat);
+        }
+
+        // The copy made in Awake belongs to this component.
+        private void OnDestroy()
+        {
+            Destroy(mat);
         }
 
         /// <summary>

@@ -21,10 +21,10 @@ namespace DordaTra.Common.Utils
             for (int i = 3; i < points.Length; i++)
             {
                 Vector3 nextNormal = Vector3.Cross(points[i] - points[i - 1],points[(i + 1) % points.Length] - points[i]).normalized;
-                // A matching normal gives a dot of 1. A turn the other way gives 2 and fails. A
-                // collinear triple normalizes to zero and fails as well. With error 0, only an
-                // exact match passes. Three points always return true.
-                if (Mathf.Abs(1-Vector3.Dot(normal,nextNormal))>error)
+                // A matching normal gives a dot of 1, and so does a turn the other way (a concave
+                // corner) once the sign is dropped. A collinear triple normalizes to zero and is
+                // skipped. With error 0, only an exact match passes. Three points always return true.
+                if (nextNormal != Vector3.zero && 1 - Mathf.Abs(Vector3.Dot(normal, nextNormal)) > error)
                 {
                     UnityEngine.Debugger.Log($"{normal},{nextNormal}不重合,{Vector3.Dot(normal, nextNormal)}");
                     return false;
@@ -98,14 +98,18 @@ namespace DordaTra.Common.Utils
         /// <param name="vertices"></param>是否为凸多边形
         public static bool IsConvex(Vector3[] vertices)
         {
+            Vector3 normal = Vector3.zero;
             for (int i = 0; i < vertices.Length; i++)
             {
                 Vector3 vector1 = vertices[(i + 1) % vertices.Length] - vertices[i];
                 Vector3 vector2 = vertices[(i + 2) % vertices.Length] - vertices[(i + 1) % vertices.Length];
 
-                // Angle is unsigned, so a turn left and a turn right look alike. A square's
-                // 90-degree turns pass, because only turns above 90 fail.
-                if (Vector3.Angle(vector1, vector2) > 90)
+                // Every turn must go the same way as the first one: a turn the other way is a
+                // concave corner, whatever its angle.
+                Vector3 turn = Vector3.Cross(vector1, vector2);
+                if (normal == Vector3.zero)
+                    normal = turn;
+                else if (Vector3.Dot(normal, turn) < 0)
                     return false;
             }
             return true;
@@ -241,15 +245,12 @@ namespace DordaTra.Common.Utils
 
             if (doubleFace)
             {
-                for (int i = vertives.Length - 1; i >= 0; i--)
+                // The back face repeats each front triangle with the opposite winding.
+                for (int i = 0; i < vertives.Length - 1; i++)
                 {
                     triangles.Add(i);
-                    triangles.Add(i - 1);
-                    triangles.Add(i + 1);
-
-                    triangles.Add(i);
-                    triangles.Add(i + 1);
                     triangles.Add(vertives.Length - i - 1);
+                    triangles.Add(i + 1);
                 }
             }
 
@@ -354,10 +355,11 @@ namespace DordaTra.Common.Utils
             if (CalculateSkinnedMeshCombinedBounds(go, out Bounds bounds))
             {
                 // Renderer bounds are world-space, but BoxCollider size and center are local to
-                // go. They only line up when go has an identity transform.
+                // go, so both are taken into go's space.
                 BoxCollider worldBoundingVolume = go.AddComponent<BoxCollider>();
-                worldBoundingVolume.size = bounds.size;
-                worldBoundingVolume.center = bounds.center;
+                Vector3 localSize = go.transform.InverseTransformVector(bounds.size);
+                worldBoundingVolume.size = new Vector3(Mathf.Abs(localSize.x), Mathf.Abs(localSize.y), Mathf.Abs(localSize.z));
+                worldBoundingVolume.center = go.transform.InverseTransformPoint(bounds.center);
             }
         }
 

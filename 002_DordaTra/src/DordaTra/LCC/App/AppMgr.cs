@@ -211,6 +211,13 @@ namespace DordaTra.LCC.App
                 // RollbackPerspectiveType can return to it and the switch below can tell whether
                 // it came from Avatar.
                 _lastPerspectiveType = _perspectiveType;
+                // A blend back to free-fly still running from the last type must not hand control
+                // to free-fly after the switch.
+                if (_cameraSmoothCoroutine != null)
+                {
+                    StopCoroutine(_cameraSmoothCoroutine);
+                    _cameraSmoothCoroutine = null;
+                }
                 // Transitions are handled in two passes: this one reads the old type and positions
                 // the camera rigs while _perspectiveType still holds it, and the second pass
                 // enables components for the new type.
@@ -254,8 +261,13 @@ namespace DordaTra.LCC.App
                         if (value == PerspectiveType.SelfMode)
                         {
                             // Returning from Avatar blends back to the free-fly pose saved when
-                            // Avatar was entered, not to the avatar camera's current pose.
+                            // Avatar was entered, not to the avatar camera's current pose. While
+                            // the brain still blends, the blend is dropped and the pose is set.
                             SetCameraTransformSmooth(_freePerspectivePos, _freePerspectiveRotation);
+                            if (_cameraSmoothCoroutine == null)
+                            {
+                                SetCameraTransform(_freePerspectivePos, _freePerspectiveRotation);
+                            }
                         }
                         else if (value == PerspectiveType.PivotMode)
                         {
@@ -279,10 +291,10 @@ namespace DordaTra.LCC.App
                 {
                     case PerspectiveType.SelfMode:
                     {
-                        // When coming from Avatar, SetCameraTransformSmooth has already started a
+                        // When coming from Avatar, SetCameraTransformSmooth may have started a
                         // blend that re-enables free-fly control and disables the brain when it
                         // finishes. Doing that here would cut the blend short.
-                        if (_lastPerspectiveType != PerspectiveType.Avatar)
+                        if (_cameraSmoothCoroutine == null)
                         {
                             CameraOperateEnable = true;
                             m_CinemachineBrain.enabled = false;
@@ -555,8 +567,10 @@ namespace DordaTra.LCC.App
             {
                 return;
             }
-            StartCoroutine(SetCameraTransformSmoothCoroutine(pos, rotation));
+            _cameraSmoothCoroutine = StartCoroutine(SetCameraTransformSmoothCoroutine(pos, rotation));
         }
+
+        private Coroutine _cameraSmoothCoroutine;
 
         /// <summary>
         /// This blends back to free-fly by aiming the orbit rig at a pivot m_OrbitRadius ahead of
@@ -594,6 +608,7 @@ namespace DordaTra.LCC.App
             m_OrbitCameraControl.gameObject.SetActive(false);
             m_CinemachineBrain.enabled = false;
             CameraOperateEnable = true;
+            _cameraSmoothCoroutine = null;
         }
 
         public void SetOrbitCameraTransform(Vector3 pos, Quaternion rotation, float radius)
@@ -1243,11 +1258,13 @@ namespace DordaTra.LCC.App
             m_MainCamera.targetTexture = rt;
             m_MainCamera.Render();
             var texture2D = new Texture2D(rt.width, rt.height, TextureFormat.RGB24, false);
+            var oldActive = RenderTexture.active;
             RenderTexture.active = rt;
-            // This reads from RenderTexture.active, which is left pointing at the released
-            // temporary.
-            texture2D.ReadPixels(new Rect(rect), 0, 0);
+            // This reads the whole temporary from RenderTexture.active, which is restored before
+            // the temporary is released.
+            texture2D.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
             texture2D.Apply();
+            RenderTexture.active = oldActive;
             RenderTexture.ReleaseTemporary(rt);
             m_MainCamera.targetTexture = oldRt;
             return texture2D;
@@ -1309,6 +1326,7 @@ namespace DordaTra.LCC.App
         {
             foreach (var pose in _lineRenderers)
             {
+                Destroy(pose.material);
                 Destroy(pose.gameObject);
             }
             _lineRenderers.Clear();

@@ -532,18 +532,9 @@ namespace DordaTra.LCC.Clip
                 var startWidth = m_LineWidth / (1 / startDist);
                 var endWidth = m_LineWidth / (1 / endDist);
 
-                // When the start point is farther than the end point, the two widths are swapped
-                // before being applied.
-                if (startDist > endDist)
-                {
-                    lineRenderer.startWidth = endWidth;
-                    lineRenderer.endWidth = startWidth;
-                }
-                else
-                {
-                    lineRenderer.startWidth = startWidth;
-                    lineRenderer.endWidth = endWidth;
-                }
+                // Each end keeps the width of its own distance, whichever end is farther.
+                lineRenderer.startWidth = startWidth;
+                lineRenderer.endWidth = endWidth;
             }
         }
 

@@ -109,11 +109,14 @@ namespace DordaTra.LCC.Model
 
         /// <summary>
         /// Puts masters first and treats all others as equal. List.Sort is not stable, so order
-        /// among non-masters can change on every add. Two masters compare as -1 both ways, which is
-        /// inconsistent.
+        /// among non-masters can change on every add. Two spaces of one type compare as equal.
         /// </summary>
         private static int Sorting(LCCTransitionSpace x, LCCTransitionSpace y)
         {
+            if (x.GetRelationType() == y.GetRelationType())
+            {
+                return 0;
+            }
             if (x.GetRelationType() == RelationType.Master)
             {
                 return -1;

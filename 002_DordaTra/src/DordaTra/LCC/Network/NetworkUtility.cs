@@ -44,8 +44,17 @@ namespace DordaTra.LCC.Network
                        case 204:
                            {
                                // A 204 or empty body can deserialize to null, so the callback may
-                               // receive null here and must check for it.
-                               ApiResult<T> serverApiResult1 = JsonConvert.DeserializeObject<ApiResult<T>>(resp.DataAsText);
+                               // receive null here and must check for it. A body that is not JSON
+                               // is reported as a server failure (500).
+                               ApiResult<T> serverApiResult1;
+                               try
+                               {
+                                   serverApiResult1 = JsonConvert.DeserializeObject<ApiResult<T>>(resp.DataAsText);
+                               }
+                               catch (JsonException)
+                               {
+                                   serverApiResult1 = new ApiResult<T>() { code = 500 };
+                               }
                                Debugger.Log(string.Format("<color=green>logic error code:{0},url:{1}</color>", serverApiResult1?.code, url));
                                if (onRequestFinished != null)
                                {
@@ -101,8 +110,16 @@ namespace DordaTra.LCC.Network
                        case 204:
                            {
                                // The callback may receive null here when the success body is
-                               // empty.
-                               ApiResult<T> serverApiResult1 = JsonConvert.DeserializeObject<ApiResult<T>>(resp.DataAsText);
+                               // empty. A body that is not JSON is reported as a server failure (500).
+                               ApiResult<T> serverApiResult1;
+                               try
+                               {
+                                   serverApiResult1 = JsonConvert.DeserializeObject<ApiResult<T>>(resp.DataAsText);
+                               }
+                               catch (JsonException)
+                               {
+                                   serverApiResult1 = new ApiResult<T>() { code = 500 };
+                               }
                                Debugger.Log(string.Format("<color=green>logic error code:{0},url:{1}</color>", serverApiResult1?.code, url));
                                if (onRequestFinished != null)
                                {
@@ -136,15 +153,15 @@ namespace DordaTra.LCC.Network
 
         public static HTTPRequest CreateGetTTPRequest<T>(Action<ApiResult<T>> onRequestFinished, string api, Dictionary<string, string> paramDic = null)
         {
-            // Keys and values are appended without URL escaping, so values containing & = ? or
-            // spaces change the query.
+            // Keys and values are URL-escaped, so values containing & = ? or spaces stay one
+            // parameter.
             if (paramDic != null && paramDic.Count > 0)
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append("?");
                 foreach (KeyValuePair<string, string> info in paramDic)
                 {
-                    sb.Append(info.Key + "=" + info.Value);
+                    sb.Append(Uri.EscapeDataString(info.Key) + "=" + Uri.EscapeDataString(info.Value ?? ""));
                     sb.Append("&");
                 }
                 // Drops the trailing "&"; for {a=1,b=2} the result is "?a=1&b=2".

@@ -67,7 +67,12 @@ namespace DordaTra.LCC.Res
             //资源不存在，则进行动态加载
             var loadHandle = Addressables.LoadAssetAsync<T>(key).Task;
             T obj = await loadHandle;            
-            resDic.Add(key, obj);
+            // A failed load gives null and is not cached, so the next call retries. A load of the
+            // same key that finished first has cached the same asset already.
+            if (obj != null)
+            {
+                resDic[key] = obj;
+            }
             return obj;
         }
 
@@ -83,7 +88,12 @@ namespace DordaTra.LCC.Res
             //资源不存在，则进行动态加载
             var handler = Addressables.LoadAssetAsync<T>(key);
             // The completion handler finds this entry by the same hash code and removes it after
-            // calling back.
+            // calling back. A second request for the key before the first completes shares its
+            // operation and hash, so its callback is chained to the pending one.
+            if (actionDic.TryGetValue(handler.GetHashCode(), out ResAction pending))
+            {
+                callback = (pending.action as System.Action<T>) + callback;
+            }
             actionDic[handler.GetHashCode()] = new ResAction(key, callback);
             handler.Completed += AsyncOperationHandle_Completed;
         }
@@ -187,7 +197,7 @@ namespace DordaTra.LCC.Res
                         return;
                     }
                     //资源不存在，则进行动态加载
-                    var handler = Addressables.LoadAssetAsync<SpriteAtlas>(action.resName);
+                    var handler = Addressables.LoadAssetAsync<SpriteAtlas>($"atlas/{action.resName}");
                     // The request is keyed by its handle's hash so
                     // SpriteAsyncOperationHandle_Completed can find it.
                     actionDic[handler.GetHashCode()] = action;
@@ -203,10 +213,11 @@ namespace DordaTra.LCC.Res
             {
                 Sprite sp = null;
                 var customCallback = action.action as System.Action<Sprite>;
-                if (handler.IsDone)
+                // A failed load is done with no result: the request gets null and the queue moves on.
+                if (handler.Status == AsyncOperationStatus.Succeeded)
                 {
                     SpriteAtlas v = handler.Result;
-                    resDic.Add(action.resName, v);
+                    resDic[action.resName] = v;
                     sp = v.GetSprite(action.subResName);
                 }
                 customCallback?.Invoke(sp);
@@ -233,10 +244,11 @@ namespace DordaTra.LCC.Res
                 // null, and no callback runs.
                 System.Action<T> customCallback = action.action as System.Action<T>;
                 T rs = default;
-                if (handler.IsDone)
+                // A failed load is not cached, so a later load retries it.
+                if (handler.Status == AsyncOperationStatus.Succeeded)
                 {
                     rs = handler.Result;
-                    resDic.Add(action.resName, rs);
+                    resDic[action.resName] = rs;
                 }
                 customCallback?.Invoke(rs);
 

@@ -42,6 +42,7 @@ namespace DordaTra.LCC.UI
 
         private void OnDestroy()
         {
+            m_SaveAsMenuItem.OnMenuItemSelectedHandler -= OnOnMenuItemSelectedHandler;
             m_SaveAsMenuItem.OnHoverPointerHandler -= OnSaveAsMenuItemHoverPointerHandler;
             m_ImportModelMenuItem.OnHoverPointerHandler -= OnImportModelMenuItemHoverPointerHandler;
             m_PLYMenuItem.OnMenuItemSelectedHandler -= OnOnMenuItemSelectedHandler;

@@ -229,8 +229,8 @@ namespace DordaTra.LCC.Axis.View
         }
 
         /// <summary>
-        /// Moves the handle without calling OnAxisChangedHandler. It also updates _lastPos so the
-        /// next drag's first change is not measured from a stale point.
+        /// Moves the handle without calling OnAxisChangedHandler. It also updates _lastPos and
+        /// _lastQua so the next drag's first change is not measured from a stale point.
         /// </summary>
         public void SetWithoutNotify(Vector3 pos)
         {
@@ -238,6 +238,7 @@ namespace DordaTra.LCC.Axis.View
             m_RotateAxisRoot.position = pos;
             m_RotateAxisYRoot.position = pos;
             _lastPos = pos;
+            _lastQua = m_RotateAxisRoot.rotation;
         }
 
         public void SetWithoutNotify(Vector3 pos, Quaternion quaternion)
@@ -372,6 +373,9 @@ namespace DordaTra.LCC.Axis.View
                 }
                 else
                 {
+                    // The other axes are reset first, so moving straight from one axis onto
+                    // another leaves only the new one lit.
+                    SetSelectedStatus(string.Empty, false);
                     SetSelectedStatus(selected.name, true);
                 }
             }
@@ -543,7 +547,7 @@ namespace DordaTra.LCC.Axis.View
             if (Physics.Raycast(ray, out hit, Mathf.Infinity))
             {
                 //检测是否击中了坐标轴
-                if (hit.collider.CompareTag("Axis"))
+                if (hit.collider.CompareTag("Axis") && hit.collider.transform.IsChildOf(transform))
                 {
                     return hit.collider.gameObject;
                 }
@@ -568,7 +572,7 @@ namespace DordaTra.LCC.Axis.View
             {
                 hitPoint = hit.point;
                 //检测是否击中了坐标轴
-                if (hit.collider.CompareTag("Axis"))
+                if (hit.collider.CompareTag("Axis") && hit.collider.transform.IsChildOf(transform))
                 {
                     return hit.collider.gameObject;
                 }

@@ -218,8 +218,9 @@ namespace DordaTra.LCC.UI.Controller
         }
 
         /// <summary>
-        /// Normal mode keeps loaded models, drops the cache and shows the model list; Transition
-        /// mode destroys everything loaded and hides the list.
+        /// Normal mode keeps the models loaded in it, drops the cached ones (loaded in Transition
+        /// mode) and shows the model list; Transition mode destroys everything loaded and hides
+        /// the list.
         /// </summary>
         private void OnLCCModeChangedHandler(LCCMode lccMode)
         {
@@ -231,6 +232,7 @@ namespace DordaTra.LCC.UI.Controller
                     {
                         if (model.Value != null)
                             Destroy(model.Value);
+                        _models.Remove(model.Key);
                     }
                     _cacheModels.Clear();
                     TryShowModelList(true);
@@ -581,13 +583,13 @@ namespace DordaTra.LCC.UI.Controller
                 {
                     ModelAsset modelAsset = _waitingLoadAssetQueue.Peek();
                     Debugger.Log("modelAssets modelId :" + modelAsset.id);
-                    // The waiting head is removed only if it is the failed asset. Otherwise the
-                    // head is reported as failed but stays queued, and TryLoadModel retries it.
+                    // The waiting head is removed and reported only if it is the failed asset.
+                    // Otherwise the head is another model: it stays queued and TryLoadModel loads it.
                     if (id == modelAsset.id)
                     {
                         modelAsset = _waitingLoadAssetQueue.Dequeue();
+                        LoadFailHandler?.Invoke(modelAsset);
                     }
-                    LoadFailHandler?.Invoke(modelAsset);
                     TryLoadModel();
                 }
             }
@@ -610,8 +612,14 @@ namespace DordaTra.LCC.UI.Controller
             if (assetLoaderContext.RootGameObject == null)
             {
                 Debugger.LogError("load model is null");
-                // Throwing here skips the dequeue and TryLoadModel, so the loading queue keeps its
-                // id and no later import starts.
+                // The load is reported as failed and its loading slot released before throwing, as
+                // in OnError, so later imports still start.
+                string failedId = _loadingAssetQueue.Dequeue();
+                if (_waitingLoadAssetQueue.Count > 0 && _waitingLoadAssetQueue.Peek().id == failedId)
+                {
+                    LoadFailHandler?.Invoke(_waitingLoadAssetQueue.Dequeue());
+                }
+                TryLoadModel();
                 throw new NullReferenceException();
             }
             // The loading id is dequeued before the match check, so the next TryLoadModel can
@@ -625,6 +633,13 @@ namespace DordaTra.LCC.UI.Controller
                 if (id == modelAsset.id)
                 {
                     _waitingLoadAssetQueue.Dequeue();
+                    // A model requested twice keeps the object loaded first.
+                    if (_models.ContainsKey(modelAsset.id))
+                    {
+                        Destroy(assetLoaderContext.RootGameObject);
+                        TryLoadModel();
+                        return;
+                    }
                     //回正动画
                     Animation anim = assetLoaderContext.RootGameObject.GetComponent<Animation>();
                     if (anim != null)
@@ -635,8 +650,6 @@ namespace DordaTra.LCC.UI.Controller
                     }
                     assetLoaderContext.RootGameObject.transform.SetParent(transform, false);
                     Debugger.Log("add id:" + modelAsset.id);
-                    // Add throws if the id is already present, for example when the same asset was
-                    // queued twice.
                     _models.Add(modelAsset.id, assetLoaderContext.RootGameObject);
                     if (AppMgr.Instance.LCCMode == LCCMode.Transition)
                     {
@@ -803,7 +816,8 @@ namespace DordaTra.LCC.UI.Controller
                 var models = LCCCtrlMgr.Instance.LCCAttrs.models;
                 foreach (var modelAsset in models)
                 {
-                    var modelPath = LCCCtrlMgr.Instance.BaseDir + "/" + modelAsset.path;
+                    // Resolved as TryLoadModel does: only paths starting with "assets" are relative.
+                    var modelPath = modelAsset.path.StartsWith("assets") ? LCCCtrlMgr.Instance.BaseDir + "/" + modelAsset.path : modelAsset.path;
                     size += GetModelFullSize(modelPath, modelAsset);
                     Debugger.Log($"{modelPath}:{size}----{m_MaxSize}");
                 }

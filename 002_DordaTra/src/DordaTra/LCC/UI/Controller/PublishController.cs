@@ -295,9 +295,8 @@ namespace DordaTra.LCC.UI.Controller
                         // on parse failure temp is 0. Example: "45.5" gives a bar value of 0.455.
                         float.TryParse(apiResult.data.progress, NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
                         SingletonMono<LoadingController>.Instance.progress = temp / 100f;
-                        // Any comma from a culture-specific ToString is replaced by a dot for
-                        // display.
-                        SingletonMono<LoadingController>.Instance.progressTxt = System.String.Format("{0:0.00}% {1}", temp.ToString().Replace(",", "."), apiResult.data.speed);
+                        // Shown with two decimals and a dot whatever the culture.
+                        SingletonMono<LoadingController>.Instance.progressTxt = System.String.Format(CultureInfo.InvariantCulture, "{0:0.00}% {1}", temp, apiResult.data.speed);
                         // Polls again after one second; the chain ends only on success, failure,
                         // an error code or a cancel.
                         Invoke("InternalPublishProgress", 1);

@@ -271,15 +271,16 @@ namespace DordaTra.LCC.UI.Controller
                 }
 
                 File.Copy(filePath, TEMP_RECORD_PATH, true);
-
-                if (this._isRecordSuccess)
-                {
-                    OnRecordCompleteHandler?.Invoke(filePath, duration);
-                }
             }
             catch (Exception e)
             {
                 Debugger.LogError($"record video copy fail!!" + e);
+            }
+
+            // Listeners get the recording itself, so they hear of it even when the copy failed.
+            if (this._isRecordSuccess)
+            {
+                OnRecordCompleteHandler?.Invoke(filePath, duration);
             }
 
             // The recorder is disabled after every completion and re-enabled by the next

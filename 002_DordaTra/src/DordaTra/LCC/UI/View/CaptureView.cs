@@ -25,11 +25,14 @@ namespace DordaTra.LCC.UI.View
         {
             set
             {
-                // Null closes the view, but the image is still cleared.
+                // Null closes the view, but the image is still cleared. The texture shown before
+                // is owned by the view and destroyed when replaced.
                 if (value == null)
                 {
                     this.Close();
                 }
+                if (m_CaptureImg.texture && m_CaptureImg.texture != value)
+                    Destroy(m_CaptureImg.texture);
                 m_CaptureImg.texture = value;
             }
         }

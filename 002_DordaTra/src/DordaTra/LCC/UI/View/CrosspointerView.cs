@@ -112,7 +112,8 @@ namespace DordaTra.LCC.UI.View
         #region 准星
         public void CrosspointerToggleAnim()
         {
-            this.m_CrossImg.DOKill(true);
+            // The scale tweens target the RectTransform, so that is where they are killed.
+            this.m_CrossImg.rectTransform.DOKill(true);
             m_CrossImg.rectTransform.DOScale(1.1f, .3f).SetEase(Ease.OutQuad).OnComplete(() =>
             {
                 m_CrossImg.rectTransform.DOScale(1, 0.5f);

@@ -37,9 +37,10 @@ namespace DordaTra.LCC.UI.View
             }
         }
 
-        private Vector3[] _positions { get; set; }
+        // Sized for the default count of 1 until PositionCount is set.
+        private Vector3[] _positions { get; set; } = new Vector3[1];
 
-        private Vector2[] _screenPositoins { get; set; }
+        private Vector2[] _screenPositoins { get; set; } = new Vector2[1];
 
         public void SetPosition(int index, Vector3 pos)
         {

@@ -850,8 +850,12 @@ namespace DordaTra.LCC.UI.View
 
             SingletonMono<MarkController>.Instance.markInfo.AddMarkData(markData);
 
+            // A failed save takes the mark out of the model again, so a retry does not add it twice.
             if (!SingletonMono<LCCCtrlMgr>.Instance.SaveLCCAtts())
+            {
+                SingletonMono<MarkController>.Instance.markInfo.RemoveMarkData(id);
                 return false;
+            }
 
             // Move the temporary point from key -1 to the new mark's id. This runs only after the
             // save succeeded, so a failed save leaves the -1 entry for Cancel to remove.
@@ -1311,12 +1315,13 @@ namespace DordaTra.LCC.UI.View
                             if (m_TitleInputField.isFocused)
                             {
                                 string content = m_TitleInputField.text;
-                                if (!string.IsNullOrEmpty(content))
+                                if (!string.IsNullOrEmpty(content) && content[m_TitleInputField.caretPosition - 1] == '\t')
                                 {
                                     // Tab has already been typed into the field by the time
                                     // GetKeyUp fires, so the character just before the caret is
-                                    // removed. This assumes the caret sits right after the
-                                    // inserted tab.
+                                    // removed when it is that tab. This assumes the caret sits
+                                    // right after it; a tab refused at the length limit leaves
+                                    // the text as it is.
                                     content = content.Remove(m_TitleInputField.caretPosition - 1, 1);
                                 }
                                 m_TitleInputField.text = content;
@@ -1327,7 +1332,7 @@ namespace DordaTra.LCC.UI.View
                             else if (m_DescriptionField.isFocused)
                             {
                                 string content = m_DescriptionField.text;
-                                if (!string.IsNullOrEmpty(content))
+                                if (!string.IsNullOrEmpty(content) && content[m_DescriptionField.caretPosition - 1] == '\t')
                                 {
                                     content = content.Remove(m_DescriptionField.caretPosition - 1, 1);
                                 }
@@ -1339,7 +1344,7 @@ namespace DordaTra.LCC.UI.View
                             else if (m_LinkInputField.isFocused)
                             {
                                 string content = m_LinkInputField.text;
-                                if (!string.IsNullOrEmpty(content))
+                                if (!string.IsNullOrEmpty(content) && content[m_LinkInputField.caretPosition - 1] == '\t')
                                 {
                                     content = content.Remove(m_LinkInputField.caretPosition - 1, 1);
                                 }
@@ -1361,7 +1366,7 @@ namespace DordaTra.LCC.UI.View
                             else if (m_LinkNameInputField.isFocused)
                             {
                                 string content = m_LinkNameInputField.text;
-                                if (!string.IsNullOrEmpty(content))
+                                if (!string.IsNullOrEmpty(content) && content[m_LinkNameInputField.caretPosition - 1] == '\t')
                                 {
                                     content = content.Remove(m_LinkNameInputField.caretPosition - 1, 1);
                                 }
@@ -1389,6 +1394,7 @@ namespace DordaTra.LCC.UI.View
         private IEnumerator ResetInputFieldCaret(InputField inputField)
         {
             var color = inputField.selectionColor;
+            var alpha = color.a;
             color.a = 0;
             inputField.selectionColor = color;
 
@@ -1397,7 +1403,7 @@ namespace DordaTra.LCC.UI.View
             inputField.caretPosition = inputField.text.Length;
             inputField.ForceLabelUpdate();
 
-            color.a = 1;
+            color.a = alpha;
             inputField.selectionColor = color;
         }
         #endregion

@@ -222,6 +222,7 @@ namespace DordaTra.LCC.UI.View
             m_MeasurerMgr.onDrawStartHandler -= OnDrawStartHandler;
             m_MeasurerMgr.onPointSelectedHandler -= OnPointSelectedHandler;
             m_MeasurerMgr.onGeometryItemOperationHandler -= OnGeometryItemOperationHandler;
+            m_MeasurerMgr.OnShowArchivingHandler -= ShowArchivingHandler;
 
             m_DescriptionIF.onValidateInput -= OnDescriptionValidateInput;
             m_CancelBtn.onClick.RemoveListener(OnCancelBtnClickHandler);

@@ -188,9 +188,10 @@ namespace DordaTra.LCC.UI.View
         public void ResetItem()
         {
             _isOperating = false;
-            // Set to None before clearing so Update does not re-project stale points. Any queued
-            // waiting points are left in place and will be drawn later.
+            // Set to None before clearing so Update does not re-project stale points. Queued
+            // waiting points are dropped too, so they are not drawn into the cleared item.
             drawStatus = DrawStatus.None;
+            _waitingDrawPoints.Clear();
 
             _pointIndex = 0;
             _lineIndex = 0;
@@ -856,7 +857,7 @@ namespace DordaTra.LCC.UI.View
                 case MeasureType.Area:
                     // In Area mode the whole polygon is removed: ClearPolygon notifies empty and
                     // resets the item, destroying all its points, lines and labels.
-                    m_OperationItem.TraceGeometry(_currentPolygonItem);
+                    m_OperationItem.UnTraceGeometry(_currentPolygonItem);
                     ClearPolygon();
                     break;
             }

@@ -82,15 +82,15 @@ namespace DordaTra.LCC.UI.View
         }
 
         /// <summary>
-        /// With exactly one group this reads the current item, which assumes the single entry was
-        /// created by ReadyDraw and not only restored from saved data.
+        /// With exactly one group this reads the current item; a single group only restored from
+        /// saved data, with no current item, counts as drawn.
         /// </summary>
         public bool IsBeforeDraw
         {
             get
             {
                 if (_measurerItemDic.Count == 0) return true;
-                return _measurerItemDic.Count == 1 && _currentMeasurerItem.IsBeforeDraw;
+                return _measurerItemDic.Count == 1 && _currentMeasurerItem != null && _currentMeasurerItem.IsBeforeDraw;
             }
         }
 
@@ -129,8 +129,12 @@ namespace DordaTra.LCC.UI.View
 
             Debugger.Log(string.Format("raycast:{0}", noti.Body));
 
-            // Only the current group receives picked points; restored groups are never drawn into.
-            _currentMeasurerItem?.DrawPoint(noti.Body);
+            // Only the current group receives picked points; restored groups are never drawn into,
+            // nor is a current group destroyed after losing all its points.
+            if (_currentMeasurerItem)
+            {
+                _currentMeasurerItem.DrawPoint(noti.Body);
+            }
         }
 
         /// <summary>
@@ -223,9 +227,8 @@ namespace DordaTra.LCC.UI.View
         {
             if(_measurerItemDic.TryGetValue(groupIndex,out MeasurerItem measurerItem))
             {
-                // The item is destroyed but stays in the dictionary, so later lookups by this
-                // index still find a destroyed object.
-                Destroy(measurerItem.gameObject);
+                // The item is destroyed and dropped with its saved record, as an emptied group is.
+                DeleteMeasurerItem(groupIndex);
                 return true;
             }
             return false;

@@ -67,9 +67,12 @@ namespace DordaTra.LCC.UI.View
             m_ArchivingBtn.onClick.AddListener(OnArchivingBtnClickHandler);
             
             // The group may be unset in the prefab and only assigned later through the property,
-            // which does its own subscribing.
+            // which does its own subscribing; a group the property set before Start is not
+            // subscribed twice.
             if (m_HoverBoundsGroup != null)
             {
+                m_HoverBoundsGroup.onPointerEnter.RemoveListener(OnPointEnterHandler);
+                m_HoverBoundsGroup.onPointerExit.RemoveListener(OnPointExitHandler);
                 m_HoverBoundsGroup.onPointerEnter.AddListener(OnPointEnterHandler);
                 m_HoverBoundsGroup.onPointerExit.AddListener(OnPointExitHandler);
             }

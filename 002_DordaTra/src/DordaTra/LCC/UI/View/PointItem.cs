@@ -16,7 +16,7 @@ namespace DordaTra.LCC.UI.View {
         public override App.GeometryType geometryType => App.GeometryType.Point;
 
         /// <summary>
-        /// _pos is never assigned here, so Draw places the marker at the zero vector.
+        /// Draw places the marker at the position last given to SetPos.
         /// </summary>
         public override bool Draw() {
             transform.localPosition = _pos;
@@ -25,6 +25,7 @@ namespace DordaTra.LCC.UI.View {
         }
 
         public override void SetPos(int index, Vector3 pos) {
+            _pos = pos;
             transform.localPosition = pos;
         }
 

@@ -668,9 +668,10 @@ namespace DordaTra.LCC.UI.View
                     graduationItem.SectionAreaEnable = true;
                     if (i == startTimeIndex.x)
                     {
-                        // Partial items: the start item is shaded from its second to the end, and
-                        // the end item from 0 to its second. The width 5 is hard-coded.
-                        graduationItem.SectionArea = new Vector2Int(startTimeIndex.y, 5);
+                        // Partial items: the start item is shaded from its second to the end (or to
+                        // the end second when both fall in it), and the end item from 0 to its
+                        // second. The width 5 is hard-coded.
+                        graduationItem.SectionArea = new Vector2Int(startTimeIndex.y, i == endTimeIndex.x ? endTimeIndex.y : 5);
                     }else if (i == endTimeIndex.x)
                     {
                         graduationItem.SectionArea = new Vector2Int(0, endTimeIndex.y);
@@ -1720,7 +1721,8 @@ namespace DordaTra.LCC.UI.View
                 float segmentLength = Vector3.Distance(points[i], points[i + 1]);
                 if (accumulatedDistance + segmentLength >= targetLength)
                 {
-                    float startPortion = (targetLength - accumulatedDistance) / segmentLength;
+                    // A segment of zero length (two keyframes at one place) is taken from its start.
+                    float startPortion = segmentLength > 0 ? (targetLength - accumulatedDistance) / segmentLength : 0;
                     index = i;
                     distance = accumulatedDistance;
                     return Vector3.Lerp(points[i], points[i + 1], startPortion);
@@ -1742,7 +1744,8 @@ namespace DordaTra.LCC.UI.View
                 float segmentLength = Vector3.Distance(points[i], points[i + 1]);
                 if (accumulatedDistance + segmentLength >= targetLength)
                 {
-                    float startPortion = (targetLength - accumulatedDistance) / segmentLength;
+                    // A segment of zero length (two keyframes at one place) is taken from its start.
+                    float startPortion = segmentLength > 0 ? (targetLength - accumulatedDistance) / segmentLength : 0;
                     return Vector3.Lerp(points[i], points[i + 1], startPortion);
                 }
                 accumulatedDistance += segmentLength;
@@ -2260,7 +2263,8 @@ namespace DordaTra.LCC.UI.View
             // The end minute accepts values up to 10, meaning up to 10:00.
             if (int.TryParse($"{text}{addedChar}",out var value) && value <= 10)
             {
-                if (startTimeMinute < value || (startTimeMinute == value && startTimeSecond < endTimeSecond))
+                // A first 1 may still become 10; VerifyEndTime corrects an end before the start.
+                if (startTimeMinute < value || (startTimeMinute == value && startTimeSecond < endTimeSecond) || (text.Length == 0 && value == 1))
                 {
                     return addedChar;
                 }

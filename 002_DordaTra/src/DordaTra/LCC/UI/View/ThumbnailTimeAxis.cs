@@ -317,8 +317,9 @@ namespace DordaTra.LCC.UI.View
                 }
                 else
                 {
-                    localPos.x = 0;
-                    m_SectionImg.rectTransform.pivot = new Vector2(0.5f, 0.5f);
+                    // A section inside the block starts at its own tick offset.
+                    localPos.x = -PerGraduationItemLength / 2 + value.x * m_PerGraduationLength;
+                    m_SectionImg.rectTransform.pivot = new Vector2(0, 0.5f);
                 }
                 m_SectionImg.rectTransform.localPosition = localPos;
 

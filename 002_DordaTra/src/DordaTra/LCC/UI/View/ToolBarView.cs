@@ -1445,12 +1445,14 @@ namespace DordaTra.LCC.UI.View
                     m_TransitionTgl.SetIsOnWithoutNotify(true);
                     _quitMeasureAction = TransitionToggleValueChangedHandler;
                     SingletonMono<MessageBoxController>.Instance.ShowMessage(MessageBoxType.Whether, I2.Loc.LocalizationManager.GetTranslation("MEASURE_QUIT"), I2.Loc.LocalizationManager.GetTranslation("MEASURE_QUIT_TIP"), QuitMeasureHandler);
+                    return;
                 }
                 else if (SingletonMono<MarkController>.Instance.IsMarking)
                 {
                     m_TransitionTgl.SetIsOnWithoutNotify(true);
                     _quitMarkAction = TransitionToggleValueChangedHandler;
                     SingletonMono<MessageBoxController>.Instance.ShowMessage(MessageBoxType.Whether, I2.Loc.LocalizationManager.GetTranslation("MARK_QUIT"), I2.Loc.LocalizationManager.GetTranslation("MARK_QUIT_TIP"), QuitMarkHandler);
+                    return;
                 }
                 else if (SingletonMono<ClipController>.Instance.IsClipping)
                 {

@@ -854,8 +854,8 @@ namespace DordaTra.LCC.UI.View
             foreach (KeyValuePair<string, SpaceItem> pair in _spaceItemDic)
             {
                 pair.Value.Selected = currentSpace.guid == pair.Key;
-                // The Master space's item is left unchanged. A Slave can be deleted only in edit
-                // mode, and never while it is the current space.
+                // The Master space's item is left unchanged. A Slave can be renamed and deleted
+                // only in edit mode, and never deleted while it is the current space.
                 if (pair.Value.LCCTransitionSpace.GetRelationType() != RelationType.Master)
                 {
                     if (TransitionController.Instance.TransitionStatus == TransitionStatus.Edit)
@@ -866,7 +866,7 @@ namespace DordaTra.LCC.UI.View
                     else
                     {
                         pair.Value.Deletable = false;
-                        pair.Value.Editable = true;
+                        pair.Value.Editable = false;
                     }
                 }
             }
@@ -1091,13 +1091,15 @@ namespace DordaTra.LCC.UI.View
             if (string.IsNullOrEmpty(path)) return;
             try
             {
-                // A space whose guid is already in the transition is refused, and its attrs are
-                // dropped so OK cannot add it.
+                // A space whose guid is already in the transition is refused, and its attrs and
+                // the path of an earlier pick are dropped so OK cannot add it.
                 TransitionController.Instance.ExistSpace(path, delegate (bool exist, LCCAttrs lccAttrs)
                 {
                     if (exist)
                     {
                         _tempLccAttrs = null;
+                        _tempSpacePath = string.Empty;
+                        m_AddSpacePathTmp.text = string.Empty;
                         MessageBoxView.ShowOKMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("TRANSITION_SPACE_EXIST"), null, false);
                     }
                     else
@@ -1199,11 +1201,12 @@ namespace DordaTra.LCC.UI.View
                 {
                     _tempFromDoorItem.transform.SetScaleZero();
                 }
-                if (AppMgr.Instance.CalcIncludedAngleWithCamera(_tempFromDoorItem.WorldPos) >= 90f)
+                // A start point behind the camera keeps its place; the landing point below is
+                // still updated.
+                if (AppMgr.Instance.CalcIncludedAngleWithCamera(_tempFromDoorItem.WorldPos) < 90f)
                 {
-                    return;
+                    _tempFromDoorItem.SetPos(UIMgr.Instance.WorldToUIPos(_tempFromDoorItem.WorldPos));
                 }
-                _tempFromDoorItem.SetPos(UIMgr.Instance.WorldToUIPos(_tempFromDoorItem.WorldPos));
             }
             // to
             if (_tempToDoorItem != null)
