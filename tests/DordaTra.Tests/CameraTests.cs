@@ -83,6 +83,21 @@ namespace DordaTra.Tests
             Near(role[2], 0, 0, 0);                             // 2 s off the ground: back at the born point
         }
 
+        private static string Mode(string name) => $"click ToolBarView/m_PerspectiveBtn\nclick ToolBarView/m_{name}Btn\n";
+
+        [Fact]
+        public void ModeSwitchesDuringABlendLeaveTheNewModeInControlAndTheAvatarStartsWhereItStands()
+        {
+            var output = Run(SceneWithFloor("cam-blend"), "frames 40\n" + Mode("Avatar") + "frames 5\n" + Mode("SelfMode") + "frames 150\nkey W down\nframes 10\nkey W up\ndump\n" +
+                Mode("Avatar") + "frames 120\n" + Mode("SelfMode") + "frames 10\n" + Mode("PivotMode") + "frames 150\ndump\n" +
+                "mouse 960 540 down\nmouse 1060 540\nmouse 1160 540\nmouse 1160 540 up\nframes 100\ndump");
+            var cam = Poses(output);
+            Near(cam[0], 0, 1.6f, 2.2f, 0, 0);                 // left mid-blend: back at the free-fly pose, and W flies
+            Assert.True(Math.Abs(cam[2][4] - cam[1][4]) > 30, "the orbit turns after leaving a blend back to free-fly");
+            var high = PlayerRun.MakeLcc(PlayerRun.NewRoot("cam-high"), attrs: "{\"role\":{\"position\":[0,0,5],\"rotation\":[0,0,0,1],\"cameraPosition\":[0,-3,6],\"cameraRotation\":[0,0,0,1]}}");
+            Near(Poses(Run(high, "frames 40\n" + Mode("Avatar") + "frames 30\ndump"), "role")[0], 0, 5, 0);   // airborne above the origin, not dropped to it
+        }
+
         [Fact]
         public void LocatedSpawnPointIsSavedAndTheSceneStartsThere()
         {

@@ -118,6 +118,8 @@ namespace DordaTra.Tests
         {
             var meta = PlayerRun.MakeLcc(PlayerRun.NewRoot("record-range"));
             var lines = Keyframes((0, null), (1, null));
+            // Two keyframes at one place: the preview stays there.
+            lines.AddRange(new[] { "click RecordView/m_FirstFrameBtn", "key Space", "frames 30", "dump", "key Space", "frames 60" });
             lines.AddRange(new[] { "type RecordView/m_StartTimeMinuteIf 9", "type RecordView/m_StartTimeSecondIf 58" });
             lines.AddRange(new[] { "type RecordView/m_EndTimeMinuteIf 8", "type RecordView/m_EndTimeSecondIf 30", "dump" });
             // Preview jumps to the start and scrolls the timeline to its end; a keyframe at 9:54 is dragged off the right.
@@ -128,6 +130,7 @@ namespace DordaTra.Tests
             lines.AddRange(new[] { "click ToolBarView/m_RecordTgl", "click MessageBoxView/m_OKbtn", "frames 2" });
             var output = Run(meta, lines);
 
+            Assert.Equal(new[] { 0f, 1.6f, 0f }, Camera(Regex.Split(output, "== dump")[1].Split('\n')));
             var dump = PlayerRun.LastDump(output);
             Assert.Contains(dump, l => l.EndsWith("m_StartTimeSecondIf [input]: 58"));
             Assert.Contains(dump, l => l.EndsWith("m_EndTimeSecondIf [input]: 59"));

@@ -65,8 +65,12 @@ namespace DordaTra.Tests
             var output = Run(dir,
                 new[]
                 {
-                    "frames 40", "click TransitionView/m_AddSpaceBtn", $"answer {Path.Combine(dir, "g-room", "meta.lcc")}",
-                    "click TransitionView/m_SelectSpacePathBtn", "frames 2", "dump", "click MessageBoxView/m_OKbtn", "click TransitionView/m_AddSpaceCancelBtn",
+                    // A new space picked, then one already added: OK then asks for a space again.
+                    "frames 40", "click TransitionView/m_AddSpaceBtn", $"answer {Path.GetFullPath(Path.Combine(dir, "..", "extra", "meta.lcc"))}",
+                    "click TransitionView/m_SelectSpacePathBtn", $"answer {Path.Combine(dir, "g-room", "meta.lcc")}",
+                    "click TransitionView/m_SelectSpacePathBtn", "frames 2", "dump", "click MessageBoxView/m_OKbtn",
+                    "type TransitionView/m_AddSpaceNameIf Twice", "click TransitionView/m_AddSpaceOKBtn", "frames 20", "dump", "click MessageBoxView/m_OKbtn",
+                    "click TransitionView/m_AddSpaceCancelBtn",
                 },
                 StartDoor, PlaceLanding,
                 new[]
@@ -77,6 +81,7 @@ namespace DordaTra.Tests
                     "click TransitionView/m_AddTransitionOKBtn", "frames 5", "dump",
                 });
             Assert.Contains("This space has already been added.", output);
+            Assert.Contains(output.Split("== dump")[2].Split('\n'), l => l.EndsWith("m_MessageTMP: Please choose the scene file of the space."));
             Assert.True(File.Exists(Path.Combine(dir, "g-extra", "meta.lcc")) && File.Exists(Path.Combine(dir, "g-extra", "data.bin")));
             var extra = Space(dir, "g-extra");
             Assert.Equal("Extra", extra.GetProperty("name").GetString());
@@ -103,6 +108,9 @@ namespace DordaTra.Tests
                     // Viewer: the camera steps 1 m right, the door follows on screen; a click on it jumps.
                     "click ToolBarView/m_TransitionBtn", "frames 5", "key D down", "frames 4", "key D up", "frames 5",
                     "mouse 748 540 down", "mouse 748 540 up", "frames 60", "dump",
+                    // The viewer offers no renaming, not even after the jump.
+                    "mouse 240 75 down", "mouse 240 75 up", "mouse 240 75 down", "mouse 240 75 up", "frames 2",
+                    "type TransitionView/m_BottomRoot/m_SpaceItemRoot/m_SpaceItemTemplate(Clone)/m_SpaceNameIf Renamed", "frames 2",
                     // Back in the editor, the Room item shown offers no delete button.
                     "click ToolBarView/m_TransitionBtn", "frames 40", "mouse 240 100", "mouse 310 140 down", "mouse 310 140 up", "frames 2",
                     "click MessageBoxView/m_OKbtn", "frames 5",
@@ -121,6 +129,7 @@ namespace DordaTra.Tests
             Assert.Contains(dump, l => l.EndsWith("m_DoorNameTMP: To hall"));
             Assert.DoesNotContain("view CaptureView", dump);
             Assert.True(Directory.Exists(Path.Combine(dir, "g-room")));
+            Assert.Equal("Room", Space(dir, "g-room").GetProperty("name").GetString());
         }
 
         [Fact]
