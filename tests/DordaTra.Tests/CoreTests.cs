@@ -55,6 +55,16 @@ namespace DordaTra.Tests
             var bowTie = new[] { new Vector3(0, 0, 0), new Vector3(2, 0, 2), new Vector3(2, 0, 0), new Vector3(0, 0, 2) };
             Assert.True(GeometryUtil.IsHollow(bowTie));
             Assert.False(GeometryUtil.IsHollow(square));
+
+            // A skinned model turned 45 degrees: its collider, local to the model, holds the whole world box (2, 1, 2).
+            var model = new GameObject("skinned");
+            model.transform.rotation = Quaternion.Euler(0, 45, 0);
+            var skin = new GameObject("skin").AddComponent<SkinnedMeshRenderer>();
+            skin.transform.SetParent(model.transform);
+            skin.sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(2, 1, 2)) };
+            GeometryUtil.AddMeshColliderOnMesh(model);
+            Assert.Equal(2.83f, model.GetComponent<BoxCollider>().size.x, 2);
+            Object.DestroyImmediate(model);
         }
 
         [Theory]

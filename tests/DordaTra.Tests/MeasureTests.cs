@@ -32,14 +32,14 @@ namespace DordaTra.Tests
         {
             var meta = PlayerRun.MakeLcc(PlayerRun.NewRoot("measure-area"));
             var output = PlayerRun.Run(string.Format(Arg, meta), Lines(Start, "click MeasureView/m_MeasureAreaBtn", "frames 30",
-                // The fifth corner is on the line through the two before it.
-                Pick(0, 1.6, 3), Pick(1, 1.6, 3), Pick(1, 2.6, 3), "dump", Pick(0.5, 2.6, 3), Pick(0, 2.6, 3), Pick(0, 2.6, 3, " 1"), "dump",
+                // The second and the fifth corners are each on the line through their neighbours.
+                Pick(0, 1.6, 3), Pick(0.5, 1.6, 3), Pick(1, 1.6, 3), Pick(1, 2.6, 3), "dump", Pick(0.5, 2.6, 3), Pick(0, 2.6, 3), Pick(0, 2.6, 3, " 1"), "dump",
                 "click ToolBarView/m_SettingsTgl", "frames 5", "click ToolBarView/m_ImperialBtn", "frames 5", "dump",
-                Hover(0.5, 2.2, 3), "click MeasureView/m_OperationItem/m_DeleteBtn", "frames 3", "dump"));
+                Hover(0.5, 2.1, 3), "click MeasureView/m_OperationItem/m_DeleteBtn", "frames 3", "dump"));
             var labels = Labels(output);
             Assert.Contains("0.50m²", labels[0]);
-            Assert.Equal(new[] { "0.50m", "0.50m", "1.00m", "1.00m", "1.00m", "1.00m²" }, labels[1].OrderBy(l => l));
-            Assert.Equal(new[] { "1.64ft", "1.64ft", "10.76ft²", "3.28ft", "3.28ft", "3.28ft" }, labels[2].OrderBy(l => l));
+            Assert.Equal(new[] { "0.50m", "0.50m", "0.50m", "0.50m", "1.00m", "1.00m", "1.00m²" }, labels[1].OrderBy(l => l));
+            Assert.Equal(new[] { "1.64ft", "1.64ft", "1.64ft", "1.64ft", "10.76ft²", "3.28ft", "3.28ft" }, labels[2].OrderBy(l => l));
             Assert.Empty(labels[3]);
             Assert.Empty(Records(meta));
         }

@@ -21,6 +21,9 @@ namespace DordaTra.Common.Utils
             for (int i = 3; i < points.Length; i++)
             {
                 Vector3 nextNormal = Vector3.Cross(points[i] - points[i - 1],points[(i + 1) % points.Length] - points[i]).normalized;
+                // When the first three points are collinear, the first corner that turns gives the plane.
+                if (normal == Vector3.zero)
+                    normal = nextNormal;
                 // A matching normal gives a dot of 1, and so does a turn the other way (a concave
                 // corner) once the sign is dropped. A collinear triple normalizes to zero and is
                 // skipped. With error 0, only an exact match passes. Three points always return true.
@@ -357,8 +360,13 @@ namespace DordaTra.Common.Utils
                 // Renderer bounds are world-space, but BoxCollider size and center are local to
                 // go, so both are taken into go's space.
                 BoxCollider worldBoundingVolume = go.AddComponent<BoxCollider>();
-                Vector3 localSize = go.transform.InverseTransformVector(bounds.size);
-                worldBoundingVolume.size = new Vector3(Mathf.Abs(localSize.x), Mathf.Abs(localSize.y), Mathf.Abs(localSize.z));
+                // Each world axis of the box adds its length along every local axis, so the local
+                // box holds the whole world box under any turn.
+                Vector3 x = go.transform.InverseTransformVector(new Vector3(bounds.size.x, 0, 0));
+                Vector3 y = go.transform.InverseTransformVector(new Vector3(0, bounds.size.y, 0));
+                Vector3 z = go.transform.InverseTransformVector(new Vector3(0, 0, bounds.size.z));
+                worldBoundingVolume.size = new Vector3(Mathf.Abs(x.x) + Mathf.Abs(y.x) + Mathf.Abs(z.x),
+                    Mathf.Abs(x.y) + Mathf.Abs(y.y) + Mathf.Abs(z.y), Mathf.Abs(x.z) + Mathf.Abs(y.z) + Mathf.Abs(z.z));
                 worldBoundingVolume.center = go.transform.InverseTransformPoint(bounds.center);
             }
         }
