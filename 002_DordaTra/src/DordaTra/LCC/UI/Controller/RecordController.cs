@@ -75,13 +75,13 @@ namespace DordaTra.LCC.UI.Controller
 
             Debugger.Log("video temp dir:" + _targetDir);
             m_VideoRecorder.InitVideoRecorder(m_CaptureFromCamera, _targetDir);
-            m_VideoRecorder.OnRecordCompeletHandler += RecordCompleteHandler;
+            m_VideoRecorder.OnRecordCompleteHandler += RecordCompleteHandler;
             m_VideoRecorder.enabled = false;
         }
 
         private void OnDestroy()
         {
-            m_VideoRecorder.OnRecordCompeletHandler -= RecordCompleteHandler;
+            m_VideoRecorder.OnRecordCompleteHandler -= RecordCompleteHandler;
         }
 
         #endregion

@@ -13,8 +13,8 @@ namespace Com.Dordatra.Record {
         // 接收开始文件写入指示
         private CaptureBase _captureBase;
 
-        private float _recodeLength = 15.0f;
-        public event Action<string, double> OnRecordCompeletHandler;
+        private float _recordLength = 15.0f;
+        public event Action<string, double> OnRecordCompleteHandler;
 
         private void Awake()
         {
@@ -36,7 +36,7 @@ namespace Com.Dordatra.Record {
                 Debugger.Log("copy_All pending file writes completed");
                 // The length passed here is the one measured by the last StopRecord; before any
                 // stop it is the initial 15 seconds.
-                OnRecordCompeletHandler?.Invoke(GetLastRecordPath(), _recodeLength);
+                OnRecordCompleteHandler?.Invoke(GetLastRecordPath(), _recordLength);
             }
         }
 
@@ -93,8 +93,8 @@ namespace Com.Dordatra.Record {
             }
             // This is wall-clock time since StartRecord, so paused spans are included; for
             // example, starting at 10.0 and stopping at 25.5 gives 15.5.
-            _recodeLength = Time.realtimeSinceStartup - _startTime;
-            Debugger.Log("recode:录制时长：" + _recodeLength);
+            _recordLength = Time.realtimeSinceStartup - _startTime;
+            Debugger.Log("recode:录制时长：" + _recordLength);
             if (_captureBase.IsCapturing())
             {
                 _captureBase.StopCapture(false, false);
