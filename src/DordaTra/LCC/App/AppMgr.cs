@@ -762,7 +762,7 @@ namespace DordaTra.LCC.App
             {
                 // When a clip box exists, the pivot is the clip box centre in world space instead
                 // of the scene bounds centre.
-                MatrixExmatrixnsion.DecomposeMatrix(LCCCtrlMgr.Instance.LocalToWorldMatrix * LCCCtrlMgr.Instance.LCCAttrs.clipBox.GenerateTRS(), out var pos, out var rot, out var size);
+                MatrixExtension.DecomposeMatrix(LCCCtrlMgr.Instance.LocalToWorldMatrix * LCCCtrlMgr.Instance.LCCAttrs.clipBox.GenerateTRS(), out var pos, out var rot, out var size);
                 center = pos;
             }
             // The current distance and heading to the new pivot are kept, so the view does not
@@ -1171,7 +1171,7 @@ namespace DordaTra.LCC.App
             // multiplication and the rotation read back out.
             var trs = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
             
-            MatrixExmatrixnsion.DecomposeMatrixRotation(m_RightHandZUpTrans.worldToLocalMatrix * trs, out var rot);
+            MatrixExtension.DecomposeMatrixRotation(m_RightHandZUpTrans.worldToLocalMatrix * trs, out var rot);
             return rot;
         }
 
@@ -1184,7 +1184,7 @@ namespace DordaTra.LCC.App
         {
             var trs = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
             
-            MatrixExmatrixnsion.DecomposeMatrixRotation(m_RightHandZUpTrans.localToWorldMatrix * trs, out var rot);
+            MatrixExtension.DecomposeMatrixRotation(m_RightHandZUpTrans.localToWorldMatrix * trs, out var rot);
             return rot;
         }
 

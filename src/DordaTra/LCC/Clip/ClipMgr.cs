@@ -245,7 +245,7 @@ namespace DordaTra.LCC.Clip
                     }
                     // A box saved with the model is restored in world space. The saved half sizes
                     // are doubled into the full bounds size.
-                    MatrixExmatrixnsion.DecomposeMatrix(SingletonMono<LCCCtrlMgr>.Instance.LocalToWorldMatrix * clipBox.GenerateTRS(), out var pos, out var rotate, out var size);
+                    MatrixExtension.DecomposeMatrix(SingletonMono<LCCCtrlMgr>.Instance.LocalToWorldMatrix * clipBox.GenerateTRS(), out var pos, out var rotate, out var size);
                     _clipBoxItem.Rotation = rotate;
                     _clipBoxItem.Bounds = new Bounds(pos, size * 2);
                     _clipBoxItem.ShowClipBox();
@@ -485,7 +485,7 @@ namespace DordaTra.LCC.Clip
             ClipBox clipBox = SingletonMono<LCCCtrlMgr>.Instance.LCCAttrs.clipBox;
             if (clipBox != null)
             {
-                MatrixExmatrixnsion.DecomposeMatrix(SingletonMono<LCCCtrlMgr>.Instance.LocalToWorldMatrix * clipBox.GenerateTRS(), out var v, out var quaternion, out var size);
+                MatrixExtension.DecomposeMatrix(SingletonMono<LCCCtrlMgr>.Instance.LocalToWorldMatrix * clipBox.GenerateTRS(), out var v, out var quaternion, out var size);
                 m_EmptyBox.position = v;
                 m_EmptyBox.localScale = size * 2;
                 m_EmptyBox.rotation = quaternion;
@@ -518,7 +518,7 @@ namespace DordaTra.LCC.Clip
             // Brings the box from world space into the model's local space, so the saved box stays
             // with the model wherever the model is placed. ApplyClip and InternalShowClipBox
             // reverse this with LocalToWorldMatrix times GenerateTRS.
-            MatrixExmatrixnsion.DecomposeMatrix(SingletonMono<LCCCtrlMgr>.Instance.WorldToLocalMatrix * LocalToWorldMatrix, out var pos, out var rotate, out var size);
+            MatrixExtension.DecomposeMatrix(SingletonMono<LCCCtrlMgr>.Instance.WorldToLocalMatrix * LocalToWorldMatrix, out var pos, out var rotate, out var size);
 
             // The layout is center xyz, then half sizes xyz, then quaternion xyzw. Half sizes are
             // stored, so every reader doubles them: a box 4 wide is saved as 2 and shown again as
@@ -567,7 +567,7 @@ namespace DordaTra.LCC.Clip
             {
                 Vector3[] vertices = new Vector3[8];
                 ClipBox clipBox = SingletonMono<LCCCtrlMgr>.Instance.LCCAttrs.clipBox;
-                MatrixExmatrixnsion.DecomposeMatrix(SingletonMono<LCCCtrlMgr>.Instance.LocalToWorldMatrix * clipBox.GenerateTRS(), out var v, out var quaternion, out var vs);
+                MatrixExtension.DecomposeMatrix(SingletonMono<LCCCtrlMgr>.Instance.LocalToWorldMatrix * clipBox.GenerateTRS(), out var v, out var quaternion, out var vs);
                 Bounds bounds = new Bounds(v, vs * 2);
 
                 // The eight corners of the box come from the extents of the saved box, built

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public static class MatrixExmatrixnsion
+public static class MatrixExtension
 {
     #region Execute by order (Position->Rotation->Scale)
     /// <summary>
