@@ -91,7 +91,7 @@ namespace Dordatra.Common.Binary
             {
                 // The reversal assumes BitConverter gives little-endian bytes; the result goes
                 // straight to OutStream, bypassing base.Write.
-                var data = BitConverter.GetBytes((float)value);
+                var data = BitConverter.GetBytes(value);
 
                 var a = data[0];
                 var b = data[1];
@@ -117,7 +117,7 @@ namespace Dordatra.Common.Binary
         {
             if (isBigEnd)
             {
-                var data = BitConverter.GetBytes((double)value);
+                var data = BitConverter.GetBytes(value);
 
                 var a = data[0];
                 var b = data[1];
