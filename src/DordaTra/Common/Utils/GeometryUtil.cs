@@ -104,12 +104,12 @@ namespace DordaTra.Common.Utils
             Vector3 normal = Vector3.zero;
             for (int i = 0; i < vertices.Length; i++)
             {
-                Vector3 vector1 = vertices[(i + 1) % vertices.Length] - vertices[i];
-                Vector3 vector2 = vertices[(i + 2) % vertices.Length] - vertices[(i + 1) % vertices.Length];
+                Vector3 edge = vertices[(i + 1) % vertices.Length] - vertices[i];
+                Vector3 nextEdge = vertices[(i + 2) % vertices.Length] - vertices[(i + 1) % vertices.Length];
 
                 // Every turn must go the same way as the first one: a turn the other way is a
                 // concave corner, whatever its angle.
-                Vector3 turn = Vector3.Cross(vector1, vector2);
+                Vector3 turn = Vector3.Cross(edge, nextEdge);
                 if (normal == Vector3.zero)
                     normal = turn;
                 else if (Vector3.Dot(normal, turn) < 0)
@@ -129,42 +129,42 @@ namespace DordaTra.Common.Utils
             // 计算多边形的内角和
             for (int i = 0; i < n; i++)
             {
-                Vector3 v1;
+                Vector3 toPrev;
 
                 if (i == 0)
                 {
-                    v1 = vertices[n - 1] - vertices[i];
+                    toPrev = vertices[n - 1] - vertices[i];
                 }
                 else
                 {
-                    v1 = vertices[i - 1] - vertices[i];
+                    toPrev = vertices[i - 1] - vertices[i];
                 }
 
-                Vector3 v2;
+                Vector3 toNext;
 
                 if (i == n - 1)
                 {
-                    v2 = vertices[0] - vertices[i];
+                    toNext = vertices[0] - vertices[i];
                 }
                 else
                 {
-                    v2 = vertices[i + 1] - vertices[i];
+                    toNext = vertices[i + 1] - vertices[i];
                 }
 
-                v1.Normalize();
-                v2.Normalize();
+                toPrev.Normalize();
+                toNext.Normalize();
 
-                float angle = Mathf.Acos(Vector3.Dot(v1, v2)) * Mathf.Rad2Deg;
+                float angle = Mathf.Acos(Vector3.Dot(toPrev, toNext)) * Mathf.Rad2Deg;
                 sumOfAngles += angle;
             }
 
             // 多边形内角和应该等于(n-2)*180度，如果小于，则为空心的
             sumOfAngles=Mathf.Ceil(sumOfAngles);
-            float disA = (n - 2) * Mathf.PI * Mathf.Rad2Deg;
+            float expectedSum = (n - 2) * Mathf.PI * Mathf.Rad2Deg;
             // The Acos values lie between 0 and 180 degrees, and the total is compared with
             // (n-2)*180 minus a slack of n*0.00001 degrees. For a unit square that is 4*90 = 360
             // against 2*180 = 360, so the result is false.
-            if (Mathf.Ceil(sumOfAngles) < disA- n* 0.00001)
+            if (Mathf.Ceil(sumOfAngles) < expectedSum- n* 0.00001)
             {
                 return true;
             }
