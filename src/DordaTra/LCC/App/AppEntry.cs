@@ -63,15 +63,15 @@ namespace DordaTra.LCC.App
                 || Application.systemLanguage == SystemLanguage.ChineseSimplified
                 || Application.systemLanguage == SystemLanguage.ChineseTraditional)
             {
-                AppMgr.Instance.SetLanguage("Chinese");
+                AppMgr.Instance.SetLanguage(Const.LANGUAGE_KEY_CN);
             }
             else if (Application.systemLanguage == SystemLanguage.Japanese)
             {
-                AppMgr.Instance.SetLanguage("Japanese");
+                AppMgr.Instance.SetLanguage(Const.LANGUAGE_KEY_JP);
             }
             else
             {
-                AppMgr.Instance.SetLanguage("English");
+                AppMgr.Instance.SetLanguage(Const.LANGUAGE_KEY_EN);
             }
             Debugger.Log("build version:" + Application.version);
             Debugger.Log("build NO:" + BuildNO);
@@ -88,7 +88,7 @@ namespace DordaTra.LCC.App
                 // Only an argument starting with "type" is parsed; it holds every setting as
                 // key=value pairs joined by '|', e.g. "type=x|language=English|apiUrl=..." gives
                 // three parameters.
-                if (!string.IsNullOrEmpty(item) && item.StartsWith("type"))
+                if (!string.IsNullOrEmpty(item) && item.StartsWith(Const.ARG_TYPE))
                 {
                     var argList = item.Split("|", StringSplitOptions.None);
                     if (argList != null && argList.Length > 0)
@@ -112,28 +112,28 @@ namespace DordaTra.LCC.App
                                 {
                                     // Finding the "type" key marks a command-line launch; without
                                     // it Startup shows the illegal-launch message and quits.
-                                    case "type":
+                                    case Const.ARG_TYPE:
                                         Debugger.Log("program start with command line.");
                                         AppMgr.Instance.IsCommandLineStart = true;
                                         AppMgr.Instance.LCCMode = LCCMode.Normal;
                                         break;
 
-                                    case "language":
+                                    case Const.ARG_LANGUAGE:
                                         Debugger.Log("set language:" + s.value);
                                         // An unknown language value is ignored and the earlier
                                         // default is kept.
                                         switch (s.value)
                                         {
-                                            case "Chinese":
-                                                AppMgr.Instance.SetLanguage("Chinese");
+                                            case Const.LANGUAGE_KEY_CN:
+                                                AppMgr.Instance.SetLanguage(Const.LANGUAGE_KEY_CN);
                                                 break;
 
-                                            case "English":
-                                                AppMgr.Instance.SetLanguage("English");
+                                            case Const.LANGUAGE_KEY_EN:
+                                                AppMgr.Instance.SetLanguage(Const.LANGUAGE_KEY_EN);
                                                 break;
 
-                                            case "Japanese":
-                                                AppMgr.Instance.SetLanguage("Japanese");
+                                            case Const.LANGUAGE_KEY_JP:
+                                                AppMgr.Instance.SetLanguage(Const.LANGUAGE_KEY_JP);
                                                 break;
                                         }
 
@@ -142,7 +142,7 @@ namespace DordaTra.LCC.App
                                     // When both lccUrl and plyUrl are given, the later valid one
                                     // wins; a value with another extension leaves filePath
                                     // unchanged.
-                                    case "lccUrl":
+                                    case Const.ARG_LCC_URL:
                                         if (s.value.EndsWith(".splat"))
                                         {
                                             filePath = s.value;
@@ -153,14 +153,14 @@ namespace DordaTra.LCC.App
                                         }
                                         break;
 
-                                    case "plyUrl":
+                                    case Const.ARG_PLY_URL:
                                         if (s.value.EndsWith(".ply"))
                                         {
                                             filePath = s.value;
                                         }
                                         break;
 
-                                    case "transition":
+                                    case Const.ARG_TRANSITION:
                                         {
                                             TransitionController.Instance.TransitionDir = s.value;
                                             // A failed transition load keeps the mode set by
@@ -178,11 +178,11 @@ namespace DordaTra.LCC.App
                                         }
                                         break;
 
-                                    case "apiUrl":
+                                    case Const.ARG_API_URL:
                                         NetConfig.HttpServer = s.value;
                                         break;
 
-                                    case "country":
+                                    case Const.ARG_COUNTRY:
                                         PublishController.Instance.PublishCountry = s.value;
                                         break;
                                 }
@@ -273,7 +273,7 @@ namespace DordaTra.LCC.App
                     {
                         // A ply file needs user confirmation before import; cancelling returns to
                         // the start view.
-                        if (LCCCtrlMgr.Instance.SavedPath.EndsWith("ply"))
+                        if (LCCCtrlMgr.Instance.SavedPath.EndsWith(Const.PLY_EXTENSION))
                         {
                             MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"),
                                 LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL,
