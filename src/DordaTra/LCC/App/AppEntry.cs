@@ -95,20 +95,20 @@ namespace DordaTra.LCC.App
                     {
                         // The capacity is the string length, not the pair count; it is only an
                         // upper bound.
-                        List<Param> param = new List<Param>(item.Length);
+                        List<Param> paramList = new List<Param>(item.Length);
                         foreach (var s in argList)
                         {
-                            param.Add(Param.ToArg(s));
+                            paramList.Add(Param.ToArg(s));
                         }
 
-                        foreach (var s in param)
+                        foreach (var param in paramList)
                         {
                             // ToArg returns null for empty pieces or pieces without exactly one
                             // '=', so those are skipped.
-                            if (s != null)
+                            if (param != null)
                             {
-                                Debugger.Log($"param:{s}");
-                                switch (s.type)
+                                Debugger.Log($"param:{param}");
+                                switch (param.type)
                                 {
                                     // Finding the "type" key marks a command-line launch; without
                                     // it Startup shows the illegal-launch message and quits.
@@ -119,10 +119,10 @@ namespace DordaTra.LCC.App
                                         break;
 
                                     case Const.ARG_LANGUAGE:
-                                        Debugger.Log("set language:" + s.value);
+                                        Debugger.Log("set language:" + param.value);
                                         // An unknown language value is ignored and the earlier
                                         // default is kept.
-                                        switch (s.value)
+                                        switch (param.value)
                                         {
                                             case Const.LANGUAGE_KEY_CN:
                                                 AppMgr.Instance.SetLanguage(Const.LANGUAGE_KEY_CN);
@@ -143,30 +143,29 @@ namespace DordaTra.LCC.App
                                     // wins; a value with another extension leaves filePath
                                     // unchanged.
                                     case Const.ARG_LCC_URL:
-                                        if (s.value.EndsWith(".splat"))
+                                        if (param.value.EndsWith(".splat"))
                                         {
-                                            filePath = s.value;
+                                            filePath = param.value;
                                         }
-                                        else if (s.value.EndsWith(".lcc"))
+                                        else if (param.value.EndsWith(".lcc"))
                                         {
-                                            filePath = s.value;
+                                            filePath = param.value;
                                         }
                                         break;
 
                                     case Const.ARG_PLY_URL:
-                                        if (s.value.EndsWith(".ply"))
+                                        if (param.value.EndsWith(".ply"))
                                         {
-                                            filePath = s.value;
+                                            filePath = param.value;
                                         }
                                         break;
 
                                     case Const.ARG_TRANSITION:
                                         {
-                                            TransitionController.Instance.TransitionDir = s.value;
+                                            TransitionController.Instance.TransitionDir = param.value;
                                             // A failed transition load keeps the mode set by
                                             // "type" and only shows an error box.
-                                            bool isSuccess = TransitionController.Instance.LoadLCCTransition();
-                                            if (isSuccess)
+                                            if (TransitionController.Instance.LoadLCCTransition())
                                             {
                                                 AppMgr.Instance.LCCMode = LCCMode.Transition;
                                             }
@@ -179,11 +178,11 @@ namespace DordaTra.LCC.App
                                         break;
 
                                     case Const.ARG_API_URL:
-                                        NetConfig.HttpServer = s.value;
+                                        NetConfig.HttpServer = param.value;
                                         break;
 
                                     case Const.ARG_COUNTRY:
-                                        PublishController.Instance.PublishCountry = s.value;
+                                        PublishController.Instance.PublishCountry = param.value;
                                         break;
                                 }
                             }
