@@ -356,7 +356,7 @@ namespace DordaTra.LCC.App
         {
             m_CameraOperate.OnOperateHandler += CameraOperateHandler;
             m_OrbitCameraControl.OnOperateHandler += CameraOperateHandler;
-            LCCCtrlMgr.Instance.OnLCCLoadBeginHandler += OnOnLCCLoadBeginHandler;
+            LCCCtrlMgr.Instance.OnLCCLoadBeginHandler += OnLCCLoadBeginHandler;
             LCCCtrlMgr.Instance.OnLCCLoadCompleteHandler += OnLCCLoadCompleteHandler;
             // The initial view direction is Forward. It is reset to Forward after each load as
             // well.
@@ -368,11 +368,11 @@ namespace DordaTra.LCC.App
             // Handlers are unsubscribed so the other objects do not call into a destroyed manager.
             m_CameraOperate.OnOperateHandler -= CameraOperateHandler;
             m_OrbitCameraControl.OnOperateHandler -= CameraOperateHandler;
-            LCCCtrlMgr.Instance.OnLCCLoadBeginHandler -= OnOnLCCLoadBeginHandler;
+            LCCCtrlMgr.Instance.OnLCCLoadBeginHandler -= OnLCCLoadBeginHandler;
             LCCCtrlMgr.Instance.OnLCCLoadCompleteHandler -= OnLCCLoadCompleteHandler;
         }
 
-        private void OnOnLCCLoadBeginHandler(bool needNotify)
+        private void OnLCCLoadBeginHandler(bool needNotify)
         {
             // Camera rigs are hidden during a load only when the load asks for notification.
             if (needNotify)
@@ -521,7 +521,7 @@ namespace DordaTra.LCC.App
                     else if (LCCCtrlMgr.Instance.LCCAttrs.version == "1.0")
                     {
                         m_MainCamera.transform.rotation = Quaternion.identity;
-                        LCCCtrlMgr.Instance.LCCAttrs.version = "1.0.1";
+                        LCCCtrlMgr.Instance.LCCAttrs.version = Const.LCP_VERSION;
                         LCCCtrlMgr.Instance.LCCAttrs.spawnPoint.rotation =
                             AppMgr.Instance.ToRightHandZUp(Quaternion.identity).ToArray();
                         LCCCtrlMgr.Instance.SaveLCCAtts();
@@ -1132,8 +1132,7 @@ namespace DordaTra.LCC.App
             }
             
             Debugger.Log($"rotation：{rotation.eulerAngles}, distance:{distance}");
-            var pos = bounds.center;
-            SetOrbitCameraTransformSmooth(pos, rotation, distance);
+            SetOrbitCameraTransformSmooth(bounds.center, rotation, distance);
         }        
 
         /// <summary>
@@ -1342,17 +1341,17 @@ namespace DordaTra.LCC.App
                 return;
             }
 
-            foreach (var point in points)
+            foreach (var path in points)
             {
                 // Each path is a copy of the template LineRenderer under m_PoseRoot. The template
                 // itself stays hidden.
                 var lineRender = m_PoseLineRenderer.gameObject.GenerateCopy(m_PoseRoot.transform).GetComponent<LineRenderer>();
                 lineRender.gameObject.SetActive(true);
-                lineRender.positionCount = point.Count;
-                lineRender.SetPositions(point.ToArray());
+                lineRender.positionCount = path.Count;
+                lineRender.SetPositions(path.ToArray());
                 // The texture is tiled once per point along the line, so a path of 12 points
                 // repeats the texture 12 times.
-                lineRender.material.SetTextureScale(MAIN_TEX, new Vector2(point.Count, 1f));
+                lineRender.material.SetTextureScale(MAIN_TEX, new Vector2(path.Count, 1f));
                 _lineRenderers.Add(lineRender);
             }
         }
