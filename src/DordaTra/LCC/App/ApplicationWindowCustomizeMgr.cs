@@ -191,10 +191,10 @@ namespace DordaTra.LCC.App
         {
             //获取windows任务栏的句柄  
             IntPtr hwnd = FindWindow("Shell_TrayWnd", 0);
-            RECT r1 = new RECT();//返回的是RECT结构体  
+            RECT taskbarRect = new RECT();//返回的是RECT结构体  
 
-            GetWindowRect(hwnd, ref r1);//得到任务栏矩阵  
-            return r1.Bottom - r1.Top;
+            GetWindowRect(hwnd, ref taskbarRect);//得到任务栏矩阵  
+            return taskbarRect.Bottom - taskbarRect.Top;
         }
 
         public static void SetWindowBorderless()
