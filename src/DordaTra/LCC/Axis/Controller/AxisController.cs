@@ -192,9 +192,9 @@ namespace DordaTra.LCC.Axis.Controller
             }
             else
             {
-                var obj = new GameObject("axis");
-                obj.transform.SetParent(m_AxisRoot, false);
-                _axisTrans = obj.transform;
+                var axisObject = new GameObject("axis");
+                axisObject.transform.SetParent(m_AxisRoot, false);
+                _axisTrans = axisObject.transform;
             }
 
             _axisTrans.position = pos;
