@@ -259,8 +259,8 @@ namespace DordaTra.LCC.Axis.View
         /// </summary>
         private void ResetRotateAxisToIdentity()
         {
-            Matrix4x4 matrix4X4 = Matrix4x4.TRS(Vector3.zero, m_RotateRoot.rotation, Vector3.one);
-            (m_RotateRoot.worldToLocalMatrix * matrix4X4).DecomposeMatrixRotation(out Quaternion rotation);
+            Matrix4x4 rotationMatrix = Matrix4x4.TRS(Vector3.zero, m_RotateRoot.rotation, Vector3.one);
+            (m_RotateRoot.worldToLocalMatrix * rotationMatrix).DecomposeMatrixRotation(out Quaternion rotation);
 
             m_RotateAxisYRoot.rotation = rotation;
             m_RotateAxisRoot.rotation = rotation;
@@ -547,7 +547,7 @@ namespace DordaTra.LCC.Axis.View
             if (Physics.Raycast(ray, out hit, Mathf.Infinity))
             {
                 //检测是否击中了坐标轴
-                if (hit.collider.CompareTag("Axis") && hit.collider.transform.IsChildOf(transform))
+                if (hit.collider.CompareTag(Const.TAG_AXIS) && hit.collider.transform.IsChildOf(transform))
                 {
                     return hit.collider.gameObject;
                 }
@@ -567,12 +567,11 @@ namespace DordaTra.LCC.Axis.View
             }
             UnityEngine.Ray ray = AppMgr.Instance.MainCamera.ScreenPointToRay(pos);
             RaycastHit hit;
-            bool bl = Physics.Raycast(ray, out hit, Mathf.Infinity);
-            if (bl)
+            if (Physics.Raycast(ray, out hit, Mathf.Infinity))
             {
                 hitPoint = hit.point;
                 //检测是否击中了坐标轴
-                if (hit.collider.CompareTag("Axis") && hit.collider.transform.IsChildOf(transform))
+                if (hit.collider.CompareTag(Const.TAG_AXIS) && hit.collider.transform.IsChildOf(transform))
                 {
                     return hit.collider.gameObject;
                 }
