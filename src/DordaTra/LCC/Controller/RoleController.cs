@@ -89,9 +89,9 @@ namespace DordaTra.LCC.Controller
             var role = ResMgr.Instance.Load<GameObject>("prefabs/"+m_DefaultRoleName).GenerateCopy<Role>(transform);
             role.transform.position = RolePos;
             role.transform.rotation = RoleRotation;
-            role.tag = "Player";
-            // Puts the character on layer 6.
-            role.gameObject.layer = 6;
+            role.tag = Const.TAG_PLAYER;
+            // Puts the character on the Player layer.
+            role.gameObject.layer = (int)LayerType.Player;
             return role;
         }
 
