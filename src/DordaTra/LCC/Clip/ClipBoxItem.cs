@@ -420,7 +420,7 @@ namespace DordaTra.LCC.Clip
         /// </summary>
         void Start()
         {
-            Facade.Instance.RegisterObserver("RaycastLCC", RaycastLCCHandler);
+            Facade.Instance.RegisterObserver(Const.RAYCAST_LCC, RaycastLCCHandler);
             LineWidth = m_LineWidth;
 
             _minRectAngleCos = Mathf.Cos(m_MinRectAngle * Mathf.Deg2Rad);
@@ -433,7 +433,7 @@ namespace DordaTra.LCC.Clip
         private void OnDestroy()
         {
             clipBoxStatus = ClipBoxStatus.None;
-            Facade.Instance?.RemoveObserver("RaycastLCC", RaycastLCCHandler);
+            Facade.Instance?.RemoveObserver(Const.RAYCAST_LCC, RaycastLCCHandler);
         }
 
         /// <summary>
@@ -917,7 +917,7 @@ namespace DordaTra.LCC.Clip
             Ray ray = SingletonMono<AppMgr>.Instance.MainCamera.ScreenPointToRay(pos);
             if (Physics.Raycast(ray, out hit, float.PositiveInfinity))
             {
-                if (hit.collider.CompareTag("ClipBox"))
+                if (hit.collider.CompareTag(Const.TAG_CLIP_BOX))
                 {
                     return hit.collider.gameObject;
                 }
