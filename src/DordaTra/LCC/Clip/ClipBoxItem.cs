@@ -598,9 +598,9 @@ namespace DordaTra.LCC.Clip
             }
 
             // X and Z are kept from the rectangle; only the height changes.
-            var bounds = Bounds.size;
-            bounds.y = distToPoint;
-            Bounds = new Bounds(c, bounds);
+            var size = Bounds.size;
+            size.y = distToPoint;
+            Bounds = new Bounds(c, size);
         }
 
         void Update()
