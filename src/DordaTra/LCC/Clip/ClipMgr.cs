@@ -296,8 +296,7 @@ namespace DordaTra.LCC.Clip
                     // list A, B, C.
                     while (_clipCommands.Count > 0)
                     {
-                        ClipCommand cc = _clipCommands.Pop();
-                        list.Insert(0, cc);
+                        list.Insert(0, _clipCommands.Pop());
                     }
                     
                     // Only the records older than the first DrawingBox record are pushed back,
@@ -485,8 +484,8 @@ namespace DordaTra.LCC.Clip
             ClipBox clipBox = SingletonMono<LCCCtrlMgr>.Instance.LCCAttrs.clipBox;
             if (clipBox != null)
             {
-                MatrixExtension.DecomposeMatrix(SingletonMono<LCCCtrlMgr>.Instance.LocalToWorldMatrix * clipBox.GenerateTRS(), out var v, out var quaternion, out var size);
-                m_EmptyBox.position = v;
+                MatrixExtension.DecomposeMatrix(SingletonMono<LCCCtrlMgr>.Instance.LocalToWorldMatrix * clipBox.GenerateTRS(), out var pos, out var quaternion, out var size);
+                m_EmptyBox.position = pos;
                 m_EmptyBox.localScale = size * 2;
                 m_EmptyBox.rotation = quaternion;
                 switch (clipBox.clipType)
@@ -567,13 +566,13 @@ namespace DordaTra.LCC.Clip
             {
                 Vector3[] vertices = new Vector3[8];
                 ClipBox clipBox = SingletonMono<LCCCtrlMgr>.Instance.LCCAttrs.clipBox;
-                MatrixExtension.DecomposeMatrix(SingletonMono<LCCCtrlMgr>.Instance.LocalToWorldMatrix * clipBox.GenerateTRS(), out var v, out var quaternion, out var vs);
-                Bounds bounds = new Bounds(v, vs * 2);
+                MatrixExtension.DecomposeMatrix(SingletonMono<LCCCtrlMgr>.Instance.LocalToWorldMatrix * clipBox.GenerateTRS(), out var pos, out var quaternion, out var size);
+                Bounds bounds = new Bounds(pos, size * 2);
 
                 // The eight corners of the box come from the extents of the saved box, built
                 // around the origin. They are then moved into world space by the saved box's
                 // position and rotation (the extents already carry its size).
-                Matrix4x4 boxToWorld = Matrix4x4.TRS(v, quaternion, Vector3.one);
+                Matrix4x4 boxToWorld = Matrix4x4.TRS(pos, quaternion, Vector3.one);
                 vertices[0] = new Vector3(-bounds.extents.x, bounds.extents.y, -bounds.extents.z);
                 vertices[1] = new Vector3(bounds.extents.x, bounds.extents.y, -bounds.extents.z);
                 vertices[2] = new Vector3(bounds.extents.x, -bounds.extents.y, -bounds.extents.z);
