@@ -44,9 +44,9 @@ namespace DordaTra.LCC.Model
             }
             if (models == null)
             {
-                List<ModelAsset> ass = new List<ModelAsset>();
-                ass.Add(modelAsset);
-                models = ass;
+                List<ModelAsset> assets = new List<ModelAsset>();
+                assets.Add(modelAsset);
+                models = assets;
                 return true;
             }
             models.Add(modelAsset);
