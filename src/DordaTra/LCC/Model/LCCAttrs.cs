@@ -376,13 +376,13 @@ namespace DordaTra.LCC.Model
             // then the first media item, then falls back to Text.
             switch (icon)
             {
-                case "image":
+                case Const.IMAGE:
                     return IconCategory.Image;
-                case "text":
+                case Const.TEXT:
                     return IconCategory.Text;
-                case "video":
+                case Const.VIDEO:
                     return IconCategory.Video;
-                case "link":
+                case Const.LINK:
                     return IconCategory.Link;
             }
 
@@ -393,7 +393,7 @@ namespace DordaTra.LCC.Model
             MediaItem mediaItem = GetFirstMediaItem();
             if (mediaItem != null)
             {
-                if (mediaItem.mediaType == "video")
+                if (mediaItem.mediaType == Const.VIDEO)
                 {
                     return IconCategory.Video;
                 }
@@ -417,16 +417,16 @@ namespace DordaTra.LCC.Model
             switch (iconCategory)
             {
                 case IconCategory.Image:
-                    icon = "image";
+                    icon = Const.IMAGE;
                     break;
                 case IconCategory.Text:
-                    icon = "text";
+                    icon = Const.TEXT;
                     break;
                 case IconCategory.Video:
-                    icon = "video";
+                    icon = Const.VIDEO;
                     break;
                 case IconCategory.Link:
-                    icon = "link";
+                    icon = Const.LINK;
                     break;
             }
         }
@@ -512,9 +512,9 @@ namespace DordaTra.LCC.Model
         {
             switch (type)
             {
-                case "distance":
+                case Const.DISTANCE:
                     return MeasureType.Distance;
-                case "area":
+                case Const.AREA:
                     return MeasureType.Area;
             }
             return MeasureType.None;
@@ -525,10 +525,10 @@ namespace DordaTra.LCC.Model
             switch (measureType)
             {
                 case MeasureType.Distance:
-                    type = "distance";
+                    type = Const.DISTANCE;
                     break;
                 case MeasureType.Area:
-                    type = "area";
+                    type = Const.AREA;
                     break;
             }
         }
