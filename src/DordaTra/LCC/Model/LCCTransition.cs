@@ -233,9 +233,9 @@ namespace DordaTra.LCC.Model
         {
             switch (type)
             {
-                case "master":
+                case Const.MASTER:
                     return RelationType.Master;
-                case "slave":
+                case Const.SLAVE:
                     return RelationType.Slave;
             }
             return RelationType.None;
@@ -246,10 +246,10 @@ namespace DordaTra.LCC.Model
             switch (relationType)
             {
                 case RelationType.Master:
-                    type = "master";
+                    type = Const.MASTER;
                     break;
                 case RelationType.Slave:
-                    type = "slave";
+                    type = Const.SLAVE;
                     break;
             }
         }
