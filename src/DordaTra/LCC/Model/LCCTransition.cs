@@ -22,8 +22,7 @@ namespace DordaTra.LCC.Model
             for (int i = 0, length = transitions.Count; i < length; i++)
             {
                 LCCTransitionSpace transitionSpace = transitions[i];
-                RelationType relationType = transitionSpace.GetRelationType();
-                if (relationType == RelationType.Master)
+                if (transitionSpace.GetRelationType() == RelationType.Master)
                 {
                     return transitionSpace;
                 }
