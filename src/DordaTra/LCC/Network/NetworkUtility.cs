@@ -30,9 +30,9 @@ namespace DordaTra.LCC.Network
                // failure from a real server 500.
                if (resp == null)
                {
-                   ApiResult<T> serverApiResult1 = new ApiResult<T>();
-                   serverApiResult1.code = (int)500;
-                   onRequestFinished?.Invoke(serverApiResult1);
+                   ApiResult<T> serverApiResult = new ApiResult<T>();
+                   serverApiResult.code = (int)500;
+                   onRequestFinished?.Invoke(serverApiResult);
                }
                else
                {
@@ -46,19 +46,19 @@ namespace DordaTra.LCC.Network
                                // A 204 or empty body can deserialize to null, so the callback may
                                // receive null here and must check for it. A body that is not JSON
                                // is reported as a server failure (500).
-                               ApiResult<T> serverApiResult1;
+                               ApiResult<T> serverApiResult;
                                try
                                {
-                                   serverApiResult1 = JsonConvert.DeserializeObject<ApiResult<T>>(resp.DataAsText);
+                                   serverApiResult = JsonConvert.DeserializeObject<ApiResult<T>>(resp.DataAsText);
                                }
                                catch (JsonException)
                                {
-                                   serverApiResult1 = new ApiResult<T>() { code = 500 };
+                                   serverApiResult = new ApiResult<T>() { code = 500 };
                                }
-                               Debugger.Log(string.Format("<color=green>logic error code:{0},url:{1}</color>", serverApiResult1?.code, url));
+                               Debugger.Log(string.Format("<color=green>logic error code:{0},url:{1}</color>", serverApiResult?.code, url));
                                if (onRequestFinished != null)
                                {
-                                   onRequestFinished(serverApiResult1);
+                                   onRequestFinished(serverApiResult);
                                }
                            }
                            break;
@@ -77,9 +77,9 @@ namespace DordaTra.LCC.Network
                        // including 3xx, is reported the same way.
                        default:
                            {
-                               ApiResult<T> serverApiResult1 = new ApiResult<T>();
-                               serverApiResult1.code = (int)resp.StatusCode;
-                               onRequestFinished?.Invoke(serverApiResult1);
+                               ApiResult<T> serverApiResult = new ApiResult<T>();
+                               serverApiResult.code = (int)resp.StatusCode;
+                               onRequestFinished?.Invoke(serverApiResult);
                            }
                            break;
                    }
@@ -96,9 +96,9 @@ namespace DordaTra.LCC.Network
            {
                if (resp == null)
                {
-                   ApiResult<T> serverApiResult1 = new ApiResult<T>();
-                   serverApiResult1.code = (int)500;
-                   onRequestFinished?.Invoke(serverApiResult1);
+                   ApiResult<T> serverApiResult = new ApiResult<T>();
+                   serverApiResult.code = (int)500;
+                   onRequestFinished?.Invoke(serverApiResult);
                }
                else
                {
@@ -111,19 +111,19 @@ namespace DordaTra.LCC.Network
                            {
                                // The callback may receive null here when the success body is
                                // empty. A body that is not JSON is reported as a server failure (500).
-                               ApiResult<T> serverApiResult1;
+                               ApiResult<T> serverApiResult;
                                try
                                {
-                                   serverApiResult1 = JsonConvert.DeserializeObject<ApiResult<T>>(resp.DataAsText);
+                                   serverApiResult = JsonConvert.DeserializeObject<ApiResult<T>>(resp.DataAsText);
                                }
                                catch (JsonException)
                                {
-                                   serverApiResult1 = new ApiResult<T>() { code = 500 };
+                                   serverApiResult = new ApiResult<T>() { code = 500 };
                                }
-                               Debugger.Log(string.Format("<color=green>logic error code:{0},url:{1}</color>", serverApiResult1?.code, url));
+                               Debugger.Log(string.Format("<color=green>logic error code:{0},url:{1}</color>", serverApiResult?.code, url));
                                if (onRequestFinished != null)
                                {
-                                   onRequestFinished(serverApiResult1);
+                                   onRequestFinished(serverApiResult);
                                }
                            }
                            break;
@@ -140,9 +140,9 @@ namespace DordaTra.LCC.Network
                        case 504:
                        default:
                            {
-                               ApiResult<T> serverApiResult1 = new ApiResult<T>();
-                               serverApiResult1.code = (int)resp.StatusCode;
-                               onRequestFinished?.Invoke(serverApiResult1);
+                               ApiResult<T> serverApiResult = new ApiResult<T>();
+                               serverApiResult.code = (int)resp.StatusCode;
+                               onRequestFinished?.Invoke(serverApiResult);
                            }
                            break;
                    }
