@@ -31,7 +31,7 @@ namespace DordaTra.LCC.Network
                if (resp == null)
                {
                    ApiResult<T> serverApiResult = new ApiResult<T>();
-                   serverApiResult.code = (int)500;
+                   serverApiResult.code = NetConfig.STATUS_500;
                    onRequestFinished?.Invoke(serverApiResult);
                }
                else
@@ -53,7 +53,7 @@ namespace DordaTra.LCC.Network
                                }
                                catch (JsonException)
                                {
-                                   serverApiResult = new ApiResult<T>() { code = 500 };
+                                   serverApiResult = new ApiResult<T>() { code = NetConfig.STATUS_500 };
                                }
                                Debugger.Log(string.Format("<color=green>logic error code:{0},url:{1}</color>", serverApiResult?.code, url));
                                if (onRequestFinished != null)
@@ -78,7 +78,7 @@ namespace DordaTra.LCC.Network
                        default:
                            {
                                ApiResult<T> serverApiResult = new ApiResult<T>();
-                               serverApiResult.code = (int)resp.StatusCode;
+                               serverApiResult.code = resp.StatusCode;
                                onRequestFinished?.Invoke(serverApiResult);
                            }
                            break;
@@ -97,7 +97,7 @@ namespace DordaTra.LCC.Network
                if (resp == null)
                {
                    ApiResult<T> serverApiResult = new ApiResult<T>();
-                   serverApiResult.code = (int)500;
+                   serverApiResult.code = NetConfig.STATUS_500;
                    onRequestFinished?.Invoke(serverApiResult);
                }
                else
@@ -118,7 +118,7 @@ namespace DordaTra.LCC.Network
                                }
                                catch (JsonException)
                                {
-                                   serverApiResult = new ApiResult<T>() { code = 500 };
+                                   serverApiResult = new ApiResult<T>() { code = NetConfig.STATUS_500 };
                                }
                                Debugger.Log(string.Format("<color=green>logic error code:{0},url:{1}</color>", serverApiResult?.code, url));
                                if (onRequestFinished != null)
@@ -141,7 +141,7 @@ namespace DordaTra.LCC.Network
                        default:
                            {
                                ApiResult<T> serverApiResult = new ApiResult<T>();
-                               serverApiResult.code = (int)resp.StatusCode;
+                               serverApiResult.code = resp.StatusCode;
                                onRequestFinished?.Invoke(serverApiResult);
                            }
                            break;
