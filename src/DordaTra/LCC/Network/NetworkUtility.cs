@@ -24,7 +24,7 @@ namespace DordaTra.LCC.Network
         {
             // The callback always fires once: a parsed body on 200, 201 or 204, otherwise an
             // ApiResult carrying only the status code.
-            HTTPRequest request = HTTPRequest.CreateGet(url, (req, resp) =>
+            return HTTPRequest.CreateGet(url, (req, resp) =>
            {
                // A null response is reported as code 500, so callers cannot tell a transport
                // failure from a real server 500.
@@ -85,14 +85,13 @@ namespace DordaTra.LCC.Network
                    }
                }
            });
-            return request;
         }
 
         private static HTTPRequest CreatePostHTTPRequest<T>(string url, Action<ApiResult<T>> onRequestFinished)
         {
             // Same callback rules as the GET variant: a null response maps to 500, success codes
             // parse the body, and anything else returns only the status code.
-            HTTPRequest request = HTTPRequest.CreatePost(url, (req, resp) =>
+            return HTTPRequest.CreatePost(url, (req, resp) =>
            {
                if (resp == null)
                {
@@ -148,7 +147,6 @@ namespace DordaTra.LCC.Network
                    }
                }
            });
-            return request;
         }
 
         public static HTTPRequest CreateGetTTPRequest<T>(Action<ApiResult<T>> onRequestFinished, string api, Dictionary<string, string> paramDic = null)
