@@ -133,7 +133,7 @@ namespace DordaTra.LCC
                         Debug.Log("ply name:" + PLYName);
                         //ply custom directory name
                         BaseDir += "/" + PLYName + "_lccdata";
-                        LCCFileName = "meta.lcc";
+                        LCCFileName = Const.LCC_META_FILE;
                     }
 
                     AssetsDir = BaseDir + "/assets";
@@ -434,7 +434,7 @@ namespace DordaTra.LCC
             }
 
             // 不是ply的话，需要检查完整性
-            if (path.EndsWith("lcc") && !LCCFilesIntegrityCheck(path))
+            if (path.EndsWith(Const.LCC_EXTENSION) && !LCCFilesIntegrityCheck(path))
             {
                 return false;
             }
@@ -457,7 +457,7 @@ namespace DordaTra.LCC
             }
             
             // 不是ply的话，需要检查完整性
-            if (path.EndsWith("lcc") && !LCCFilesIntegrityCheck(path))
+            if (path.EndsWith(Const.LCC_EXTENSION) && !LCCFilesIntegrityCheck(path))
             {
                 return false;
             }
@@ -480,12 +480,12 @@ namespace DordaTra.LCC
             path = path.Replace("\\","/");
             string baseDir = path.GetDirectoryByPath();
 
-            if (!File.Exists(Path.Combine(baseDir, "data.bin")))
+            if (!File.Exists(Path.Combine(baseDir, Const.DATA_BIN)))
             {
                 return false;
             }
             
-            if (!File.Exists(Path.Combine(baseDir, "data.bin")))
+            if (!File.Exists(Path.Combine(baseDir, Const.DATA_BIN)))
             {
                 return false;
             }
@@ -539,7 +539,7 @@ namespace DordaTra.LCC
         
         public async void OpenSelectFile(UnityAction<string> onSelectFile = default, UnityAction<string> onFailedMsg = default)
         {
-            var path = await ResUtil.BrowserSelectFile("Select LCC",new[]{"lcc","ply","lct"});
+            var path = await ResUtil.BrowserSelectFile("Select LCC",new[]{Const.LCC_EXTENSION,Const.PLY_EXTENSION,Const.TRANSITION_EXTENSION});
             // onSelectFile is still called after a failed check, including with a null or empty
             // path when the dialog is cancelled.
             if (!CheckFilePath(path, out var failedMsg))
@@ -935,7 +935,7 @@ namespace DordaTra.LCC
             
             // A scene is fully loadable when the SOG count is under 15 million, or when an SPZ
             // variant exists with fewer than 15 million splats.
-            return sogSplatsCount < 15000000 || (spzSplatsCount > 0 && spzSplatsCount < 15000000);
+            return sogSplatsCount < Const.LCC_FULL_LOAD_SPLAT_COUNT || (spzSplatsCount > 0 && spzSplatsCount < Const.LCC_FULL_LOAD_SPLAT_COUNT);
         }
         
         public bool GPUMemoryFullRenderable(float maxRate = 0.8f)
@@ -1081,13 +1081,13 @@ namespace DordaTra.LCC
                     {
                         Debug.Log($"RaycastMesh get point {meshHit.hitPos}");
                         
-                        Facade.Instance.SendNotification("RaycastLCC", meshHit.hitPos);
+                        Facade.Instance.SendNotification(Const.RAYCAST_LCC, meshHit.hitPos);
                     }
                     else if (m_LCCManager.Raycast(mousePosition, out meshHit))
                     {
                         Debug.Log($"get point {meshHit.hitPos}");
                         
-                        Facade.Instance.SendNotification("RaycastLCC", meshHit.hitPos);
+                        Facade.Instance.SendNotification(Const.RAYCAST_LCC, meshHit.hitPos);
                     }
                 }
                 else
@@ -1096,7 +1096,7 @@ namespace DordaTra.LCC
                     {
                         Debug.Log($"get point {boundsHit.hitPos}");
                         
-                        Facade.Instance.SendNotification("RaycastLCC", boundsHit.hitPos);
+                        Facade.Instance.SendNotification(Const.RAYCAST_LCC, boundsHit.hitPos);
                     }
                 }
                 // Only clicks that pass all checks update the time, so the 0.2 s gap is counted
@@ -1229,7 +1229,7 @@ namespace DordaTra.LCC
                     var guid = string.Empty;
                     // A server code other than 200 or an empty guid falls back to a local random
                     // GUID in lower case, so complete always gets a value.
-                    if (apiResult.code == 200)
+                    if (apiResult.code == NetConfig.STATUS_200)
                     {
                         guid = apiResult.data.guid; 
                     }
@@ -1247,7 +1247,7 @@ namespace DordaTra.LCC
         {
             var now = DateTime.Now;
             var startTime = now.ToString("yyyy.MM.dd HH:mm:ss");
-            target.version = "1.0.1";
+            target.version = Const.LCP_VERSION;
             target.description = "DordaTra all right reserved";
             target.sceneModified = false;
             target.createTime = startTime;
@@ -1260,7 +1260,7 @@ namespace DordaTra.LCC
             var startTime = now.ToString("yyyy.MM.dd HH:mm:ss");
             LCCAttrs attrs = new LCCAttrs()
             {
-                version = "1.0.1",
+                version = Const.LCP_VERSION,
                 name = sceneName,
                 guid = guid,
                 thumbnail = thumbnail,
