@@ -74,12 +74,12 @@ namespace DordaTra.LCC
                     // is present.
                     if ((_poses?.fusionPoses?.Count ?? 0) > 0)
                     {
-                        foreach (var fuion in _poses.fusionPoses)
+                        foreach (var fusion in _poses.fusionPoses)
                         {
                             var posList = new List<Vector3>();
-                            for (int i = 0, count = fuion.Count; i < count; i++)
+                            for (int i = 0, count = fusion.Count; i < count; i++)
                             {
-                                posList.Add(LCCObjectToWorldSpace(fuion[i].T.ToVector3()));
+                                posList.Add(LCCObjectToWorldSpace(fusion[i].T.ToVector3()));
                             }
                             _posePoints.Add(posList);
                         }
@@ -712,10 +712,10 @@ namespace DordaTra.LCC
             m_renderer.SetClip(clipType, clipInvMat, true);
         }
 
-        public void SetClip(ClipType _clipType, Matrix4x4 _clipInvMat, bool _inside = true)
+        public void SetClip(ClipType clipType, Matrix4x4 clipInvMat, bool inside = true)
         {
-            Debug.Log($"ClipType:{_clipType}----inside:{_inside}");
-            m_renderer.SetClip(_clipType, _clipInvMat, _inside);
+            Debug.Log($"ClipType:{clipType}----inside:{inside}");
+            m_renderer.SetClip(clipType, clipInvMat, inside);
         }
         
         private DestFileType _saveDestFileType = DestFileType.PLY;
@@ -1117,8 +1117,8 @@ namespace DordaTra.LCC
         public Quaternion WorldToLCCObjectSpace(Quaternion quaternion)
         {
             var rotationMatrix = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
-            (transform.worldToLocalMatrix * rotationMatrix).DecomposeMatrixRotation(out var worldRotation);
-            return worldRotation;
+            (transform.worldToLocalMatrix * rotationMatrix).DecomposeMatrixRotation(out var objectRotation);
+            return objectRotation;
         }
 
         /// <summary>
