@@ -562,8 +562,7 @@ namespace DordaTra.LCC
                 if(File.Exists(path))
                 {
                     string content = File.ReadAllText(path, Encoding.UTF8);
-                    var lccData = JsonConvert.DeserializeObject<LCCData>(content);
-                    LCCData = lccData;
+                    LCCData = JsonConvert.DeserializeObject<LCCData>(content);
                 }
                 else
                 {
@@ -582,8 +581,7 @@ namespace DordaTra.LCC
         /// </summary>
         public LCCAttrs LoadLCCAtts()
         {
-            string path = BaseDir + "/attrs.lcp";
-            return LoadLCCAtts(path);
+            return LoadLCCAtts(BaseDir + "/attrs.lcp");
         }
         public LCCAttrs LoadLCCAtts(string fullPath)
         {
@@ -595,8 +593,7 @@ namespace DordaTra.LCC
                     // Older files stored sceneModified as the string "false". It is turned into a
                     // JSON bool before deserializing into the typed model.
                     content = content.Replace(@"""sceneModified"":""false""", @"""sceneModified"":false");
-                    var lccAttrs = JsonConvert.DeserializeObject<LCCAttrs>(content);
-                    return lccAttrs;
+                    return JsonConvert.DeserializeObject<LCCAttrs>(content);
                 }
 
                 Debug.LogWarning($"lcp file {fullPath} is not exists!");
@@ -1245,8 +1242,7 @@ namespace DordaTra.LCC
 
         public void InitializeLCCAttrs(LCCAttrs target)
         {
-            var now = DateTime.Now;
-            var startTime = now.ToString("yyyy.MM.dd HH:mm:ss");
+            var startTime = DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss");
             target.version = Const.LCP_VERSION;
             target.description = "DordaTra all right reserved";
             target.sceneModified = false;
@@ -1256,8 +1252,7 @@ namespace DordaTra.LCC
 
         public LCCAttrs GenerateLCCAttrs(string sceneName, string thumbnail, string guid, bool ply = true)
         {
-            var now = DateTime.Now;
-            var startTime = now.ToString("yyyy.MM.dd HH:mm:ss");
+            var startTime = DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss");
             LCCAttrs attrs = new LCCAttrs()
             {
                 version = Const.LCP_VERSION,
