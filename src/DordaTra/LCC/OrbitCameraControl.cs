@@ -266,7 +266,7 @@ namespace DordaTra.LCC
                 return Vector3.zero;
             float h = 0;
             float v = 0;
-            float a = 0;
+            float scroll = 0;
             if (Input.GetMouseButton(0))
             {
                 //橫向旋转軸
@@ -276,14 +276,14 @@ namespace DordaTra.LCC
                 v = -Input.GetAxis("Mouse Y");
             }
             //滑动轴滑鼠滑轮缩放
-            a = -Input.GetAxis("Mouse ScrollWheel");
+            scroll = -Input.GetAxis("Mouse ScrollWheel");
             if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
             {
-                a *= m_ScrollAccelerate;
+                scroll *= m_ScrollAccelerate;
             }
             // Packed as (pitch, yaw, zoom); the scroll sign is inverted so scrolling forward
             // shrinks the distance.
-            return new Vector3(v, h, a);
+            return new Vector3(v, h, scroll);
         }
 
         protected virtual void OnAutoRotateEvent()
