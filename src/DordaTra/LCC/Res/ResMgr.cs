@@ -216,9 +216,9 @@ namespace DordaTra.LCC.Res
                 // A failed load is done with no result: the request gets null and the queue moves on.
                 if (handler.Status == AsyncOperationStatus.Succeeded)
                 {
-                    SpriteAtlas v = handler.Result;
-                    resDic[action.resName] = v;
-                    sp = v.GetSprite(action.subResName);
+                    SpriteAtlas atlas = handler.Result;
+                    resDic[action.resName] = atlas;
+                    sp = atlas.GetSprite(action.subResName);
                 }
                 customCallback?.Invoke(sp);
 
