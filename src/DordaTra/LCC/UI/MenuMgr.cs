@@ -81,8 +81,7 @@ namespace DordaTra.LCC.UI
                 this.StartCoroutine(nameof(AdaptorCoroutine));
                 // Re-checked on every open: import is disabled while a PLY is shown, clipping is
                 // on, or the Avatar perspective is active.
-                bool flag = SingletonMono<LCCCtrlMgr>.Instance.IsPLY || SingletonMono<UI.Controller.ClipController>.Instance.IsClipping || SingletonMono<DordaTra.LCC.App.AppMgr>.Instance.PerspectiveType== App.PerspectiveType.Avatar;
-                if (flag)
+                if (SingletonMono<LCCCtrlMgr>.Instance.IsPLY || SingletonMono<UI.Controller.ClipController>.Instance.IsClipping || SingletonMono<DordaTra.LCC.App.AppMgr>.Instance.PerspectiveType== App.PerspectiveType.Avatar)
                 {
                     m_ImportModelMenuItem.Selectable = false;
                 }
