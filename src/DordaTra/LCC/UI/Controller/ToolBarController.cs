@@ -50,8 +50,8 @@ namespace DordaTra.LCC.UI.Controller
         {
             set
             {
-                var rtn = BaseView.Get<ToolBarView>(LayerType.UI);
-                if (rtn != null) rtn.Interactable = value;
+                var toolView = BaseView.Get<ToolBarView>(LayerType.UI);
+                if (toolView != null) toolView.Interactable = value;
             }
         }
 
@@ -63,8 +63,8 @@ namespace DordaTra.LCC.UI.Controller
             // When the toolbar view is not open, this setter does nothing.
             set
             {
-                var rtn = BaseView.Get<ToolBarView>(LayerType.UI);
-                if (rtn != null) rtn.Relocatable = value;
+                var toolView = BaseView.Get<ToolBarView>(LayerType.UI);
+                if (toolView != null) toolView.Relocatable = value;
             }
         }
 
@@ -234,8 +234,7 @@ namespace DordaTra.LCC.UI.Controller
                             // If the asset copy fails, the method returns before meta.lcc is
                             // written and before any reload. The thumbnail and collider are not
                             // copied either.
-                            var ret = await Res.ResUtil.CopyFilesAsync(srcAssetsDir, destAssetsDir, "*.*", SearchOption.AllDirectories, CopyFilesProgressHandler);
-                            if (ret)
+                            if (await Res.ResUtil.CopyFilesAsync(srcAssetsDir, destAssetsDir, "*.*", SearchOption.AllDirectories, CopyFilesProgressHandler))
                             {
                                 SingletonMono<LoadingController>.Instance.CloseLoadingView();
                             }
@@ -404,7 +403,7 @@ namespace DordaTra.LCC.UI.Controller
         /// </summary>
         public bool ResetBornPoint()
         {
-            switch ((PerspectiveType)SingletonMono<AppMgr>.Instance.PerspectiveType)
+            switch (SingletonMono<AppMgr>.Instance.PerspectiveType)
             {
                 case PerspectiveType.SelfMode:
                     // The spawn point is created on demand when the scene has none.
