@@ -119,7 +119,7 @@ namespace DordaTra.LCC.UI.Controller
                         !SingletonMono<LCCCtrlMgr>.Instance.GPUMemoryFullRenderable(m_MaxGPUUsePercent)))
                     {
                         Debug.LogRed($"{RenderQualityType.Balance}===不支持全量加载");
-                        SingletonMono<LCCCtrlMgr>.Instance.SetMaxRenderSplat(15000000);
+                        SingletonMono<LCCCtrlMgr>.Instance.SetMaxRenderSplat(Const.LCC_FULL_LOAD_SPLAT_COUNT);
                     }
                     else
                     {
@@ -131,7 +131,7 @@ namespace DordaTra.LCC.UI.Controller
                         !SingletonMono<LCCCtrlMgr>.Instance.GPUMemoryFullRenderable(m_MaxGPUUsePercent)))
                     {
                         Debug.LogRed($"{RenderQualityType.Ultra}===不支持全量加载");
-                        SingletonMono<LCCCtrlMgr>.Instance.SetMaxRenderSplat(15000000);
+                        SingletonMono<LCCCtrlMgr>.Instance.SetMaxRenderSplat(Const.LCC_FULL_LOAD_SPLAT_COUNT);
                     }
                     else
                     {
@@ -170,19 +170,19 @@ namespace DordaTra.LCC.UI.Controller
                     SingletonMono<LCCCtrlMgr>.Instance.SetStartLod(1);
                     // 0.35 × 15000000 gives a cap of 5,250,000 splats. Performance is also the
                     // only preset that starts at LOD 1 instead of 0.
-                    SingletonMono<LCCCtrlMgr>.Instance.SetMaxSplats((int)(m_PerformanceSplatsRate * 15000000));
+                    SingletonMono<LCCCtrlMgr>.Instance.SetMaxSplats((int)(m_PerformanceSplatsRate * Const.LCC_FULL_LOAD_SPLAT_COUNT));
                     SingletonMono<LCCCtrlMgr>.Instance.SetMaxDistance(m_PerformanceDistance);
                     break;
                 case RenderQualityType.Balance:
                     SingletonMono<LCCCtrlMgr>.Instance.SetStartLod(0);
                     // 0.6 × 15000000 gives a cap of 9,000,000 splats.
-                    SingletonMono<LCCCtrlMgr>.Instance.SetMaxSplats((int)(m_BalanceSplatsRate * 15000000));
+                    SingletonMono<LCCCtrlMgr>.Instance.SetMaxSplats((int)(m_BalanceSplatsRate * Const.LCC_FULL_LOAD_SPLAT_COUNT));
                     SingletonMono<LCCCtrlMgr>.Instance.SetMaxDistance(m_BalanceDistance);
                     break;
                 case RenderQualityType.Ultra:
                     SingletonMono<LCCCtrlMgr>.Instance.SetStartLod(0);
                     // 0.9 × 15000000 gives a cap of 13,500,000 splats.
-                    SingletonMono<LCCCtrlMgr>.Instance.SetMaxSplats((int)(m_UltraSplatsRate * 15000000));
+                    SingletonMono<LCCCtrlMgr>.Instance.SetMaxSplats((int)(m_UltraSplatsRate * Const.LCC_FULL_LOAD_SPLAT_COUNT));
                     SingletonMono<LCCCtrlMgr>.Instance.SetMaxDistance(m_UltraDistance);
                     break;
                 default:
@@ -226,10 +226,10 @@ namespace DordaTra.LCC.UI.Controller
                 switch (destFileType)
                 {
                     case DestFileType.DenseLcc:
-                        var srcAssetsDir = Path.Combine(SingletonMono<LCCCtrlMgr>.Instance.BaseDir, "assets");
+                        var srcAssetsDir = Path.Combine(SingletonMono<LCCCtrlMgr>.Instance.BaseDir, Const.ASSETS_DIR);
                         if (Directory.Exists(srcAssetsDir))
                         {
-                            var destAssetsDir = Path.Combine(dir, "assets");
+                            var destAssetsDir = Path.Combine(dir, Const.ASSETS_DIR);
                             SingletonMono<LoadingController>.Instance.OpenLoadingView(I2.Loc.LocalizationManager.GetTranslation("FILE_COPYING"));
                             // If the asset copy fails, the method returns before meta.lcc is
                             // written and before any reload. The thumbnail and collider are not
@@ -301,7 +301,7 @@ namespace DordaTra.LCC.UI.Controller
                         //更新Meta数据并保存到新目录下
                         SingletonMono<LCCCtrlMgr>.Instance.LCCAttrs.clipBox = null;
                         SingletonMono<LCCCtrlMgr>.Instance.SaveLCCAtts(dir);
-                        var srcFile = Path.Combine(dir, "meta.lcc");
+                        var srcFile = Path.Combine(dir, Const.LCC_META_FILE);
                         // The reload needs meta.lcc in the target directory. Without it the save
                         // stops here and shows no message box.
                         if(!File.Exists(srcFile))
@@ -359,14 +359,14 @@ namespace DordaTra.LCC.UI.Controller
             {
                 // EndsWith is case-sensitive and has no dot here, so ".LCC" is rejected and any
                 // name ending in "lcc" or "ply" is accepted.
-                if (path.EndsWith("lcc") || path.EndsWith("ply"))
+                if (path.EndsWith(Const.LCC_EXTENSION) || path.EndsWith(Const.PLY_EXTENSION))
                 {
                     Debug.Log($"load file:{path}");
                     if (!SingletonMono<LCCCtrlMgr>.Instance.SetFilePath(path)) return false;
                     SingletonMono<AppMgr>.Instance.LCCMode = LCCMode.Normal;
                     return true;
                 }
-                else if (path.EndsWith("lct"))
+                else if (path.EndsWith(Const.TRANSITION_EXTENSION))
                 {
                     FileInfo fileInfo = new FileInfo(path);
                     // Transitions are loaded from the folder that holds the .lct file, not from
