@@ -278,8 +278,8 @@ namespace DordaTra.LCC.UI.Controller
                         LCCCtrlMgr.Instance.GenerateGUID((string guid) =>
                         {
                             atts.guid = guid;
-                            var dir = new FileInfo(path);
-                            if (LCCCtrlMgr.Instance.SaveLCCAtts(dir.Directory.FullName, atts))
+                            var fileInfo = new FileInfo(path);
+                            if (LCCCtrlMgr.Instance.SaveLCCAtts(fileInfo.Directory.FullName, atts))
                             {
                                 Debugger.LogGreen("生成新的guid：" + guid + "，并保存到lcp文件");
                                 complete?.Invoke(false, atts);
@@ -310,10 +310,10 @@ namespace DordaTra.LCC.UI.Controller
         public void GenerateNewLCCAttrs(string path, System.Action<LCCAttrs> complete)
         {
             Debugger.LogRed("lcp文件不存在，生成新的lcp文件");
-            var dir = new FileInfo(path);
+            var fileInfo = new FileInfo(path);
             // The new space takes the name of the folder that holds the file.
-            var lccName = dir.Directory.Name;//与文件夹名相同
-            LCCCtrlMgr.Instance.GenerateLCCAttrs(lccName, dir.Directory.FullName, false, false, complete);
+            var lccName = fileInfo.Directory.Name;//与文件夹名相同
+            LCCCtrlMgr.Instance.GenerateLCCAttrs(lccName, fileInfo.Directory.FullName, false, false, complete);
         }
 
         /// <summary>
@@ -352,12 +352,10 @@ namespace DordaTra.LCC.UI.Controller
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
                 return false;
-            var dirx = new FileInfo(path);
+            var fileInfo = new FileInfo(path);
             // Copies the whole folder holding the file, subfolders included, into the space folder
             // named by guid.
-            var task = ResUtil.CopyFilesAsync(dirx.Directory.FullName, this.TransitionDir + "/" + guid, "*.*", SearchOption.AllDirectories, progress);
-            await task;
-            return task.Result;
+            return await ResUtil.CopyFilesAsync(fileInfo.Directory.FullName, this.TransitionDir + "/" + guid, "*.*", SearchOption.AllDirectories, progress);
         }
 
         public void RemoveSpaceLCC(string guid)
