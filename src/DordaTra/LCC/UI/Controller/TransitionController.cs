@@ -86,7 +86,7 @@ namespace DordaTra.LCC.UI.Controller
             {
                 var dir = Path.Combine(Path.Combine(this.TransitionDir, masterSpace.guid));
                 // A null lccFileName falls back to meta.lcc.
-                string lccfile = Path.Combine(dir, masterSpace.lccFileName ?? "meta.lcc");
+                string lccfile = Path.Combine(dir, masterSpace.lccFileName ?? Const.LCC_META_FILE);
                 if (!File.Exists(lccfile))
                 {
                     Debugger.LogError("file " + lccfile + " not exist！");
@@ -126,7 +126,7 @@ namespace DordaTra.LCC.UI.Controller
             if (target != null)
             {
                 var dir = Path.Combine(Path.Combine(this.TransitionDir, target.guid));
-                string lccfile = Path.Combine(dir, target.lccFileName ?? "meta.lcc");
+                string lccfile = Path.Combine(dir, target.lccFileName ?? Const.LCC_META_FILE);
                 if (!File.Exists(lccfile))
                 {
                     Debugger.LogError("file " + lccfile + " not exist！");
@@ -264,7 +264,7 @@ namespace DordaTra.LCC.UI.Controller
         public void ExistSpace(string path, System.Action<bool, LCCAttrs> complete)
         {
             // The attrs.lcp file sits next to the given file in the same folder.
-            var attsFile = Path.Combine(ResUtil.GetDirectoryByPath(path), "attrs.lcp");
+            var attsFile = Path.Combine(ResUtil.GetDirectoryByPath(path), Const.ATTRS_LCP);
             if (File.Exists(attsFile))
             {
                 var atts = LCCCtrlMgr.Instance.LoadLCCAtts(attsFile);
@@ -326,7 +326,7 @@ namespace DordaTra.LCC.UI.Controller
             string thumbnail = LCCCtrlMgr.Instance.GenerateThumbnail(dir);
             if (!string.IsNullOrEmpty(thumbnail))
             {
-                var path = Path.Combine(dir, "attrs.lcp");
+                var path = Path.Combine(dir, Const.ATTRS_LCP);
                 var attr = LCCCtrlMgr.Instance.LoadLCCAtts(path);
                 if (attr != null)
                 {
