@@ -566,10 +566,10 @@ namespace DordaTra.LCC.UI.Controller
         /// <summary>
         /// Invoked when there is a error while loading.
         /// </summary>
-        /// <param name="obj">The contextualized error, contains the original exception and the context passed if it's the case.</param>
-        private void OnError(IContextualizedError obj)
+        /// <param name="error">The contextualized error, contains the original exception and the context passed if it's the case.</param>
+        private void OnError(IContextualizedError error)
         {
-            Debugger.LogError($"An error occurred while loading your Model: {obj.GetInnerException()}");
+            Debugger.LogError($"An error occurred while loading your Model: {error.GetInnerException()}");
             Debugger.Log($"OnError:{_loadingAssetQueue.Count}");
             // An empty loading queue means the failure is not for an asset this controller
             // started, so nothing is advanced.
@@ -859,16 +859,16 @@ namespace DordaTra.LCC.UI.Controller
                     {
                         if (File.Exists(texturePath))
                         {
-                            long s = ResUtil.GetFileSize(texturePath);
-                            size += s;
-                            Debugger.Log($"file:{texturePath}:{s}");
+                            long textureSize = ResUtil.GetFileSize(texturePath);
+                            size += textureSize;
+                            Debugger.Log($"file:{texturePath}:{textureSize}");
                         }
                         else
                         {
                             string file = Path.Combine(mtlDir, texturePath);
-                            long s = ResUtil.GetFileSize(file);
-                            size += s;
-                            Debugger.Log($"file:{texturePath}:{s}");
+                            long textureSize = ResUtil.GetFileSize(file);
+                            size += textureSize;
+                            Debugger.Log($"file:{texturePath}:{textureSize}");
                         }
                     }
                 }
