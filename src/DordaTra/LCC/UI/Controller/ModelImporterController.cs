@@ -319,7 +319,7 @@ namespace DordaTra.LCC.UI.Controller
                 string path = modelAsset.path;
                 // Paths stored relative to the LCC data start with "assets" and are resolved
                 // against BaseDir. Any other path is used as given.
-                if (path.StartsWith("assets"))
+                if (path.StartsWith(Const.ASSETS_DIR))
                 {
                     path = LCCCtrlMgr.Instance.BaseDir + "/" + modelAsset.path;
                 }
@@ -505,7 +505,7 @@ namespace DordaTra.LCC.UI.Controller
         /// </summary>
         private static ExtensionFilter[] GetExtensions()
         {
-            string[] extensions = new[] { "fbx", "glb" };
+            string[] extensions = new[] { Const.FBX_EXTENSION, Const.GLB_EXTENSION };
             var extensionsList = new List<ExtensionFilter>();
             List<string> extensionNames = new List<string>();
             for (var i = 0; i < extensions.Length; i++)
@@ -688,14 +688,14 @@ namespace DordaTra.LCC.UI.Controller
         {
             if (modelAsset == null)
             {
-                return modelPath.Substring(0, modelPath.Length - 3) + "mtl";
+                return modelPath.Substring(0, modelPath.Length - 3) + Const.MTL_EXTENSION;
             }
             else
             {
                 string name = modelAsset.name.Substring(0, modelAsset.name.Length - 3);
                 FileInfo fileInfo = new FileInfo(modelPath);
                 string dir = fileInfo.Directory.FullName;
-                return dir + "/" + name + "mtl";
+                return dir + "/" + name + Const.MTL_EXTENSION;
             }
         }
 
@@ -817,7 +817,7 @@ namespace DordaTra.LCC.UI.Controller
                 foreach (var modelAsset in models)
                 {
                     // Resolved as TryLoadModel does: only paths starting with "assets" are relative.
-                    var modelPath = modelAsset.path.StartsWith("assets") ? LCCCtrlMgr.Instance.BaseDir + "/" + modelAsset.path : modelAsset.path;
+                    var modelPath = modelAsset.path.StartsWith(Const.ASSETS_DIR) ? LCCCtrlMgr.Instance.BaseDir + "/" + modelAsset.path : modelAsset.path;
                     size += GetModelFullSize(modelPath, modelAsset);
                     Debugger.Log($"{modelPath}:{size}----{m_MaxSize}");
                 }
@@ -847,7 +847,7 @@ namespace DordaTra.LCC.UI.Controller
             string extensions = Path.GetExtension(modelPath);
             size = ResUtil.GetFileSize(modelPath);
             Debugger.Log($"file:{modelPath}:{size}");
-            if (extensions.ToLower().EndsWith("obj"))
+            if (extensions.ToLower().EndsWith(Const.OBJ_EXTENSION))
             {
                 string mtlPath = GetMTLFilePath(modelPath, modelAsset);
                 if (File.Exists(mtlPath))
