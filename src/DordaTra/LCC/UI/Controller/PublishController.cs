@@ -290,13 +290,13 @@ namespace DordaTra.LCC.UI.Controller
                     }
                     else
                     {
-                        float temp;
+                        float percent;
                         // Progress arrives as a percentage string parsed with invariant culture;
-                        // on parse failure temp is 0. Example: "45.5" gives a bar value of 0.455.
-                        float.TryParse(apiResult.data.progress, NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
-                        SingletonMono<LoadingController>.Instance.progress = temp / 100f;
+                        // on parse failure percent is 0. Example: "45.5" gives a bar value of 0.455.
+                        float.TryParse(apiResult.data.progress, NumberStyles.Float, CultureInfo.InvariantCulture, out percent);
+                        SingletonMono<LoadingController>.Instance.progress = percent / 100f;
                         // Shown with two decimals and a dot whatever the culture.
-                        SingletonMono<LoadingController>.Instance.progressTxt = System.String.Format(CultureInfo.InvariantCulture, "{0:0.00}% {1}", temp, apiResult.data.speed);
+                        SingletonMono<LoadingController>.Instance.progressTxt = System.String.Format(CultureInfo.InvariantCulture, "{0:0.00}% {1}", percent, apiResult.data.speed);
                         // Polls again after one second; the chain ends only on success, failure,
                         // an error code or a cancel.
                         Invoke("InternalPublishProgress", 1);
