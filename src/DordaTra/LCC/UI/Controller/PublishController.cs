@@ -50,7 +50,7 @@ namespace DordaTra.LCC.UI.Controller
         {
             get
             {
-                return PublishCountry == "oversea";
+                return PublishCountry == Const.ARG_ORERSEA;
             }
         }
 
