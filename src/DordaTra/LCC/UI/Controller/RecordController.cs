@@ -187,11 +187,11 @@ namespace DordaTra.LCC.UI.Controller
         public void StartRecord(bool partRecord = false, Rect recorderArea = default)
         {
             m_VideoRecorder.enabled = true;
-            var dataStr = DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss");
+            var dateStr = DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss");
             // The sequence number keeps file names unique within one second, where the timestamp
             // alone would collide.
             SequenceId++;
-            TEMP_RECORD_PATH = $"{_targetDir}/{SequenceId}_temp_{dataStr}.mp4";
+            TEMP_RECORD_PATH = $"{_targetDir}/{SequenceId}_temp_{dateStr}.mp4";
             LastRecordPath = string.Empty;
             m_CaptureFromCamera.FilenamePrefix = $"{SequenceId}_MovieCapture";
             Debugger.Log("开始录制，path = " + TEMP_RECORD_PATH);
