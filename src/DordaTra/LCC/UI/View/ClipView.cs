@@ -143,7 +143,7 @@ namespace DordaTra.LCC.UI.View
             clipMgr.OnRevocateHandler += OnRevocateHandler;
             clipMgr.OnModifiedHandler += OnModifiedHandler;
 
-            Facade.Instance.RegisterObserver("SHOW_PERSPECTIVE_PANEL", ShowPerspectivePanelHander);
+            Facade.Instance.RegisterObserver(ToolBarController.SHOW_PERSPECTIVE_PANEL, ShowPerspectivePanelHander);
             m_HelpHover.onPointerEnter.AddListener(CancelHideHelpHint);
         }
 
@@ -153,7 +153,7 @@ namespace DordaTra.LCC.UI.View
             clipMgr.OnModifiedHandler -= OnModifiedHandler;
             clipMgr.OnRevocateHandler -= OnRevocateHandler;
 
-            Facade.Instance.RemoveObserver("SHOW_PERSPECTIVE_PANEL", ShowPerspectivePanelHander);
+            Facade.Instance.RemoveObserver(ToolBarController.SHOW_PERSPECTIVE_PANEL, ShowPerspectivePanelHander);
             m_HelpHover.onPointerEnter.RemoveListener(CancelHideHelpHint);
         }
 
