@@ -19,8 +19,7 @@ namespace DordaTra.LCC.UI.View
         public const string PATH = "ui/crosspointer/crosspointer_view";
         public static CrosspointerView OpenView()
         {
-            var view = Open<CrosspointerView>(PATH, LayerType.UI);
-            return view;
+            return Open<CrosspointerView>(PATH, LayerType.UI);
         }
 
         public override string uiPath => PATH;
@@ -142,10 +141,10 @@ namespace DordaTra.LCC.UI.View
 
         private System.Collections.IEnumerator ShowCrosspointerCoroutine(float delay)
         {
-            float tag = Time.time;
+            float startTime = Time.time;
             // The coroutine polls every frame instead of waiting, so HideCrosspointer can cancel
             // it by clearing _showTask.
-            while (Time.time - tag <= delay)
+            while (Time.time - startTime <= delay)
             {
                 if (!_showTask)
                 {
