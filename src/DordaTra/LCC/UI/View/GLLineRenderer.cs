@@ -79,9 +79,9 @@ namespace DordaTra.LCC.UI.View
 
             for (int i = 0; i < _positionCount - 1; i++)
             {
-                Vector2 prevMousePos = _screenPositoins[i];
-                Vector2 currentMousePos = _screenPositoins[i + 1];
-                DrawLine(prevMousePos.x, prevMousePos.y, currentMousePos.x, currentMousePos.y);
+                Vector2 prevScreenPos = _screenPositoins[i];
+                Vector2 currentScreenPos = _screenPositoins[i + 1];
+                DrawLine(prevScreenPos.x, prevScreenPos.y, currentScreenPos.x, currentScreenPos.y);
             }
 
             GL.End();
