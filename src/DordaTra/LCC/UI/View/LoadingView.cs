@@ -15,10 +15,10 @@ namespace DordaTra.LCC.UI.View {
         /// <summary>
         /// The mode is set after Open, so the layout matches it before the first frame is drawn.
         /// </summary>
-        public static LoadingView OpenView(LoadingMode LoadingMode = LoadingMode.Normal) {
-            var go = BaseView.Open<LoadingView>(PATH, LayerType.UI);
-            go.LoadingMode = LoadingMode;
-            return go;
+        public static LoadingView OpenView(LoadingMode loadingMode = LoadingMode.Normal) {
+            var view = BaseView.Open<LoadingView>(PATH, LayerType.UI);
+            view.LoadingMode = loadingMode;
+            return view;
         }
 
         private LoadingMode _loadingMode = LoadingMode.Normal;
