@@ -45,8 +45,7 @@ namespace DordaTra.LCC.UI.View {
                 m_TitleBgImg.rectTransform.sizeDelta = size;
 
                 Sprite pointSprite = null;
-                IconCategory iconCategory = _markData.GetIconCategory();
-                switch (iconCategory) {
+                switch (_markData.GetIconCategory()) {
                     case IconCategory.Image:
                         pointSprite = SingletonMono<ResMgr>.Instance.LoadSprite("main", "icon_image_hover");
                         break;
@@ -79,8 +78,7 @@ namespace DordaTra.LCC.UI.View {
             _pointItem = m_PointItemTemplate.gameObject.GenerateCopy<PointItem>(m_Root);
             _pointItem.gameObject.SetActive(true);
 
-            var pointSprite = SingletonMono<ResMgr>.Instance.LoadSprite("main", "icon_mark");
-            _pointItem.SetPointImg(pointSprite);
+            _pointItem.SetPointImg(SingletonMono<ResMgr>.Instance.LoadSprite("main", "icon_mark"));
         }
 
         private void Start() {
