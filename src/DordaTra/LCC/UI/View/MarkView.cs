@@ -245,7 +245,7 @@ namespace DordaTra.LCC.UI.View
                 m_LinkNameInputField.onEndEdit.AddListener(OnInputFieldEndEditHandler);
 
                 //注册指向模型的事件
-                Facade.Instance.RegisterObserver("RaycastLCC", RaycastLCCHandler);
+                Facade.Instance.RegisterObserver(Const.RAYCAST_LCC, RaycastLCCHandler);
             }
 
             //注册相机运动观察模式改変時のコールバック
@@ -276,7 +276,7 @@ namespace DordaTra.LCC.UI.View
                 m_LinkNameInputField.onEndEdit.RemoveListener(OnInputFieldEndEditHandler);
 
                 //删除指向模型的事件
-                Facade.Instance?.RemoveObserver("RaycastLCC", RaycastLCCHandler);
+                Facade.Instance?.RemoveObserver(Const.RAYCAST_LCC, RaycastLCCHandler);
             }
 
             //解除相机运动观察模式改変時のコールバック
@@ -299,7 +299,7 @@ namespace DordaTra.LCC.UI.View
         #region UI事件
         private char OnTitleValidateInput(string text, int charIndex, char addedChar)
         {
-            if (text.Length >= 20)
+            if (text.Length >= Const.MARK_TITLE_MAX)
             {
                 return '\0';
             }
@@ -308,7 +308,7 @@ namespace DordaTra.LCC.UI.View
 
         private char OnDescriptionValidateInput(string text, int charIndex, char addedChar)
         {
-            if (text.Length >= 500)
+            if (text.Length >= Const.MARK_DESCRIPTION_MAX)
             {
                 return '\0';
             }
@@ -673,14 +673,14 @@ namespace DordaTra.LCC.UI.View
 
             // The input validators already limit typing to 20 / 500 / 20 characters. These checks
             // cover text that was set by code, such as loaded data.
-            if (title.Length > 20)
+            if (title.Length > Const.MARK_TITLE_MAX)
             {
                 SingletonMono<MessageBoxController>.Instance.ShowOKMessage(ScriptLocalization.COMMON_TIP
                         , LocalizationManager.GetTranslation("MARK_TITLE_TOO_LONG"));
                 return false;
             }
 
-            if (description.Length > 500)
+            if (description.Length > Const.MARK_DESCRIPTION_MAX)
             {
                 SingletonMono<MessageBoxController>.Instance.ShowOKMessage(ScriptLocalization.COMMON_TIP
                         , LocalizationManager.GetTranslation("MARK_DESCRIPTION_TOO_LONG"));
@@ -976,8 +976,7 @@ namespace DordaTra.LCC.UI.View
         /// </summary>
         private void SetDefaultViewPoint(MarkData markData)
         {
-            var type = SingletonMono<AppMgr>.Instance.PerspectiveType;
-            switch (type)
+            switch (SingletonMono<AppMgr>.Instance.PerspectiveType)
             {
                 case PerspectiveType.SelfMode:
                     {
@@ -1080,7 +1079,7 @@ namespace DordaTra.LCC.UI.View
         /// </summary>
         private async void UploadMedia(Action<string> callback)
         {
-            string url = await ResUtil.BrowserSelectFile("Select Image/Video", new string[] { "png", "jpg", "jpeg", "mp4" });
+            string url = await ResUtil.BrowserSelectFile("Select Image/Video", new string[] { Const.PNG, Const.JPG, Const.JPEG, Const.MP4 });
             Debug.Log("selected file:" + url);
 
             callback?.Invoke(url);
