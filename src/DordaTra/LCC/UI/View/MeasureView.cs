@@ -359,7 +359,7 @@ namespace DordaTra.LCC.UI.View
                     if (Input.GetMouseButtonUp(1))
                     {
                         //右键单击
-                        if (Time.time - _pressDownTime < 0.5f)
+                        if (Time.time - _pressDownTime < Const.CLICK_INTERVAL_MAX)
                         {
                             m_MeasurerMgr.FinishDraw();
                             m_MeasurerMgr.ReadyDraw();
