@@ -108,7 +108,7 @@ namespace DordaTra.LCC.UI.View
         void Start()
         {
             //监听射线碰撞
-            Facade.Instance.RegisterObserver("RaycastLCC", RaycastLCCHandler);
+            Facade.Instance.RegisterObserver(Const.RAYCAST_LCC, RaycastLCCHandler);
 
             //转换已有归档数据
             GenerateArchivingMeasuresItems();
@@ -116,7 +116,7 @@ namespace DordaTra.LCC.UI.View
 
         void OnDestroy()
         {
-            Facade.Instance?.RemoveObserver("RaycastLCC", RaycastLCCHandler);
+            Facade.Instance?.RemoveObserver(Const.RAYCAST_LCC, RaycastLCCHandler);
         }
 
         void RaycastLCCHandler(INotification arg)
@@ -125,15 +125,15 @@ namespace DordaTra.LCC.UI.View
             // measuring adds no points.
             if (measureType == MeasureType.None) return;
 
-            var noti = arg as Notification<Vector3>;
+            var notification = arg as Notification<Vector3>;
 
-            Debugger.Log(string.Format("raycast:{0}", noti.Body));
+            Debugger.Log(string.Format("raycast:{0}", notification.Body));
 
             // Only the current group receives picked points; restored groups are never drawn into,
             // nor is a current group destroyed after losing all its points.
             if (_currentMeasurerItem)
             {
-                _currentMeasurerItem.DrawPoint(noti.Body);
+                _currentMeasurerItem.DrawPoint(notification.Body);
             }
         }
 
@@ -146,8 +146,7 @@ namespace DordaTra.LCC.UI.View
 
             // The new group index is one past the controller's current index, so it does not
             // collide with restored groups as long as the controller counts them.
-            int currentGroupIndex = SingletonMono<MeasureController>.Instance.GetCurrentGroupIndex();
-            _currentGroupIndex = currentGroupIndex + 1;
+            _currentGroupIndex = SingletonMono<MeasureController>.Instance.GetCurrentGroupIndex() + 1;
             _currentMeasurerItem = GenerateMeasuresItem(_currentGroupIndex);
             _currentMeasurerItem.MeasurerMgr = this;
             _currentMeasurerItem.MeasureType = measureType;
