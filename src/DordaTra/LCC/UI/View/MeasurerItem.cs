@@ -265,8 +265,7 @@ namespace DordaTra.LCC.UI.View
             drawStatus = DrawStatus.Waiting;
             for (int i = 0, iMax = points.Count; i < iMax; i++)
             {
-                var point = points[i];
-                DrawFixedPointExecutor(point);
+                DrawFixedPointExecutor(points[i]);
             }
 
             FinishDraw();
@@ -1141,24 +1140,24 @@ namespace DordaTra.LCC.UI.View
                         // Closes the polygon: the preview line from the last point is replaced by
                         // a line with the same index that ends at point 0. For points 0..3, the
                         // preview line 3 (3->4) becomes 3->0.
-                        var st = _currentLineItem.startIndex;
-                        var en = 0;
+                        var startIndex = _currentLineItem.startIndex;
+                        var endIndex = 0;
                         lineIndex = _currentLineItem.index;
-                        var p = _pointDic[en];
+                        var firstPoint = _pointDic[endIndex];
                         ClearOneLine(_currentLineItem.index); //删除最后一个重合的点
-                        var currentLineItem = GenerateLineItem(st, lineIndex, _lastPoint,
+                        var currentLineItem = GenerateLineItem(startIndex, lineIndex, _lastPoint,
                             UIMgr.Instance.ScreenToUIPos(Input.mousePosition));
-                        // endIndex is reset to 0 after GenerateLineItem set it to st + 1, so the
+                        // endIndex is reset to 0 after GenerateLineItem set it to startIndex + 1, so the
                         // closing edge shares point 0's index and UpdateCanvasPos moves it with
                         // that point.
-                        currentLineItem.endIndex = en;
-                        currentLineItem.SetPos(st, UIMgr.Instance.WorldToUIPos(_lastPoint));
-                        currentLineItem.SetPos(en, UIMgr.Instance.WorldToUIPos(p));
+                        currentLineItem.endIndex = endIndex;
+                        currentLineItem.SetPos(startIndex, UIMgr.Instance.WorldToUIPos(_lastPoint));
+                        currentLineItem.SetPos(endIndex, UIMgr.Instance.WorldToUIPos(firstPoint));
                         currentLineItem.Draw();
 
                         var numberitem = GenerateNumberItem(lineIndex, currentLineItem.center, MeasureType.Distance);
                         _numberItemDic.Add(lineIndex, numberitem);
-                        numberitem.Number = Vector3.Distance(_lastPoint, p);
+                        numberitem.Number = Vector3.Distance(_lastPoint, firstPoint);
 
                         foreach (var pair in _lineItemDic) pair.Value.isDash = false;
 
@@ -1282,8 +1281,7 @@ namespace DordaTra.LCC.UI.View
                     var angle = AppMgr.Instance.CalcIncludedAngleWithCamera(pair.Value);
                     if (angle >= 90)
                         continue;
-                    var uiPos = UIMgr.Instance.WorldToUIPos(pair.Value);
-                    _canvasPosDic[pair.Key] = uiPos;
+                    _canvasPosDic[pair.Key] = UIMgr.Instance.WorldToUIPos(pair.Value);
                 }
             }
             else if (m_Root.gameObject.activeInHierarchy)
