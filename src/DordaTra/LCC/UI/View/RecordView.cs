@@ -486,7 +486,7 @@ namespace DordaTra.LCC.UI.View
                             Debugger.Log($"{command.FrameData.FrameIndex} already exist!");
                             return;
                         }
-                        frameItem1 = GenreateFrameItem();
+                        frameItem1 = GenerateFrameItem();
                         frameItem1.CameraPos = command.FrameData.Pos;
                         frameItem1.CameraRotation = command.FrameData.Rotation;
                         frameItem1.FrameIndex = command.FrameData.FrameIndex;
@@ -630,7 +630,7 @@ namespace DordaTra.LCC.UI.View
                             Debugger.Log($"{_middleNoniusIndex} already exist!");
                             continue;
                         }
-                        var frameItem1 = GenreateFrameItem();
+                        var frameItem1 = GenerateFrameItem();
                         frameItem1.transform.position = m_MiddleNonius.position;
                         frameItem1.CameraPos = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(recordFrame.pos.ToVector3());
                         frameItem1.CameraRotation = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(recordFrame.rotation.ToQuaternion());
@@ -1037,7 +1037,7 @@ namespace DordaTra.LCC.UI.View
             Debugger.Log($"MiddleNoniusIndexSkipStartTime:{_middleNoniusIndex}");
         }
 
-        FrameItem GenreateFrameItem()
+        FrameItem GenerateFrameItem()
         {
             // Pooled items only need reactivation. Their handlers were subscribed when they were
             // first created.
@@ -2083,7 +2083,7 @@ namespace DordaTra.LCC.UI.View
                 return;
             }
 
-            frameItem = GenreateFrameItem();
+            frameItem = GenerateFrameItem();
             frameItem.CameraPos = App.AppMgr.Instance.CameraPos;
             frameItem.CameraRotation = App.AppMgr.Instance.CameraRotation;
             frameItem.FrameIndex = _middleNoniusIndex;
@@ -2119,7 +2119,7 @@ namespace DordaTra.LCC.UI.View
             {
                 Debugger.Log($"删除帧:{_selectedFrameIndex}");
                 _frameItemDic.Remove(_selectedFrameIndex);
-                // The item goes back to the pool and is reused by GenreateFrameItem.
+                // The item goes back to the pool and is reused by GenerateFrameItem.
                 ReleaseFrameItem(frameItem);
                 _selectedFrameIndex = -Vector2Int.one;
                 //重新计算平滑曲线 
