@@ -480,38 +480,38 @@ namespace DordaTra.LCC.UI.View
                         }
                         break;
                     case App.OperationType.Delete:
-                        if (_frameItemDic.TryGetValue(command.FrameData.FrameIndex, out var frameItem1))
+                        if (_frameItemDic.TryGetValue(command.FrameData.FrameIndex, out var restoredItem))
                         {
                             //已存在了
                             Debugger.Log($"{command.FrameData.FrameIndex} already exist!");
                             return;
                         }
-                        frameItem1 = GenerateFrameItem();
-                        frameItem1.CameraPos = command.FrameData.Pos;
-                        frameItem1.CameraRotation = command.FrameData.Rotation;
-                        frameItem1.FrameIndex = command.FrameData.FrameIndex;
-                        frameItem1.FixedFrameTime = CalcFixedFrameTime(frameItem1.FrameIndex);
-                        FindFrameIndexOnGraduationItem(frameItem1);
+                        restoredItem = GenerateFrameItem();
+                        restoredItem.CameraPos = command.FrameData.Pos;
+                        restoredItem.CameraRotation = command.FrameData.Rotation;
+                        restoredItem.FrameIndex = command.FrameData.FrameIndex;
+                        restoredItem.FixedFrameTime = CalcFixedFrameTime(restoredItem.FrameIndex);
+                        FindFrameIndexOnGraduationItem(restoredItem);
                         //保证中间游标永远处于最上层
                         m_MiddleNonius.SetAsLastSibling();
-                        _frameItemDic.Add(command.FrameData.FrameIndex, frameItem1);
+                        _frameItemDic.Add(command.FrameData.FrameIndex, restoredItem);
                         //重新计算平滑曲线 
                         CalcSmoothCurve();
                         break;
                     case App.OperationType.Move:
                         // The moved frame is looked up by its post-move index stored in the
                         // command.
-                        if (_frameItemDic.TryGetValue(command.FrameData.FrameIndex, out var frameItem2))
+                        if (_frameItemDic.TryGetValue(command.FrameData.FrameIndex, out var movedItem))
                         {
                             _frameItemDic.Remove(command.FrameData.FrameIndex);
-                            frameItem2.FrameIndex = command.Previous.FrameIndex;
-                            frameItem2.FixedFrameTime = CalcFixedFrameTime(frameItem2.FrameIndex);
-                            frameItem2.CameraPos = command.Previous.Pos;
-                            frameItem2.CameraRotation = command.Previous.Rotation;
-                            FindFrameIndexOnGraduationItem(frameItem2);
+                            movedItem.FrameIndex = command.Previous.FrameIndex;
+                            movedItem.FixedFrameTime = CalcFixedFrameTime(movedItem.FrameIndex);
+                            movedItem.CameraPos = command.Previous.Pos;
+                            movedItem.CameraRotation = command.Previous.Rotation;
+                            FindFrameIndexOnGraduationItem(movedItem);
                             //保证中间游标永远处于最上层
                             m_MiddleNonius.SetAsLastSibling();
-                            _frameItemDic.Add(frameItem2.FrameIndex, frameItem2);
+                            _frameItemDic.Add(movedItem.FrameIndex, movedItem);
                             //重新计算平滑曲线 
                             CalcSmoothCurve();
                         }
@@ -630,14 +630,14 @@ namespace DordaTra.LCC.UI.View
                             Debugger.Log($"{_middleNoniusIndex} already exist!");
                             continue;
                         }
-                        var frameItem1 = GenerateFrameItem();
-                        frameItem1.transform.position = m_MiddleNonius.position;
-                        frameItem1.CameraPos = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(recordFrame.pos.ToVector3());
-                        frameItem1.CameraRotation = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(recordFrame.rotation.ToQuaternion());
-                        frameItem1.FrameIndex = frameIndex;
-                        frameItem1.FixedFrameTime = CalcFixedFrameTime(frameItem1.FrameIndex);
-                        FindFrameIndexOnGraduationItem(frameItem1);
-                        _frameItemDic.Add(frameIndex, frameItem1);
+                        var frameItem = GenerateFrameItem();
+                        frameItem.transform.position = m_MiddleNonius.position;
+                        frameItem.CameraPos = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(recordFrame.pos.ToVector3());
+                        frameItem.CameraRotation = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(recordFrame.rotation.ToQuaternion());
+                        frameItem.FrameIndex = frameIndex;
+                        frameItem.FixedFrameTime = CalcFixedFrameTime(frameItem.FrameIndex);
+                        FindFrameIndexOnGraduationItem(frameItem);
+                        _frameItemDic.Add(frameIndex, frameItem);
                     }
                     CalcSmoothCurve();
                 }
@@ -1104,9 +1104,9 @@ namespace DordaTra.LCC.UI.View
                 {
                     if (_selectedFrameIndex != frameIndex)
                     {
-                        if (_frameItemDic.TryGetValue(_selectedFrameIndex, out var frameItem1))
+                        if (_frameItemDic.TryGetValue(_selectedFrameIndex, out var previousItem))
                         {
-                            frameItem1.Selected = false;
+                            previousItem.Selected = false;
                         }
                         frameItem.Selected = true;
 
