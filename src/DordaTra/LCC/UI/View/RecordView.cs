@@ -704,12 +704,12 @@ namespace DordaTra.LCC.UI.View
             {
                 var item = _graduationItemDic[i];
                 var localPosition = item.transform.localPosition;
-                var rangeRight = new Vector2(localPosition.x - m_PerGraduationItemLength / 2,
+                var itemRange = new Vector2(localPosition.x - m_PerGraduationItemLength / 2,
                     localPosition.x + m_PerGraduationItemLength / 2);
                 var cachedPos = item.transform.InverseTransformPoint(m_MiddleNonius.position);
-                if (Mathf.Abs(pos.x - rangeRight.x) < 0.01f || pos.x > rangeRight.x)
+                if (Mathf.Abs(pos.x - itemRange.x) < 0.01f || pos.x > itemRange.x)
                 { 
-                    if (pos.x < rangeRight.y)
+                    if (pos.x < itemRange.y)
                     {
                         var index = new Vector2Int(i, 0);
                         float distanceX = 0;
@@ -728,7 +728,7 @@ namespace DordaTra.LCC.UI.View
                         break;
                     }
                 }
-                if (i == _total && pos.x >= rangeRight.y)
+                if (i == _total && pos.x >= itemRange.y)
                 {
                     var index = new Vector2Int(i, m_PerGraduationItemDuration - 1);
                     float distanceX = CalcFrameCount(firstFrame.FrameIndex, index);
@@ -762,12 +762,12 @@ namespace DordaTra.LCC.UI.View
             {
                 var item = _graduationItemDic[i];
                 var localPosition = item.transform.localPosition;
-                var rangeRight = new Vector2(localPosition.x - m_PerGraduationItemLength / 2,
+                var itemRange = new Vector2(localPosition.x - m_PerGraduationItemLength / 2,
                     localPosition.x + m_PerGraduationItemLength / 2);
                 var cachedPos = item.transform.InverseTransformPoint(m_MiddleNonius.position);
-                if (Mathf.Abs(pos.x - rangeRight.x) < 0.01f || pos.x > rangeRight.x)
+                if (Mathf.Abs(pos.x - itemRange.x) < 0.01f || pos.x > itemRange.x)
                 {
-                    if (pos.x < rangeRight.y)
+                    if (pos.x < itemRange.y)
                     {
                         // A position two graduations past the item's left edge counts as the next
                         // item's second 0. On the last item it becomes the end mark, second =
@@ -816,7 +816,7 @@ namespace DordaTra.LCC.UI.View
                     }
                 }
                 // Past the right edge of the last item, the cursor clamps to the final mark.
-                if (i == _total && pos.x >= rangeRight.y)
+                if (i == _total && pos.x >= itemRange.y)
                 {
                     cachedPos.x = -m_PerGraduationItemLength / 2 + m_PerGraduationItemDuration * m_PerGraduationLength;
                     _middleNoniusIndex.x = i;
@@ -953,12 +953,12 @@ namespace DordaTra.LCC.UI.View
             {
                 var item = _graduationItemDic[i];
                 var localPosition = item.transform.localPosition;
-                var rangeRight = new Vector2(localPosition.x - m_PerGraduationItemLength / 2,
+                var itemRange = new Vector2(localPosition.x - m_PerGraduationItemLength / 2,
                     localPosition.x + m_PerGraduationItemLength / 2);
                 var cachedPos = item.transform.InverseTransformPoint(frameItem.transform.position);
-                if (Mathf.Abs(pos.x - rangeRight.x) < 0.01f || pos.x > rangeRight.x)
+                if (Mathf.Abs(pos.x - itemRange.x) < 0.01f || pos.x > itemRange.x)
                 {
-                    if (pos.x < rangeRight.y)
+                    if (pos.x < itemRange.y)
                     {
                         if (cachedPos.x >= m_PerGraduationLength * 2)
                         {
@@ -1002,7 +1002,7 @@ namespace DordaTra.LCC.UI.View
                     }
                 }
                 // The final branch handles a drop beyond the right end of the last item.
-                if (i == _total && pos.x >= rangeRight.y)
+                if (i == _total && pos.x >= itemRange.y)
                 {
                     frameIndex.x = i;
                     frameIndex.y = m_PerGraduationItemDuration;
