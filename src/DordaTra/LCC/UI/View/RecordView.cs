@@ -1655,30 +1655,30 @@ namespace DordaTra.LCC.UI.View
                     {
                         if (startIndex > 0)
                         {
-                            float accumalatedDistance = 0;//时间分割
-                            var totalFrameDataIndex = 0;
-                            float elapsedTime = 0;//距离分割
+                            float spanTime = 0;//时间分割
+                            var segmentIndex = 0;
+                            float spanDistance = 0;//距离分割
                             var curTotalFrame = CalcFrameCount(startFrameIndex, kvp.Key);
 
                             var pathLength = frameIndexDistanceDic[kvp.Key];
                             var points = framePointOnCurveDic[kvp.Key];
                             var fixedDeltaTime = Time.fixedDeltaTime;
-                            // Despite its name, accumalatedDistance is the time in seconds inside
+                            // spanTime is the time in seconds inside
                             // this span. It steps by fixedDeltaTime up to the span's frame count,
                             // so each span yields about count/fixedDeltaTime samples.
-                            while (accumalatedDistance <= curTotalFrame)
+                            while (spanTime <= curTotalFrame)
                             {
                                 //根据时间计算位置
-                                var currentPosition = GetPositionAtTimeOptimize(points,  pathLength,  accumalatedDistance,  curTotalFrame,totalFrameDataIndex,elapsedTime, out var idx,out var t);
-                                totalFrameDataIndex = idx;
-                                elapsedTime = t;
+                                var currentPosition = GetPositionAtTimeOptimize(points,  pathLength,  spanTime,  curTotalFrame,segmentIndex,spanDistance, out var idx,out var distance);
+                                segmentIndex = idx;
+                                spanDistance = distance;
                                 _fixedTimeFrameDatas.Add(new Model.FixedFrameData()
                                 {
                                     Index = curFrameDataIndex,
-                                    FixedTime =totalFrame +  accumalatedDistance ,
+                                    FixedTime =totalFrame +  spanTime ,
                                     Pos =currentPosition,
                                 }); 
-                                accumalatedDistance += fixedDeltaTime;
+                                spanTime += fixedDeltaTime;
                                 // Yields every 5000 samples to keep the UI responsive on long
                                 // timelines.
                                 if (++curFrameDataIndex % 5000 == 0)
