@@ -549,8 +549,8 @@ namespace DordaTra.LCC.UI.View
             var path = await DordaTra.LCC.Res.ResUtil.BrowserSaveAsFile(fileName,"Select Path",new[]{"mp4"});
             if (!string.IsNullOrEmpty(path))
             {
-                var info1 = new FileInfo(path);
-                fileName = info1.Name.Replace(info1.Extension, string.Empty);
+                var saveInfo = new FileInfo(path);
+                fileName = saveInfo.Name.Replace(saveInfo.Extension, string.Empty);
                 //文件已存在，提示覆盖
                 if (File.Exists(path))
                 {
@@ -2041,8 +2041,8 @@ namespace DordaTra.LCC.UI.View
                 path = await DordaTra.LCC.Res.ResUtil.BrowserSaveAsFile(fileName,"Select Path",new[]{"png"});
                 if (!string.IsNullOrEmpty(path))
                 {
-                    var info1 = new FileInfo(path);
-                    fileName = info1.Name.Replace(info1.Extension, string.Empty);
+                    var saveInfo = new FileInfo(path);
+                    fileName = saveInfo.Name.Replace(saveInfo.Extension, string.Empty);
                     //文件已存在，提示覆盖
                     if (File.Exists(path))
                     {
