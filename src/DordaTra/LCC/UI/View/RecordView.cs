@@ -1776,12 +1776,12 @@ namespace DordaTra.LCC.UI.View
             watch.Start();
             // Iterates over a snapshot. Results are written back by index, so this assumes the
             // list is not rebuilt while the pass yields.
-            List<Model.FixedFrameData> temp = new List<Model.FixedFrameData>( _fixedTimeFrameDatas);
+            List<Model.FixedFrameData> snapshot = new List<Model.FixedFrameData>( _fixedTimeFrameDatas);
             List<Vector3> points = new List<Vector3>();
             List<Quaternion> rotations = new List<Quaternion>();
-            for (int i = 0, count = temp.Count; i < count; i++)
+            for (int i = 0, count = snapshot.Count; i < count; i++)
             {
-                var fixedFrame = temp[i];
+                var fixedFrame = snapshot[i];
                 // The endpoints take the exact keyframe rotations. Interior samples are slerped
                 // between the keyframes that bracket their time.
                 if (i == 0)
@@ -1844,9 +1844,9 @@ namespace DordaTra.LCC.UI.View
         {
             var watch = Stopwatch.StartNew();
             watch.Start();
-            List<Model.FixedFrameData> temp = new List<Model.FixedFrameData>( _fixedTimeFrameDatas);
+            List<Model.FixedFrameData> snapshot = new List<Model.FixedFrameData>( _fixedTimeFrameDatas);
             int pointIndex = 0;
-            int count = temp.Count;
+            int count = snapshot.Count;
             int index = 0;
             var firstFrameItem = _frameItemDic.First().Value;
             // Walks the samples forward to the one that coincides with each keyframe position,
@@ -1858,7 +1858,7 @@ namespace DordaTra.LCC.UI.View
                     var endFrameItem =  kv.Value;
                     while (pointIndex < count)
                     {
-                        if (Vector3.Distance(temp[pointIndex].Pos, endFrameItem.CameraPos) < 0.001f)
+                        if (Vector3.Distance(snapshot[pointIndex].Pos, endFrameItem.CameraPos) < 0.001f)
                         {
                             Debugger.Log($"找到离{endFrameItem.FrameIndex}最近的帧索引{pointIndex}");
                             break;
