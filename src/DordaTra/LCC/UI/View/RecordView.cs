@@ -382,29 +382,25 @@ namespace DordaTra.LCC.UI.View
                 // a commit before focus moves.
                 if(m_StartTimeMinuteIf.isFocused)
                 {
-                    var temp = m_StartTimeMinuteIf.text;
-                    m_StartTimeMinuteIf.text = temp;
+                    m_StartTimeMinuteIf.text = m_StartTimeMinuteIf.text;
                     m_StartTimeSecondIf.ActivateInputField();
                     StartCoroutine(ResetInputFieldCaret(m_StartTimeSecondIf));
                     
                 }else if (m_StartTimeSecondIf.isFocused)
                 {
-                    var temp = m_StartTimeSecondIf.text;
-                    m_StartTimeSecondIf.text = temp;
+                    m_StartTimeSecondIf.text = m_StartTimeSecondIf.text;
                     //当开始时间录入完成后将光标转移到结束时间
                     m_EndTimeMinuteIf.ActivateInputField();
                     StartCoroutine(ResetInputFieldCaret(m_EndTimeMinuteIf));
                 }else if (m_EndTimeMinuteIf.isFocused)
                 {
-                    var temp = m_EndTimeMinuteIf.text;
-                    m_EndTimeMinuteIf.text = temp;
+                    m_EndTimeMinuteIf.text = m_EndTimeMinuteIf.text;
                     m_EndTimeSecondIf.ActivateInputField();
                     StartCoroutine(ResetInputFieldCaret(m_EndTimeSecondIf));
 
                 }else if (m_EndTimeSecondIf.isFocused)
                 {
-                    var temp = m_EndTimeSecondIf.text;
-                    m_EndTimeSecondIf.text = temp;
+                    m_EndTimeSecondIf.text = m_EndTimeSecondIf.text;
                     m_StartTimeMinuteIf.ActivateInputField();
                     StartCoroutine(ResetInputFieldCaret(m_StartTimeMinuteIf));
 
@@ -1877,8 +1873,7 @@ namespace DordaTra.LCC.UI.View
         {
             if (_frameItemDic.Count >= 2)
             {
-                var firstKv = _frameItemDic.First();
-                FrameItem first = firstKv.Value;
+                FrameItem first = _frameItemDic.First().Value;
                 int index = 0;
                 int startElapsedTime = 0;
                 foreach (var kv in _frameItemDic)
@@ -1916,8 +1911,7 @@ namespace DordaTra.LCC.UI.View
             {
                 return default;
             }
-            var firstKv = _frameItemDic.First();
-            FrameItem first = firstKv.Value;
+            FrameItem first = _frameItemDic.First().Value;
             int frameCount = CalcFrameCount(first.FrameIndex, frameIndex);
             float elapsedTime =0;
             int index = 0;
