@@ -542,7 +542,7 @@ namespace DordaTra.LCC.UI.View
             var info = new FileInfo(origiPath);
             // Strips the extension to suggest a default name in the save dialog.
             var fileName = info.Name.Replace(info.Extension, string.Empty);
-            var path = await DordaTra.LCC.Res.ResUtil.BrowserSaveAsFile(fileName,"Select Path",new[]{"mp4"});
+            var path = await DordaTra.LCC.Res.ResUtil.BrowserSaveAsFile(fileName,"Select Path",new[]{App.Const.MP4});
             if (!string.IsNullOrEmpty(path))
             {
                 var saveInfo = new FileInfo(path);
@@ -2032,7 +2032,7 @@ namespace DordaTra.LCC.UI.View
            string fileName = System.DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss");
             if (bytes != null)
             {
-                path = await DordaTra.LCC.Res.ResUtil.BrowserSaveAsFile(fileName,"Select Path",new[]{"png"});
+                path = await DordaTra.LCC.Res.ResUtil.BrowserSaveAsFile(fileName,"Select Path",new[]{App.Const.PNG});
                 if (!string.IsNullOrEmpty(path))
                 {
                     var saveInfo = new FileInfo(path);
