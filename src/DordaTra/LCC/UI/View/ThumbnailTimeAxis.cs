@@ -15,7 +15,7 @@ namespace DordaTra.LCC.UI.View
         private DragButton m_DragBtn;
 
         private int _fixedFrameTime;
-        private bool _seleted;
+        private bool _selected;
 
         /// <summary>
         /// FrameIndex, CameraPos and CameraRotation all read and write through _frameData. Using
@@ -92,10 +92,10 @@ namespace DordaTra.LCC.UI.View
 
         public bool Selected
         {
-            get { return _seleted; }
+            get { return _selected; }
             set
             {
-                _seleted = value;
+                _selected = value;
                 m_DragBtn.Selected = value;
             }
         }
