@@ -226,8 +226,7 @@ namespace DordaTra.LCC.UI.View
                 m_LastGraduationTimeTmp.gameObject.SetActive(value);
                 if (value)
                 {
-                    int totalTime = _startTime + m_PerGraduationItemDuration;
-                    m_LastGraduationTimeTmp.text = StringUtil.ConvertSec2MS(totalTime);
+                    m_LastGraduationTimeTmp.text = StringUtil.ConvertSec2MS(_startTime + m_PerGraduationItemDuration);
                 }
             }
         }
