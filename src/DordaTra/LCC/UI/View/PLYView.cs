@@ -229,8 +229,7 @@ namespace DordaTra.LCC.UI.View
 		/// </summary>
 		private void OnSaveBtnClickHandler()
 		{
-			bool result = LCCCtrlMgr.Instance.SavePLYTransform();
-			if (result)
+			if (LCCCtrlMgr.Instance.SavePLYTransform())
 			{
 				MessageBoxView.ShowPrompt(LocalizationManager.GetTranslation("COMMON_DATA_SAVED"));
 			}
