@@ -243,7 +243,7 @@ namespace DordaTra.LCC.UI.View
             // missed.
             LoadModels();
 
-            Facade.Instance.RegisterObserver("ui/record/record_view", OnViewChangedHandler);
+            Facade.Instance.RegisterObserver(RecordView.PATH, OnViewChangedHandler);
         }
 
         private void OnDestroy()
@@ -265,18 +265,18 @@ namespace DordaTra.LCC.UI.View
             AxisController.Instance.OnAxisOperateStartHandler -= OnAxisOperateStartHandler;
             AxisController.Instance.OnAxisOperateFinishHandler -= OnAxisOperateFinishHandler;
 
-            Facade.Instance.RemoveObserver("ui/record/record_view", OnViewChangedHandler);
+            Facade.Instance.RemoveObserver(RecordView.PATH, OnViewChangedHandler);
         }
 
         private void OnViewChangedHandler(INotification note)
         {
             switch (note.Type)
             {
-                case "open":
+                case Const.OPEN:
 
                     ModelAssetItemSelectedHandler(string.Empty, false);
                     break;
-                case "close":
+                case Const.CLOSE:
                     break;
             }
         }

@@ -70,7 +70,7 @@ namespace DordaTra.LCC.UI.View
 			AxisController.Instance.OnAxisOperateStartHandler += OnAxisOperateStartHandler;
 			AxisController.Instance.OnAxisOperateFinishHandler += OnAxisOperateFinishHandler;
 			// The record view's open and close notifications hide and restore this editor.
-			Common.Observers.Facade.Instance.RegisterObserver("ui/record/record_view", OnViewChangedHandler);
+			Common.Observers.Facade.Instance.RegisterObserver(RecordView.PATH, OnViewChangedHandler);
 		}
 
 		public override void OnClose()
@@ -79,7 +79,7 @@ namespace DordaTra.LCC.UI.View
 			AxisController.Instance.OnAxisChangedHandler -= OnAxisChangedHandler;
 			AxisController.Instance.OnAxisOperateStartHandler -= OnAxisOperateStartHandler;
 			AxisController.Instance.OnAxisOperateFinishHandler -= OnAxisOperateFinishHandler;
-			Common.Observers.Facade.Instance.RemoveObserver("ui/record/record_view", OnViewChangedHandler);
+			Common.Observers.Facade.Instance.RemoveObserver(RecordView.PATH, OnViewChangedHandler);
 			RemoveAxis();
 		}
 
@@ -87,10 +87,10 @@ namespace DordaTra.LCC.UI.View
 		{
 			switch (note.Type)
 			{
-				case "open":
+				case Const.OPEN:
 					ShowEditor(false);
 					break;
-				case "close":
+				case Const.CLOSE:
 					ShowEditor(true);
 					break;
 			}
