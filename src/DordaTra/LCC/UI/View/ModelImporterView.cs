@@ -749,7 +749,7 @@ namespace DordaTra.LCC.UI.View
 
                 File.Copy(originPath, filePath, true);
 
-                if (extension.ToLower().EndsWith("obj"))
+                if (extension.ToLower().EndsWith(Const.OBJ_EXTENSION))
                 {
                     CopyMTLFiles(originPath, rootDir);
                 }
@@ -776,7 +776,7 @@ namespace DordaTra.LCC.UI.View
             fileName = fileName.Substring(0, fileName.Length - 3);
 
             string mtlPath = ModelImporterController.Instance.GetMTLFilePath(modelPath, null);
-            string destPath = LCCCtrlMgr.Instance.BaseDir + "/assets/" + rootDir + "/" + fileName + "mtl";
+            string destPath = LCCCtrlMgr.Instance.BaseDir + "/assets/" + rootDir + "/" + fileName + Const.MTL_EXTENSION;
 
             Debugger.Log($"copy mtl files from {mtlPath} to {destPath}");
             try
@@ -882,7 +882,7 @@ namespace DordaTra.LCC.UI.View
                 }
 
                 // This suffix check is case-sensitive, unlike the one used on import.
-                if (modelAsset.path.EndsWith("obj"))
+                if (modelAsset.path.EndsWith(Const.OBJ_EXTENSION))
                 {
                     RemoveMTLFiles(filePath, modelAsset);
                 }
@@ -1017,7 +1017,7 @@ namespace DordaTra.LCC.UI.View
             //判断是文件还是文件夹
             if (File.Exists(path))
             {
-                if (lowPath.EndsWith("fbx") || lowPath.EndsWith("glb") || lowPath.EndsWith("obj"))
+                if (lowPath.EndsWith(Const.FBX_EXTENSION) || lowPath.EndsWith(Const.GLB_EXTENSION) || lowPath.EndsWith(Const.OBJ_EXTENSION))
                 {
                     // The single-file limit is checked before the overall size limit. Either one
                     // rejects the file and leaves modelPath unchanged.
@@ -1055,7 +1055,7 @@ namespace DordaTra.LCC.UI.View
                 Debug.Log("path:" + path);
                 if (Verification(path))
                 {
-                    if (path.EndsWith("obj") || path.EndsWith("obj".ToUpper()))
+                    if (path.EndsWith(Const.OBJ_EXTENSION) || path.EndsWith(Const.OBJ_EXTENSION.ToUpper()))
                     {
                         if (ModelImporterController.Instance.IsMissMTLOrTexture(path))
                         {
@@ -1071,7 +1071,7 @@ namespace DordaTra.LCC.UI.View
 
         private async void OnImportBtnClickHandler()
         {
-            string selectedFile = await ResUtil.BrowserSelectFile("Select a Model file", new string[] { "fbx", "glb", "obj" });
+            string selectedFile = await ResUtil.BrowserSelectFile("Select a Model file", new string[] { Const.FBX_EXTENSION, Const.GLB_EXTENSION, Const.OBJ_EXTENSION });
 
             Debugger.Log("selected file:" + selectedFile);
 
@@ -1079,7 +1079,7 @@ namespace DordaTra.LCC.UI.View
             {
                 // Only .obj picks are checked here for a missing mtl or textures. The selection is
                 // still kept when the check warns.
-                if (Verification(selectedFile) && selectedFile.EndsWith("obj"))
+                if (Verification(selectedFile) && selectedFile.EndsWith(Const.OBJ_EXTENSION))
                 {
                     if (ModelImporterController.Instance.IsMissMTLOrTexture(selectedFile))
                     {

@@ -96,7 +96,7 @@ namespace DordaTra.LCC.UI.View
                     
                     // The match is on the text ending, case-sensitive and without a dot, so
                     // "scene.PLY" skips the warning and any name ending in "ply" gets it.
-                    if (path.EndsWith("ply"))
+                    if (path.EndsWith(Const.PLY_EXTENSION))
                     {
                         // Loading starts only from the confirm callback; cancel passes null, so
                         // the start screen stays open.
@@ -138,7 +138,7 @@ namespace DordaTra.LCC.UI.View
             // the next click.
             LCCCtrlMgr.Instance.OpenSelectFile(path =>
             {
-                if (path.EndsWith("ply"))
+                if (path.EndsWith(Const.PLY_EXTENSION))
                 {
                     MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP,
                         LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"),
