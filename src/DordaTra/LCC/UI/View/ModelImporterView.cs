@@ -423,8 +423,7 @@ namespace DordaTra.LCC.UI.View
 
             // Recenters the model's meshes around their combined center and adds colliders so the
             // model can be picked.
-            Vector3 tranformModel = GeometryUtil.CalculateTotalCenter(model);
-            GeometryUtil.AdjustMeshes(tranformModel, model);
+            GeometryUtil.AdjustMeshes(GeometryUtil.CalculateTotalCenter(model), model);
             GeometryUtil.AddMeshColliderOnMesh(model);
 
             modelAssetItem.name = modelAsset.displayName ?? modelAsset.name;
