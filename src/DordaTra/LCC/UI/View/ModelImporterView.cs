@@ -803,8 +803,8 @@ namespace DordaTra.LCC.UI.View
                     {
                         Debugger.Log($"mtl 文件中图片地址使用了绝对路径：{texturePath}");
                         string originPath = texturePath;
-                        FileInfo textFileInfo = new FileInfo(originPath);
-                        string targetTexturePath = LCCCtrlMgr.Instance.BaseDir + "/assets/" + rootDir + "/textures/" + textFileInfo.Name;
+                        FileInfo textureFileInfo = new FileInfo(originPath);
+                        string targetTexturePath = LCCCtrlMgr.Instance.BaseDir + "/assets/" + rootDir + "/textures/" + textureFileInfo.Name;
                         Debugger.Log($"copy texture file from {originPath} to {targetTexturePath}");
 
                         string targetDir = targetTexturePath.GetDirectoryByPath();
@@ -814,7 +814,7 @@ namespace DordaTra.LCC.UI.View
                         }
                         File.Copy(originPath, targetTexturePath, true);
 
-                        KeyValuePair<string, string> kvp = new KeyValuePair<string, string>(originPath, "textures/" + textFileInfo.Name);
+                        KeyValuePair<string, string> kvp = new KeyValuePair<string, string>(originPath, "textures/" + textureFileInfo.Name);
 
                         textureCorrectList.Add(kvp);
                         correctTexturePath = true;
