@@ -340,8 +340,7 @@ public class ListKV<T, K> : IList<KeyValuePair<T, K>>, IList
         var list = new List<K>(Count);
         for (int i = Count - 1; i >= 0; i--)
         {
-            var item = _list[i];
-            if (item.Key.Equals(key))
+            if (_list[i].Key.Equals(key))
             {
                 list.Add(_list[i].Value);
             }
@@ -440,7 +439,7 @@ public class ListKV<T, K> : IList<KeyValuePair<T, K>>, IList
                 for (int k = i - 1; k >= 0; k--)
                 {
                     int currentValue = System.Convert.ToInt32(temp.Value);
-                    int toValue = (int)System.Convert.ToInt32(_list[k].Value);
+                    int toValue = System.Convert.ToInt32(_list[k].Value);
                     if (currentValue < toValue)
                     {
                         _list[k + 1] = _list[k];
@@ -462,7 +461,7 @@ public class ListKV<T, K> : IList<KeyValuePair<T, K>>, IList
                 for (int k = i - 1; k >= 0; k--)
                 {
                     int currentValue = System.Convert.ToInt32(temp.Value);
-                    int toValue = (int)System.Convert.ToInt32(_list[k].Value);
+                    int toValue = System.Convert.ToInt32(_list[k].Value);
                     // Mirror of the ascending pass. Equal values again keep their original order.
                     if (currentValue > toValue)
                     {
