@@ -61,10 +61,10 @@ namespace UnityEngine.UI
             Vector3 eventUIPos = UIMgr.Instance.ScreenToUIPos(eventData.position);
             if (m_CenterTrans != null)
             {
-                Vector3 centerWorldPos = UIMgr.Instance.UIWorldToUIPos(m_CenterTrans.position);
+                Vector3 centerUIPos = UIMgr.Instance.UIWorldToUIPos(m_CenterTrans.position);
                 // Rebuilt on every event so the box follows the center transform as it moves.
-                Bounds b2 = new Bounds(centerWorldPos + m_Bounds.center, m_Bounds.size);
-                if (b2.Contains(eventUIPos))
+                Bounds box = new Bounds(centerUIPos + m_Bounds.center, m_Bounds.size);
+                if (box.Contains(eventUIPos))
                 {
                     m_OnPointerEnter?.Invoke(eventData);
                 }
@@ -85,11 +85,11 @@ namespace UnityEngine.UI
             Vector3 eventUIPos = UIMgr.Instance.ScreenToUIPos(eventData.position);
             if (m_CenterTrans != null)
             {
-                Vector3 centerWorldPos = UIMgr.Instance.UIWorldToUIPos(m_CenterTrans.position);
-                Bounds b2 = new Bounds(centerWorldPos + m_Bounds.center, m_Bounds.size);
+                Vector3 centerUIPos = UIMgr.Instance.UIWorldToUIPos(m_CenterTrans.position);
+                Bounds box = new Bounds(centerUIPos + m_Bounds.center, m_Bounds.size);
                 // Exit is passed on only once the pointer is outside the box, so moving between
                 // members inside it raises nothing.
-                if (!b2.Contains(eventUIPos))
+                if (!box.Contains(eventUIPos))
                 {
                     onPointerExit?.Invoke(eventData);
                 }
