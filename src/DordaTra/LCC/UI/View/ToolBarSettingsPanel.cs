@@ -149,8 +149,7 @@ namespace DordaTra.LCC.UI.View
         {
             LCCInfo info = AppMgr.Instance.Info;
 
-            int measurementUnitType = info.measurementUnitType;
-            switch (measurementUnitType)
+            switch (info.measurementUnitType)
             {
                 // 公制
                 case (int)MeasurementUnitType.Metric:
