@@ -65,24 +65,24 @@ namespace DordaTra.LCC.UI.View
             this.m_MoveSpeedSlider.SetValueWithoutNotify(info.movingSpeed);
             this.m_HeightSlider.SetValueWithoutNotify(info.height);
             this.m_TranslationSpeedSlider.SetValueWithoutNotify(info.translationSpeed);
-            // Values other than 0, 1 or 2 leave all three quality toggles unchanged from their
-            // last state.
+            // Values that are no RenderQualityType member leave all three quality toggles
+            // unchanged from their last state.
             switch (info.renderQuality)
             {
                 // 性能
-                case 0:
+                case (int)RenderQualityType.Performance:
                     this.m_PerformanceTgl.SetIsOnWithoutNotify(true);
                     this.m_BalanceTgl.SetIsOnWithoutNotify(false);
                     this.m_UltraTgl.SetIsOnWithoutNotify(false);
                     break;
                 // 平衡
-                case 1:
+                case (int)RenderQualityType.Balance:
                     this.m_PerformanceTgl.SetIsOnWithoutNotify(false);
                     this.m_BalanceTgl.SetIsOnWithoutNotify(true);
                     this.m_UltraTgl.SetIsOnWithoutNotify(false);
                     break;
                 // 极致
-                case 2:
+                case (int)RenderQualityType.Ultra:
                     this.m_PerformanceTgl.SetIsOnWithoutNotify(false);
                     this.m_BalanceTgl.SetIsOnWithoutNotify(false);
                     this.m_UltraTgl.SetIsOnWithoutNotify(true);
