@@ -556,10 +556,10 @@ namespace DordaTra.LCC.UI.View
             {
                 // Publishing is blocked while a measure, mark or clip view is open and is allowed
                 // again when that view closes.
-                case "open":
+                case Const.OPEN:
                     m_PublishBtn.interactable = false;
                     break;
-                case "close":
+                case Const.CLOSE:
                     m_PublishBtn.interactable = true;
                     if (SingletonMono<LCCCtrlMgr>.Instance.IsPLY)
                     {
