@@ -376,9 +376,9 @@ namespace DordaTra.LCC.UI.View
             SingletonMono<LCCCtrlMgr>.Instance.OnLCCLoadCompleteHandler += OnLCCLoadCompleteHandler;
             SingletonMono<LCCCtrlMgr>.Instance.OnLCCLoadCompleteHandler += InitializeLCCModeStatus;
 
-            Facade.Instance.RegisterObserver("ui/measure/measure_view", OnViewChangedHandler);
-            Facade.Instance.RegisterObserver("ui/mark/mark_view", OnViewChangedHandler);
-            Facade.Instance.RegisterObserver("ui/clip/clip_view", OnViewChangedHandler);
+            Facade.Instance.RegisterObserver(MeasureView.PATH, OnViewChangedHandler);
+            Facade.Instance.RegisterObserver(MarkView.PATH, OnViewChangedHandler);
+            Facade.Instance.RegisterObserver(ClipView.PATH, OnViewChangedHandler);
 
             SingletonMono<AppMgr>.Instance.OnCameraOperateHandler += OnCameraOperateHandler;
             SingletonMono<AppMgr>.Instance.OnCameraSetHandler += OnCameraOperateHandler;
@@ -400,9 +400,9 @@ namespace DordaTra.LCC.UI.View
 
             SingletonMono<LCCCtrlMgr>.Instance.OnLCCLoadCompleteHandler -= OnLCCLoadCompleteHandler;
 
-            Facade.Instance?.RemoveObserver("ui/measure/measure_view", OnViewChangedHandler);
-            Facade.Instance?.RemoveObserver("ui/mark/mark_view", OnViewChangedHandler);
-            Facade.Instance?.RemoveObserver("ui/clip/clip_view", OnViewChangedHandler);
+            Facade.Instance?.RemoveObserver(MeasureView.PATH, OnViewChangedHandler);
+            Facade.Instance?.RemoveObserver(MarkView.PATH, OnViewChangedHandler);
+            Facade.Instance?.RemoveObserver(ClipView.PATH, OnViewChangedHandler);
 
             SingletonMono<AppMgr>.Instance.OnCameraOperateHandler -= OnCameraOperateHandler;
             SingletonMono<AppMgr>.Instance.OnCameraSetHandler -= OnCameraOperateHandler;
