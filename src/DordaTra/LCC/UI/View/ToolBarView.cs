@@ -1545,7 +1545,7 @@ namespace DordaTra.LCC.UI.View
             {
                 m_PerspectiveSelectedImg.gameObject.SetActive(true);
                 m_PerspectivePanel.gameObject.SetActive(true);
-                Facade.Instance.SendNotification("SHOW_PERSPECTIVE_PANEL", "show");
+                Facade.Instance.SendNotification(ToolBarController.SHOW_PERSPECTIVE_PANEL, Const.SHOW);
                 _isPerspectiveOn = true;
             }
         }
@@ -1609,7 +1609,7 @@ namespace DordaTra.LCC.UI.View
             }
             m_PerspectiveSelectedImg.gameObject.SetActive(false);
             _isPerspectiveOn = false;
-            Facade.Instance.SendNotification("SHOW_PERSPECTIVE_PANEL", "hide");
+            Facade.Instance.SendNotification(ToolBarController.SHOW_PERSPECTIVE_PANEL, Const.HIDE);
         }
 
         #endregion
