@@ -702,12 +702,12 @@ namespace DordaTra.LCC.UI.View
 
         private async void SaveAsPLY()
         {
-            string fileName = "point_cloud";
+            string fileName = Const.PLY_TEMP_NAME;
             if (SingletonMono<LCCCtrlMgr>.Instance.IsPLY)
             {
                 fileName = SingletonMono<LCCCtrlMgr>.Instance.PLYName;
             }
-            var path = await ResUtil.BrowserSaveAsFile(fileName, "Select PLY", "ply");
+            var path = await ResUtil.BrowserSaveAsFile(fileName, "Select PLY", Const.PLY_EXTENSION);
             if (!string.IsNullOrEmpty(path))
             {
 
@@ -780,7 +780,7 @@ namespace DordaTra.LCC.UI.View
 
             // A path ending in "ply" gets a warning first, and the load starts only if the user
             // continues.
-            if (path.EndsWith("ply"))
+            if (path.EndsWith(Const.PLY_EXTENSION))
             {
                 MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, I2.Loc.LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), I2.Loc.LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
                 {
@@ -833,7 +833,7 @@ namespace DordaTra.LCC.UI.View
         {
             HideErrorMsg();
 
-            if (m_FilePathInputField.text.EndsWith("ply")){
+            if (m_FilePathInputField.text.EndsWith(Const.PLY_EXTENSION)){
                 MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, I2.Loc.LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), I2.Loc.LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
                 {
                     SingletonMono<LCCCtrlMgr>.Instance.SetFilePath(m_FilePathInputField.text, ShowErrorMsg);
@@ -922,7 +922,7 @@ namespace DordaTra.LCC.UI.View
         {
             SingletonMono<LCCCtrlMgr>.Instance.OpenSelectFile((path) =>
             {
-                if (path.EndsWith("ply"))
+                if (path.EndsWith(Const.PLY_EXTENSION))
                 {
                     MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, I2.Loc.LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), I2.Loc.LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
                     {
