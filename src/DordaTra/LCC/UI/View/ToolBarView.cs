@@ -750,9 +750,9 @@ namespace DordaTra.LCC.UI.View
                 dir = dir.Substring(0, dir.Length - 1);
             }
 
-            DirectoryInfo dicInfo = new DirectoryInfo(dir);
-            DirectoryInfo dir1 = new DirectoryInfo(SingletonMono<LCCCtrlMgr>.Instance.BaseDir);
-            if (dicInfo.FullName == dir1.FullName)
+            DirectoryInfo dirInfo = new DirectoryInfo(dir);
+            DirectoryInfo baseDir = new DirectoryInfo(SingletonMono<LCCCtrlMgr>.Instance.BaseDir);
+            if (dirInfo.FullName == baseDir.FullName)
             {
                 MessageBoxView.ShowOKMessage(I2.Loc.LocalizationManager.GetTranslation("FILE_UNOVERWRITTEN"), I2.Loc.LocalizationManager.GetTranslation("FILE_UNOVERWRITTEN_SELF"), null, false);
                 return;
