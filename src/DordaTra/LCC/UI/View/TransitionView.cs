@@ -416,7 +416,7 @@ namespace DordaTra.LCC.UI.View
 
             // The RaycastLCC notification carries the picked point in the scan. It is the only way
             // the locate statuses move on to the add statuses.
-            Facade.Instance.RegisterObserver("RaycastLCC", RaycastLCCHandler);
+            Facade.Instance.RegisterObserver(Const.RAYCAST_LCC, RaycastLCCHandler);
         }
 
         private void OnDestroy()
@@ -429,7 +429,7 @@ namespace DordaTra.LCC.UI.View
 
             // The null check on Facade covers teardown order, where the facade may already be gone
             // when this view is destroyed.
-            Facade.Instance?.RemoveObserver("RaycastLCC", RaycastLCCHandler);
+            Facade.Instance?.RemoveObserver(Const.RAYCAST_LCC, RaycastLCCHandler);
         }
 
         private void RaycastLCCHandler(INotification arg)
@@ -1243,7 +1243,7 @@ namespace DordaTra.LCC.UI.View
         {
             // Only files with the lcc extension can be picked. The callback still runs when the
             // choice is empty, and SelectSpacePathHandler ignores that case.
-            string path = await ResUtil.BrowserSelectFile("Select LCC", new[] { "lcc" });
+            string path = await ResUtil.BrowserSelectFile("Select LCC", new[] { Const.LCC_EXTENSION });
             onSelectFile?.Invoke(path);
         }
 
