@@ -208,8 +208,7 @@ namespace DordaTra.LCC.UI.View
                         {
                             _tempToIndex = 0;
                             m_ToSpaceDropdown.value = 0;
-                            LCCTransitionSpace toTransitionSpace = _toSpaces[_tempToIndex];
-                            _tempToGuid = toTransitionSpace.guid;
+                            _tempToGuid = _toSpaces[_tempToIndex].guid;
                         }
                         else
                         {
