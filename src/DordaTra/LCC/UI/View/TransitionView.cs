@@ -314,9 +314,9 @@ namespace DordaTra.LCC.UI.View
                         // space's copy leaves the other untouched. The target is skipped when it
                         // cannot be found.
                         TransitionController.Instance.CurrentLCCTransitionSpace.AddOrReplaceLink(_tempLink.Clone() as Link);
-                        LCCTransitionSpace table = TransitionController.Instance.GetTransitionSpace(_tempLink.to);
-                        if (table != null)
-                            table.AddOrReplaceLink(_tempLink.Clone() as Link);
+                        LCCTransitionSpace toSpace = TransitionController.Instance.GetTransitionSpace(_tempLink.to);
+                        if (toSpace != null)
+                            toSpace.AddOrReplaceLink(_tempLink.Clone() as Link);
                         // The temporary items are turned into real doors only after the save
                         // succeeds. On failure they stay in place and the status stays
                         // AddComplete.
@@ -1477,9 +1477,9 @@ namespace DordaTra.LCC.UI.View
                         // Both spaces hold a copy of the link, so both are written before the
                         // save.
                         TransitionController.Instance.CurrentLCCTransitionSpace.AddOrReplaceLink(link);
-                        LCCTransitionSpace table = TransitionController.Instance.GetTransitionSpace(_moveDoorGuid);
-                        if (table != null)
-                            table.AddOrReplaceLink(link);
+                        LCCTransitionSpace toSpace = TransitionController.Instance.GetTransitionSpace(_moveDoorGuid);
+                        if (toSpace != null)
+                            toSpace.AddOrReplaceLink(link);
 
                         if (TransitionController.Instance.SaveLCCTransition())
                         {
