@@ -261,13 +261,13 @@ namespace DordaTra.LCC.UI.View
                         LCCCtrlMgr.Instance.Raycastable = false;
                         m_AddDoorRoot.gameObject.SetActive(true);
                         CursorController.Instance.HideCursorIcon();
-                        Vector3 pos2 = _lccRaycastPos;
+                        Vector3 landingPos = _lccRaycastPos;
                         // The landing door belongs to the target space, so it takes _tempToGuid
                         // rather than the current space's guid.
                         Door tempToDoor = new Door()
                         {
                             guid = _tempToGuid,
-                            position = pos2,
+                            position = landingPos,
                             doorName = _tempLink.toName,
                             viewPosition = AppMgr.Instance.CameraPosRightUpZ,
                             viewRotate = AppMgr.Instance.CameraRotation,
@@ -275,7 +275,7 @@ namespace DordaTra.LCC.UI.View
                         _tempToDoorItem = GenerateDoor(tempToDoor);
                         _tempToDoorItem.Editable = false;
                         _tempToDoorItem.ShowDoorImg = false;
-                        CreateAxis(pos2);
+                        CreateAxis(landingPos);
                         break;
                     case TransitionLinkStatus.ConfirmTransitionLink:
                         // The item was hidden when the target space opened, and it shows again now
