@@ -483,17 +483,17 @@ namespace DordaTra.LCC.UI.View
             // way leaves the camera alone.
             if (string.IsNullOrEmpty(_fromGuid) || string.IsNullOrEmpty(_toGuid))
                 return;
-            bool isYReverse = false;
-            // isYReverse reports that the stored link runs the other way, so the view saved for
-            // the "to" end is used instead of the "from" end.
-            Link setCameraLink = TransitionController.Instance.CurrentLCCTransitionSpace.GetLink(_fromGuid, _toGuid, out isYReverse);
+            bool isFrom = false;
+            // isFrom reports that the stored link runs the same way as this jump, so the view saved
+            // for its "to" end is used; otherwise the view of its "from" end is.
+            Link setCameraLink = TransitionController.Instance.CurrentLCCTransitionSpace.GetLink(_fromGuid, _toGuid, out isFrom);
             if (setCameraLink != null)
             {
                 Debugger.Log($"TransitionView:SetCameraTransform");
                 // Link coordinates are stored in the scan's object space and must be mapped to
                 // world space before use.
-                Vector3 cameraPos = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(isYReverse ? setCameraLink.toViewPosition.ToVector3() : setCameraLink.fromViewPosition.ToVector3());
-                Quaternion cameraRotate = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(isYReverse ? setCameraLink.toViewRotate.ToQuaternion() : setCameraLink.fromViewRotate.ToQuaternion());
+                Vector3 cameraPos = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(isFrom ? setCameraLink.toViewPosition.ToVector3() : setCameraLink.fromViewPosition.ToVector3());
+                Quaternion cameraRotate = LCCCtrlMgr.Instance.LCCObjectToWorldSpace(isFrom ? setCameraLink.toViewRotate.ToQuaternion() : setCameraLink.fromViewRotate.ToQuaternion());
                 AppMgr.Instance.SetCameraTransform(cameraPos, cameraRotate);
             }else
             {
