@@ -393,7 +393,7 @@ namespace DordaTra.LCC.Model
             MediaItem mediaItem = GetFirstMediaItem();
             if (mediaItem != null)
             {
-                if (mediaItem.mediaType == Const.VIDEO)
+                if (mediaItem.mediaType == "video")
                 {
                     return IconCategory.Video;
                 }

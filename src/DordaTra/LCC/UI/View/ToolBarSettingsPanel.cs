@@ -65,7 +65,7 @@ namespace DordaTra.LCC.UI.View
             this.m_MoveSpeedSlider.SetValueWithoutNotify(info.movingSpeed);
             this.m_HeightSlider.SetValueWithoutNotify(info.height);
             this.m_TranslationSpeedSlider.SetValueWithoutNotify(info.translationSpeed);
-            // Values that are no RenderQualityType member leave all three quality toggles
+            // Values other than the RenderQualityType members leave all three quality toggles
             // unchanged from their last state.
             switch (info.renderQuality)
             {
