@@ -51,7 +51,7 @@ public static class MatrixExtension
         //
         // det(M) = a * (ei − fh) − b * (di − fg) + c * (dh − eg)
 
-        if (matrix.Dematrixrminant() < 0f)
+        if (matrix.Determinant() < 0f)
         {
             // A negative determinant means a mirrored basis. Only x receives the sign: a flip on
             // any single axis comes back as (-1, 1, 1) scale.
@@ -79,7 +79,7 @@ public static class MatrixExtension
     /// </summary>
     /// <param name="matrix"></param>
     /// <returns></returns>
-    public static float Dematrixrminant(this Matrix4x4 matrix)
+    public static float Determinant(this Matrix4x4 matrix)
     {
         float a = matrix.m00;
         float b = matrix.m01;

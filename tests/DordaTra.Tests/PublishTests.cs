@@ -83,7 +83,7 @@ namespace DordaTra.Tests
         private static ApiResult<T> Get<T>(string url)
         {
             ApiResult<T> result = null;
-            NetworkUtility.CreateGetTTPRequest<T>(r => result = r, url).Send();
+            NetworkUtility.CreateGetHTTPRequest<T>(r => result = r, url).Send();
             var clock = Stopwatch.StartNew();
             while (result == null && clock.Elapsed.TotalSeconds < 20)
             {

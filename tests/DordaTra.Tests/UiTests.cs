@@ -43,11 +43,11 @@ namespace DordaTra.Tests
         {
             Scene();
             var ran = new List<string>();
-            MessageBoxView.ShowWeatherMessage("t", "m", () => ran.Add("ok"), () => ran.Add("cancel"));
+            MessageBoxView.ShowWhetherMessage("t", "m", () => ran.Add("ok"), () => ran.Add("cancel"));
             Engine.Frame();
             EventSystem.Click(UIMgr.Instance.GetView<MessageBoxView>(LayerType.UI).transform.Find("m_CancelBtn").gameObject);
             Engine.Frame();
-            MessageBoxView.ShowWeatherMessage("t", "m", () => ran.Add("ok"), () => ran.Add("cancel"));
+            MessageBoxView.ShowWhetherMessage("t", "m", () => ran.Add("ok"), () => ran.Add("cancel"));
             Engine.Frame();
             EventSystem.Click(UIMgr.Instance.GetView<MessageBoxView>(LayerType.UI).transform.Find("m_OKbtn").gameObject);
             Engine.Frame();
@@ -57,7 +57,7 @@ namespace DordaTra.Tests
             Assert.Equal(new[] { "cancel", "ok", "auto" }, ran);
             Assert.Null(UIMgr.Instance.GetView<MessageBoxView>(LayerType.UI));
 
-            MessageBoxView.ShowOKMessage("t", "first", () => MessageBoxView.ShowWeatherMessage("t", "second"), false);
+            MessageBoxView.ShowOKMessage("t", "first", () => MessageBoxView.ShowWhetherMessage("t", "second"), false);
             Engine.Frame();
             EventSystem.Click(UIMgr.Instance.GetView<MessageBoxView>(LayerType.UI).transform.Find("m_OKbtn").gameObject);
             Engine.Frame();

@@ -1221,7 +1221,7 @@ namespace DordaTra.LCC
         
         public void GenerateGUID(Action<string> complete)
         {
-            NetworkUtility.CreateGetTTPRequest<GUIDData>(apiResult =>
+            NetworkUtility.CreateGetHTTPRequest<GUIDData>(apiResult =>
                 {
                     var guid = string.Empty;
                     // A server code other than 200 or an empty guid falls back to a local random
@@ -1329,7 +1329,7 @@ namespace DordaTra.LCC
             // CollisionUpgradeHandler.
             if (File.Exists(path) && !File.Exists(newPath))
             {
-                MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_UPGRADE_TIP_TITLE,
+                MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_UPGRADE_TIP_TITLE,
                     I2.Loc.LocalizationManager.GetTranslation("COMMON_COLLISION_UPGRADE_TIP"), () =>
                     {
                         // The native mesh split blocks, so it runs on a worker task. The coroutine

@@ -55,7 +55,7 @@ namespace DordaTra.LCC
                 m_SelectedImg.gameObject.SetActive(value);
             }
         }
-        public bool Eidtable
+        public bool Editable
         {
             get => _editable;
             set

@@ -71,8 +71,8 @@ namespace DordaTra.LCC
         protected Vector3 startMousePos;
         protected float pressTime;
         protected bool tempAutoRotate;
-        protected bool isInvoke1;
-        protected bool isInvoke2;
+        protected bool isControlDeactivated;
+        protected bool isControlActivated;
 
         protected virtual void Awake()
         {
@@ -301,13 +301,13 @@ namespace DordaTra.LCC
                 if (Vector3.Distance(Input.mousePosition, startMousePos) > 50)
                 {
                     tempAutoRotate = false;
-                    // isInvoke1 and isInvoke2 make each SetControlActive call run once per switch
-                    // instead of every frame.
-                    if (!isInvoke2)
+                    // isControlDeactivated and isControlActivated make each SetControlActive call
+                    // run once per switch instead of every frame.
+                    if (!isControlActivated)
                     {
                         SetControlActive(true);
-                        isInvoke2 = true;
-                        isInvoke1 = false;
+                        isControlActivated = true;
+                        isControlDeactivated = false;
                     }
                 }
             }
@@ -320,12 +320,12 @@ namespace DordaTra.LCC
                 // Turns yaw by 10° per second; with control disabled, Rotation does not pull it
                 // back.
                 cameraTarget.eulerAngles += new Vector3(0, -10 * Time.deltaTime, 0);
-                if (!isInvoke1)
+                if (!isControlDeactivated)
                 {
                     SetControlActive(false);
 
-                    isInvoke1 = true;
-                    isInvoke2 = false;
+                    isControlDeactivated = true;
+                    isControlActivated = false;
                 }
             }
         }

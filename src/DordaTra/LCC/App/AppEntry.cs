@@ -274,7 +274,7 @@ namespace DordaTra.LCC.App
                         // the start view.
                         if (LCCCtrlMgr.Instance.SavedPath.EndsWith(Const.PLY_EXTENSION))
                         {
-                            MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"),
+                            MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"),
                                 LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL,
                                 () =>
                                 {

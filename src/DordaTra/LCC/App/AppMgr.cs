@@ -46,7 +46,7 @@ namespace DordaTra.LCC.App
         private const string SAVED_FIRST_OPEN = "SAVED_FIRST_OPEN";
         private const string NEVER_SHOW_AVATAR_TIP = "NEVER_SHOW_AVATAR_TIP";
 
-        public RenderTexture CamereTexture { get; set; }
+        public RenderTexture CameraTexture { get; set; }
         public Camera MainCamera => m_MainCamera;
         public Transform RightHandZUpTrans => m_RightHandZUpTrans;
         
@@ -142,8 +142,8 @@ namespace DordaTra.LCC.App
                 if (_frameBufferable)
                 {
                     // The texture is taken from the frame buffer only after it has been enabled.
-                    // When disabled, CamereTexture keeps its last value.
-                    CamereTexture = m_CameraFrameBuffer.camereTexture;
+                    // When disabled, CameraTexture keeps its last value.
+                    CameraTexture = m_CameraFrameBuffer.cameraTexture;
                 }
             }
         }
@@ -425,7 +425,7 @@ namespace DordaTra.LCC.App
         }
 
         /// <summary>
-        /// The blit is recorded with the current CamereTexture, before a new temporary texture is
+        /// The blit is recorded with the current CameraTexture, before a new temporary texture is
         /// assigned below.
         /// </summary>
         private void FrameBufferRegister()
@@ -433,7 +433,7 @@ namespace DordaTra.LCC.App
             _commandBuffer = CreateCommandBuffer();
             m_MainCamera.AddCommandBuffer(CameraEvent.AfterEverything, _commandBuffer);
 
-            CamereTexture = RenderTexture.GetTemporary(Screen.width, Screen.height, 0, RenderTextureFormat.Default);
+            CameraTexture = RenderTexture.GetTemporary(Screen.width, Screen.height, 0, RenderTextureFormat.Default);
         }
 
         private CommandBuffer _commandBuffer;
@@ -445,7 +445,7 @@ namespace DordaTra.LCC.App
         private void FrameBufferUnRegister()
         {
             m_MainCamera.RemoveCommandBuffer(CameraEvent.AfterEverything, _commandBuffer);
-            RenderTexture.ReleaseTemporary(CamereTexture);
+            RenderTexture.ReleaseTemporary(CameraTexture);
             _commandBuffer.Dispose();
             _commandBuffer = null;
         }
@@ -454,7 +454,7 @@ namespace DordaTra.LCC.App
         {
             var commandBuffer = new CommandBuffer();
             commandBuffer.name = "copy_main_camera_frame_buffer";
-            commandBuffer.Blit(BuiltinRenderTextureType.CameraTarget, CamereTexture);
+            commandBuffer.Blit(BuiltinRenderTextureType.CameraTarget, CameraTexture);
             return commandBuffer;
         }
 
@@ -521,7 +521,7 @@ namespace DordaTra.LCC.App
                     else if (LCCCtrlMgr.Instance.LCCAttrs.version == "1.0")
                     {
                         m_MainCamera.transform.rotation = Quaternion.identity;
-                        LCCCtrlMgr.Instance.LCCAttrs.version = Const.LCP_VERSION;
+                        LCCCtrlMgr.Instance.LCCAttrs.version = "1.0.1";
                         LCCCtrlMgr.Instance.LCCAttrs.spawnPoint.rotation =
                             AppMgr.Instance.ToRightHandZUp(Quaternion.identity).ToArray();
                         LCCCtrlMgr.Instance.SaveLCCAtts();

@@ -23,7 +23,7 @@ namespace DordaTra.LCC.App
         public const string ARG_LANGUAGE = "language";
         public const string ARG_COUNTRY = "country";
         public const string ARG_CHINA = "china";
-        public const string ARG_ORERSEA = "oversea";
+        public const string ARG_OVERSEA = "oversea";
         #endregion
 
         #region File
@@ -44,7 +44,7 @@ namespace DordaTra.LCC.App
         public const string LCC_COLLISION_LCI = "collision.lci";
 
         public const string ASSETS_DIR = "assets";
-        public const string TEXUTRES_DIR = "textures";
+        public const string TEXTURES_DIR = "textures";
         public const string PLY_TEMP_NAME = "point_cloud";
         public const string PLY_EXTENSION = "ply";
         public const string TRANSITION_EXTENSION = "lct";
@@ -52,8 +52,8 @@ namespace DordaTra.LCC.App
         public const string MASTER = "master";  // 主动方
         public const string SLAVE = "slave";    // 被动方
 
-        public const string LLC_TEMP_DIR = "lccdata";
-        public const string LLC_THUMBNAIL = "thumb";
+        public const string LCC_TEMP_DIR = "lccdata";
+        public const string LCC_THUMBNAIL = "thumb";
 
         public const string LCP_VERSION = "1.0.1";
         #endregion

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace DordaTra.LCC.FrameBuffer
 {
     /// <summary>
-    /// Copies each rendered frame into camereTexture while frameBufferable is true; OnRenderImage
+    /// Copies each rendered frame into cameraTexture while frameBufferable is true; OnRenderImage
     /// needs it on the same GameObject as a Camera.
     /// </summary>
     public class CameraFrameBuffer : MonoBehaviour
@@ -21,9 +21,9 @@ namespace DordaTra.LCC.FrameBuffer
 
                 // The texture is sized to the screen when enabled and is not resized if the window
                 // changes later.
-                if (_frameBufferable && camereTexture == null)
+                if (_frameBufferable && cameraTexture == null)
                 {
-                    camereTexture = RenderTexture.GetTemporary(Screen.width, Screen.height, 0,
+                    cameraTexture = RenderTexture.GetTemporary(Screen.width, Screen.height, 0,
                         RenderTextureFormat.Default
                     );
                 }
@@ -31,19 +31,19 @@ namespace DordaTra.LCC.FrameBuffer
                 {
                     // Turning the flag off releases the temporary texture so the pool can reuse
                     // it.
-                    if (camereTexture)
-                        RenderTexture.ReleaseTemporary(camereTexture);
-                    camereTexture = null;
+                    if (cameraTexture)
+                        RenderTexture.ReleaseTemporary(cameraTexture);
+                    cameraTexture = null;
                 }
             }
         }
 
-        public RenderTexture camereTexture { get; private set; }
+        public RenderTexture cameraTexture { get; private set; }
 
         private void OnDestroy()
         {
-            if (camereTexture)
-                RenderTexture.ReleaseTemporary(camereTexture);
+            if (cameraTexture)
+                RenderTexture.ReleaseTemporary(cameraTexture);
         }
 
 
@@ -51,7 +51,7 @@ namespace DordaTra.LCC.FrameBuffer
         {
             // The frame still goes on to dest below, so the copy never blanks the screen.
             if (frameBufferable)
-                Graphics.Blit(src, camereTexture);
+                Graphics.Blit(src, cameraTexture);
 
             Graphics.Blit(src, dest);
         }

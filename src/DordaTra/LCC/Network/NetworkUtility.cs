@@ -20,7 +20,7 @@ namespace DordaTra.LCC.Network
         }
 
         #region HTTP调用
-        private static HTTPRequest CreateGetTTPRequest<T>(string url, Action<ApiResult<T>> onRequestFinished)
+        private static HTTPRequest CreateGetHTTPRequest<T>(string url, Action<ApiResult<T>> onRequestFinished)
         {
             // The callback always fires once: a parsed body on 200, 201 or 204, otherwise an
             // ApiResult carrying only the status code.
@@ -149,7 +149,7 @@ namespace DordaTra.LCC.Network
            });
         }
 
-        public static HTTPRequest CreateGetTTPRequest<T>(Action<ApiResult<T>> onRequestFinished, string api, Dictionary<string, string> paramDic = null)
+        public static HTTPRequest CreateGetHTTPRequest<T>(Action<ApiResult<T>> onRequestFinished, string api, Dictionary<string, string> paramDic = null)
         {
             // Keys and values are URL-escaped, so values containing & = ? or spaces stay one
             // parameter.
@@ -167,7 +167,7 @@ namespace DordaTra.LCC.Network
                 Debugger.Log(api + "----param:" + sb.ToString());
                 api = api + sb.ToString();
             }
-            HTTPRequest request = CreateGetTTPRequest<T>(api, onRequestFinished);
+            HTTPRequest request = CreateGetHTTPRequest<T>(api, onRequestFinished);
             // The same 30 seconds bounds connecting and the whole request.
             TimeSpan ts = TimeSpan.FromSeconds(30);
             request.TimeoutSettings.ConnectTimeout = ts;

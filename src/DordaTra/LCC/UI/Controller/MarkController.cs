@@ -51,7 +51,7 @@ namespace DordaTra.LCC.UI.Controller
                 // When not editable, a show request does nothing and gives no message.
                 if(editable)
                 {
-                    View.MarkView.OpenView().ShowEditModel(true);
+                    View.MarkView.OpenView().ShowEditMode(true);
                 }
             }
             else

@@ -98,7 +98,7 @@ namespace DordaTra.LCC.UI.Controller
         /// <summary>
         /// 是否模型导入中
         /// </summary>
-        public bool IsModelImportering => ModelImportStatus != ModelImportStatus.None;
+        public bool IsModelImporting => ModelImportStatus != ModelImportStatus.None;
 
         /// <summary>
         /// 是否有模型
@@ -266,7 +266,7 @@ namespace DordaTra.LCC.UI.Controller
             // Showing needs at least one model. Hiding is always allowed, but both only reach the
             // view while the importer status is not None.
             if (show && !HasModels) return;
-            if (IsModelImportering)
+            if (IsModelImporting)
             {
                 if (ModelImporterView != null)
                 {

@@ -50,7 +50,7 @@ namespace DordaTra.LCC.UI.Controller
         {
             get
             {
-                return PublishCountry == Const.ARG_ORERSEA;
+                return PublishCountry == Const.ARG_OVERSEA;
             }
         }
 
@@ -87,7 +87,7 @@ namespace DordaTra.LCC.UI.Controller
             // listeners can reset their state.
             if (ClipMgr.Instance.Modified)
             {
-                MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP,
+                MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP,
                     LocalizationManager.GetTranslation("CLIP_DATA_UNSAVE"), () =>
                     {
                         InternalPublish();
@@ -134,7 +134,7 @@ namespace DordaTra.LCC.UI.Controller
         public void PublishServerName(Action<PublishServerName> complete)
         {
             // A null result or missing data is treated as the main application not running.
-            NetworkUtility.CreateGetTTPRequest<PublishServerName>((apiResult) =>
+            NetworkUtility.CreateGetHTTPRequest<PublishServerName>((apiResult) =>
             {
                 if (apiResult == null || apiResult.data == null)
                 {
@@ -321,7 +321,7 @@ namespace DordaTra.LCC.UI.Controller
         /// </summary>
         private void PublishInterruptHandler()
         {
-            MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("PUBLISH_INTRRUPT_TIP"),
+            MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("PUBLISH_INTRRUPT_TIP"),
                               () => { PublishInterrupt(); });
         }
 

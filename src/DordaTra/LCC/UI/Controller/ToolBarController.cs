@@ -200,7 +200,7 @@ namespace DordaTra.LCC.UI.Controller
             {
                 // With unsaved trims, quitting happens only from the confirm callback. Dismissing
                 // the prompt any other way leaves the app running.
-                MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_QUIT, I2.Loc.LocalizationManager.GetTranslation("CLIP_UNSAVE_TIP_CONTENT"), ()=>
+                MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_QUIT, I2.Loc.LocalizationManager.GetTranslation("CLIP_UNSAVE_TIP_CONTENT"), ()=>
                 {
                     quit?.Invoke();
                 });

@@ -181,7 +181,7 @@ namespace DordaTra.LCC.UI.View
                 // The frame buffer is turned on before its texture is read, so that the magnifier
                 // shows the live camera image.
                 SingletonMono<AppMgr>.Instance.FrameBufferable = true;
-                m_MagnifyingGlassImg.texture = SingletonMono<AppMgr>.Instance.CamereTexture;
+                m_MagnifyingGlassImg.texture = SingletonMono<AppMgr>.Instance.CameraTexture;
                 m_MagnifyingGlassImg.material = m_HoleEffect.mat;
                 m_HoleEffect.workable = true;
             }

@@ -365,7 +365,7 @@ namespace DordaTra.LCC.UI.View
         /// Switching edit mode on rebuilds the list and points from the stored marks. Switching it
         /// off destroys them, so the dictionaries are empty outside edit mode.
         /// </summary>
-        public void ShowEditModel(bool show)
+        public void ShowEditMode(bool show)
         {
             m_EditRoot.gameObject.SetActive(show);
             m_MarkPointItemRoot.gameObject.SetActive(show);

@@ -32,7 +32,7 @@ namespace DordaTra.LCC.UI.View
         /// <summary>
         /// 天气提示
         /// </summary>
-        public static void ShowWeatherMessage(string title, string message, System.Action okAction = null, System.Action cancelAction = null)
+        public static void ShowWhetherMessage(string title, string message, System.Action okAction = null, System.Action cancelAction = null)
         {
             SingletonMono<MessageBoxController>.Instance.ShowMessage(MessageBoxType.Whether, title, message, okAction, cancelAction);
         }
@@ -40,7 +40,7 @@ namespace DordaTra.LCC.UI.View
         /// <summary>
         /// 天气提示
         /// </summary>
-        public static void ShowWeatherMessage(string title, string message, string okTxt, string cancelTxt, System.Action okAction = null, System.Action cancelAction = null)
+        public static void ShowWhetherMessage(string title, string message, string okTxt, string cancelTxt, System.Action okAction = null, System.Action cancelAction = null)
         {
             SingletonMono<MessageBoxController>.Instance.ShowMessage(MessageBoxType.Whether, title, message, okTxt, cancelTxt, okAction, cancelAction);
         }

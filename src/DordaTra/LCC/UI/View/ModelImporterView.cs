@@ -166,7 +166,7 @@ namespace DordaTra.LCC.UI.View
 
                 foreach (KeyValuePair<string, ModelAssetItem> kvp in _modelAssetItemDic)
                 {
-                    kvp.Value.Eidtable = value;
+                    kvp.Value.Editable = value;
                 }
             }
         }
@@ -556,7 +556,7 @@ namespace DordaTra.LCC.UI.View
 
         private void ModelAssetItemDeleteHandler(string modelId)
         {
-            MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("MODEL_IMPORTER_DELETE_MODEL_CONFIRM"), () =>
+            MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP, LocalizationManager.GetTranslation("MODEL_IMPORTER_DELETE_MODEL_CONFIRM"), () =>
             {
                 InternalModelAssetItemDelete(modelId);
             });

@@ -122,7 +122,7 @@ namespace DordaTra.LCC.UI.View
         private void OnRepublishBtnClickHandler()
         {
             // Republish runs only after the user confirms in the message box.
-            MessageBoxView.ShowWeatherMessage(LocalizationManager.GetTranslation("PUBLISH_REPUBLISH"), LocalizationManager.GetTranslation("PUBLISH_REPUBLISH_TIP_CONTENT"), () =>
+            MessageBoxView.ShowWhetherMessage(LocalizationManager.GetTranslation("PUBLISH_REPUBLISH"), LocalizationManager.GetTranslation("PUBLISH_REPUBLISH_TIP_CONTENT"), () =>
             {
                 PublishController.Instance.Republish();
             });

@@ -550,7 +550,7 @@ namespace DordaTra.LCC.UI.View
                 //文件已存在，提示覆盖
                 if (File.Exists(path))
                 {
-                    MessageBoxView.ShowWeatherMessage(LocalizationManager.GetTranslation("FILE_OVERWRITTEN"),
+                    MessageBoxView.ShowWhetherMessage(LocalizationManager.GetTranslation("FILE_OVERWRITTEN"),
                         LocalizationManager.GetTranslation("FILE_OVERWRITE_FILE"), () =>
                         {
                             File.Delete(path);
@@ -2040,7 +2040,7 @@ namespace DordaTra.LCC.UI.View
                     //文件已存在，提示覆盖
                     if (File.Exists(path))
                     {
-                        MessageBoxView.ShowWeatherMessage(LocalizationManager.GetTranslation("FILE_OVERWRITTEN"),LocalizationManager.GetTranslation("FILE_OVERWRITE_FILE"),()=>
+                        MessageBoxView.ShowWhetherMessage(LocalizationManager.GetTranslation("FILE_OVERWRITTEN"),LocalizationManager.GetTranslation("FILE_OVERWRITE_FILE"),()=>
                         {
                             File.WriteAllBytes(path,bytes);
                             MessageBoxView.ShowPrompt(LocalizationManager.GetTranslation("FILE_SAVED"));

@@ -100,7 +100,7 @@ namespace DordaTra.LCC.UI.View
                     {
                         // Loading starts only from the confirm callback; cancel passes null, so
                         // the start screen stays open.
-                        MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP,
+                        MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP,
                             LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"),
                             LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"),
                             ScriptLocalization.COMMON_CANCEL, () =>
@@ -140,7 +140,7 @@ namespace DordaTra.LCC.UI.View
             {
                 if (path.EndsWith(Const.PLY_EXTENSION))
                 {
-                    MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP,
+                    MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP,
                         LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"),
                         LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"),
                         ScriptLocalization.COMMON_CANCEL, () =>

@@ -25,12 +25,12 @@ namespace DordaTra.LCC.UI.View
 
         public const string PATH = "ui/tool_bar/tool_bar_view";
 
-        public const string BOLL_X = "boll_x";
-        public const string BOLL_X_GRAY = "boll_x_gray";
-        public const string BOLL_Y = "boll_y";
-        public const string BOLL_Y_GRAY = "boll_y_gray";
-        public const string BOLL_Z = "boll_z";
-        public const string BOLL_Z_GRAY = "boll_z_gray";
+        public const string BALL_X = "boll_x";
+        public const string BALL_X_GRAY = "boll_x_gray";
+        public const string BALL_Y = "boll_y";
+        public const string BALL_Y_GRAY = "boll_y_gray";
+        public const string BALL_Z = "boll_z";
+        public const string BALL_Z_GRAY = "boll_z_gray";
 
         [SerializeField] private Button m_FileBtn = default;
         [SerializeField] private Hover m_FileHover = default;
@@ -486,22 +486,22 @@ namespace DordaTra.LCC.UI.View
                         Debugger.Log("hit object: " + hitObj.name);
                         switch (hitObj.name)
                         {
-                            case BOLL_X:
+                            case BALL_X:
                                 SingletonMono<AppMgr>.Instance.PivotModeRotateWithCenter(DirectionType.Right);
                                 break;
-                            case BOLL_X_GRAY:
+                            case BALL_X_GRAY:
                                 SingletonMono<AppMgr>.Instance.PivotModeRotateWithCenter(DirectionType.Left);
                                 break;
-                            case BOLL_Y:
+                            case BALL_Y:
                                 SingletonMono<AppMgr>.Instance.PivotModeRotateWithCenter(DirectionType.Bottom);
                                 break;
-                            case BOLL_Y_GRAY:
+                            case BALL_Y_GRAY:
                                 SingletonMono<AppMgr>.Instance.PivotModeRotateWithCenter(DirectionType.Up);
                                 break;
-                            case BOLL_Z:
+                            case BALL_Z:
                                 SingletonMono<AppMgr>.Instance.PivotModeRotateWithCenter(DirectionType.Back);
                                 break;
-                            case BOLL_Z_GRAY:
+                            case BALL_Z_GRAY:
                                 SingletonMono<AppMgr>.Instance.PivotModeRotateWithCenter(DirectionType.Forward);
                                 break;
                         }
@@ -726,7 +726,7 @@ namespace DordaTra.LCC.UI.View
                 }
                 else if (File.Exists(path))
                 {
-                    MessageBoxView.ShowWeatherMessage(I2.Loc.LocalizationManager.GetTranslation("FILE_OVERWRITTEN"), I2.Loc.LocalizationManager.GetTranslation("FILE_OVERWRITE_FILE"), () =>
+                    MessageBoxView.ShowWhetherMessage(I2.Loc.LocalizationManager.GetTranslation("FILE_OVERWRITTEN"), I2.Loc.LocalizationManager.GetTranslation("FILE_OVERWRITE_FILE"), () =>
                     {
                         SingletonMono<ToolBarController>.Instance.SaveAs(fileInfo.DirectoryName, fileName + ".ply", LCCCore.DestFileType.ply);
                     });
@@ -759,7 +759,7 @@ namespace DordaTra.LCC.UI.View
             }
             else if (File.Exists(Path.Combine(dir, SingletonMono<LCCCtrlMgr>.Instance.LCCFileName)))
             {
-                MessageBoxView.ShowWeatherMessage(I2.Loc.LocalizationManager.GetTranslation("FILE_OVERWRITTEN"), I2.Loc.LocalizationManager.GetTranslation("FILE_OVERWRITE_FILE"), () =>
+                MessageBoxView.ShowWhetherMessage(I2.Loc.LocalizationManager.GetTranslation("FILE_OVERWRITTEN"), I2.Loc.LocalizationManager.GetTranslation("FILE_OVERWRITE_FILE"), () =>
                 {
                     SingletonMono<ToolBarController>.Instance.SaveAs(dir, null, LCCCore.DestFileType.lcc);
                 });
@@ -782,7 +782,7 @@ namespace DordaTra.LCC.UI.View
             // continues.
             if (path.EndsWith(Const.PLY_EXTENSION))
             {
-                MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, I2.Loc.LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), I2.Loc.LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
+                MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP, I2.Loc.LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), I2.Loc.LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
                 {
                     SingletonMono<LCCCtrlMgr>.Instance.SetFilePath(path, ShowErrorMsg);
                 });
@@ -834,7 +834,7 @@ namespace DordaTra.LCC.UI.View
             HideErrorMsg();
 
             if (m_FilePathInputField.text.EndsWith(Const.PLY_EXTENSION)){
-                MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, I2.Loc.LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), I2.Loc.LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
+                MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP, I2.Loc.LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), I2.Loc.LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
                 {
                     SingletonMono<LCCCtrlMgr>.Instance.SetFilePath(m_FilePathInputField.text, ShowErrorMsg);
                 });
@@ -924,7 +924,7 @@ namespace DordaTra.LCC.UI.View
             {
                 if (path.EndsWith(Const.PLY_EXTENSION))
                 {
-                    MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, I2.Loc.LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), I2.Loc.LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
+                    MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP, I2.Loc.LocalizationManager.GetTranslation("PLY_IMPORT_WARNING"), I2.Loc.LocalizationManager.GetTranslation("COMMON_CONTINUE_TO_IMPORT"), ScriptLocalization.COMMON_CANCEL, () =>
                     {
                         if (!SingletonMono<ToolBarController>.Instance.LoadFile(path))
                         {
@@ -1045,7 +1045,7 @@ namespace DordaTra.LCC.UI.View
 
         private void OnLocateSureBtnClickHandler()
         {
-            MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_TIP, I2.Loc.LocalizationManager.GetTranslation("RESET_BORN_POSITION_COMFIRM"), LocateHandler);
+            MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_TIP, I2.Loc.LocalizationManager.GetTranslation("RESET_BORN_POSITION_COMFIRM"), LocateHandler);
         }
 
         private void LocateHandler()
@@ -1810,7 +1810,7 @@ namespace DordaTra.LCC.UI.View
 
         private void PublishHandler()
         {
-            MessageBoxView.ShowWeatherMessage(I2.Loc.LocalizationManager.GetTranslation("PUBLISH_TIP_TITLE"), I2.Loc.LocalizationManager.GetTranslation("PUBLISH_TIP_CONTENT"), () =>
+            MessageBoxView.ShowWhetherMessage(I2.Loc.LocalizationManager.GetTranslation("PUBLISH_TIP_TITLE"), I2.Loc.LocalizationManager.GetTranslation("PUBLISH_TIP_CONTENT"), () =>
             {
                 SingletonMono<PublishController>.Instance.Publish();
                 Interactable = false;

@@ -991,7 +991,7 @@ namespace DordaTra.LCC.UI.View
 
         private void OnDoorDeleteHandler(string guid)
         {
-            MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_DELETE,  LocalizationManager.GetTranslation("TRANSITION_DELETE_TRANSITION"), delegate ()
+            MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_DELETE,  LocalizationManager.GetTranslation("TRANSITION_DELETE_TRANSITION"), delegate ()
             {
                 // The link is removed from both spaces before saving. The door item is removed
                 // only when the save succeeds.
@@ -1030,7 +1030,7 @@ namespace DordaTra.LCC.UI.View
 
         private void OnSpaceDeleteHandler(string guid)
         {
-            MessageBoxView.ShowWeatherMessage(ScriptLocalization.COMMON_DELETE, LocalizationManager.GetTranslation("TRANSITION_DELETE_SPACE"), delegate ()
+            MessageBoxView.ShowWhetherMessage(ScriptLocalization.COMMON_DELETE, LocalizationManager.GetTranslation("TRANSITION_DELETE_SPACE"), delegate ()
             {
                 // Data is removed first and the space's files are removed only after a successful
                 // save, so a failed save keeps the files.
@@ -1434,7 +1434,7 @@ namespace DordaTra.LCC.UI.View
                         _tempToDoorItem.ShowDoorImg = true;
                     TryRemoveAxis();
 
-                    MessageBoxView.ShowWeatherMessage(LocalizationManager.GetTranslation("TRANSITION_SET_LANDING_POINT"),LocalizationManager.GetTranslation("TRANSITION_SAVE_LANDING_POINT"), ScriptLocalization.COMMON_OK,ScriptLocalization.COMMON_RESET, delegate ()
+                    MessageBoxView.ShowWhetherMessage(LocalizationManager.GetTranslation("TRANSITION_SET_LANDING_POINT"),LocalizationManager.GetTranslation("TRANSITION_SAVE_LANDING_POINT"), ScriptLocalization.COMMON_OK,ScriptLocalization.COMMON_RESET, delegate ()
                     {
                         //保存落点信息
                         _tempLink.toPosition = LCCCtrlMgr.Instance.WorldToLCCObjectSpace(_tempToDoorItem.WorldPos).ToArray();
