@@ -62,7 +62,7 @@ namespace DordaTra.LCC
             set => m_Rigidbody.isKinematic = value;
         }
 
-        private Vector3 m_currentVleocity;
+        private Vector3 m_currentVelocity;
 
         void Start()
         {
@@ -113,7 +113,7 @@ namespace DordaTra.LCC
             InputForward = ForwardMode.Camera;
             RotatePlayer = true;
             m_VelocityDamping = 0.5f;
-            m_currentVleocity = Vector3.zero;
+            m_currentVelocity = Vector3.zero;
 
         }
         void OnEnable()
@@ -209,20 +209,20 @@ namespace DordaTra.LCC
 
             float deltaTime = smoothedDeltaTime;
             Vector3 targetVelocity = input * speed;
-            Vector3 deltaV = targetVelocity - m_currentVleocity;
+            Vector3 deltaV = targetVelocity - m_currentVelocity;
             // Velocity eases toward the target rather than snapping to it. A larger
             // m_VelocityDamping gives slower acceleration and slower braking.
-            m_currentVleocity += Damper.Damp(deltaV, m_VelocityDamping, deltaTime);
+            m_currentVelocity += Damper.Damp(deltaV, m_VelocityDamping, deltaTime);
             // Position is moved directly on the transform, not through the Rigidbody velocity, so
             // physics only supplies gravity and contact here.
-            transform.position += m_currentVleocity * deltaTime;
-            if (RotatePlayer && m_currentVleocity.sqrMagnitude > 0.01f)
+            transform.position += m_currentVelocity * deltaTime;
+            if (RotatePlayer && m_currentVelocity.sqrMagnitude > 0.01f)
             {
                 Quaternion rotation = transform.rotation;
                 // In Player mode, moving backwards would otherwise spin the character round to
                 // face its own velocity. Flipping the look vector keeps it facing forward while it
                 // backs up.
-                Quaternion playerRotation = Quaternion.LookRotation(InputForward == ForwardMode.Player && Vector3.Dot(inputLook, m_currentVleocity) < 0 ? -m_currentVleocity : m_currentVleocity);
+                Quaternion playerRotation = Quaternion.LookRotation(InputForward == ForwardMode.Player && Vector3.Dot(inputLook, m_currentVelocity) < 0 ? -m_currentVelocity : m_currentVelocity);
                 transform.rotation = Quaternion.Slerp(rotation, playerRotation, Damper.Damp(1, m_VelocityDamping, deltaTime));
             }
 
@@ -275,7 +275,7 @@ namespace DordaTra.LCC
         {
             // A jump is only allowed while nearly standing still. It is animation only, and no
             // force is applied to the Rigidbody.
-            if (m_currentVleocity.sqrMagnitude > 0.01f) return;
+            if (m_currentVelocity.sqrMagnitude > 0.01f) return;
             PlayJump();
         }
 

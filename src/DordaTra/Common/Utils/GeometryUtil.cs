@@ -228,9 +228,9 @@ namespace DordaTra.Common.Utils
             return mesh;
         }
 
-        public static Mesh DoGeneratePolygonMesh(Vector3[] vertives, bool doubleFace = false)
+        public static Mesh DoGeneratePolygonMesh(Vector3[] vertices, bool doubleFace = false)
         {
-            if (vertives == null || vertives.Length < 3)
+            if (vertices == null || vertices.Length < 3)
             {
                 return null;
             }
@@ -239,27 +239,27 @@ namespace DordaTra.Common.Utils
 
             // 三角形
             List<int> triangles = new List<int>();
-            for (int i = 0; i < vertives.Length - 1; i++)
+            for (int i = 0; i < vertices.Length - 1; i++)
             {
                 triangles.Add(i);
                 triangles.Add(i + 1);
-                triangles.Add(vertives.Length - i - 1);
+                triangles.Add(vertices.Length - i - 1);
             }
 
             if (doubleFace)
             {
                 // The back face repeats each front triangle with the opposite winding.
-                for (int i = 0; i < vertives.Length - 1; i++)
+                for (int i = 0; i < vertices.Length - 1; i++)
                 {
                     triangles.Add(i);
-                    triangles.Add(vertives.Length - i - 1);
+                    triangles.Add(vertices.Length - i - 1);
                     triangles.Add(i + 1);
                 }
             }
 
             // Vertices are set before triangles because Unity checks triangle indices against the
             // current vertex count.
-            mesh.vertices = vertives;
+            mesh.vertices = vertices;
             mesh.triangles = triangles.ToArray();
             mesh.RecalculateBounds();
             mesh.RecalculateNormals();

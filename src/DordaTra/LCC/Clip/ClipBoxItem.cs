@@ -202,10 +202,10 @@ namespace DordaTra.LCC.Clip
 
                 // A zero-volume box keeps its previous arrow scale. For a volume of 8, the cube
                 // root is 2, and with the default factor of 0.03 the arrow scale is 0.06.
-                var boundsVolumn = _bounds.size.x * _bounds.size.y * _bounds.size.z;
-                if (boundsVolumn.IsNonZero())
+                var boundsVolume = _bounds.size.x * _bounds.size.y * _bounds.size.z;
+                if (boundsVolume.IsNonZero())
                 {
-                    var maxScale = Mathf.Pow(boundsVolumn, 1 / 3f) * Vector3.one * m_ScaleFactor;
+                    var maxScale = Mathf.Pow(boundsVolume, 1 / 3f) * Vector3.one * m_ScaleFactor;
                     m_ForwardArrow.localScale = maxScale;
                     m_BackArrow.localScale = maxScale;
                     m_LeftArrow.localScale = maxScale;

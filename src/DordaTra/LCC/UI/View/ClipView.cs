@@ -143,7 +143,7 @@ namespace DordaTra.LCC.UI.View
             clipMgr.OnRevocateHandler += OnRevocateHandler;
             clipMgr.OnModifiedHandler += OnModifiedHandler;
 
-            Facade.Instance.RegisterObserver(ToolBarController.SHOW_PERSPECTIVE_PANEL, ShowPerspectivePanelHander);
+            Facade.Instance.RegisterObserver(ToolBarController.SHOW_PERSPECTIVE_PANEL, ShowPerspectivePanelHandler);
             m_HelpHover.onPointerEnter.AddListener(CancelHideHelpHint);
         }
 
@@ -153,7 +153,7 @@ namespace DordaTra.LCC.UI.View
             clipMgr.OnModifiedHandler -= OnModifiedHandler;
             clipMgr.OnRevocateHandler -= OnRevocateHandler;
 
-            Facade.Instance.RemoveObserver(ToolBarController.SHOW_PERSPECTIVE_PANEL, ShowPerspectivePanelHander);
+            Facade.Instance.RemoveObserver(ToolBarController.SHOW_PERSPECTIVE_PANEL, ShowPerspectivePanelHandler);
             m_HelpHover.onPointerEnter.RemoveListener(CancelHideHelpHint);
         }
 
@@ -253,7 +253,7 @@ namespace DordaTra.LCC.UI.View
             m_OKBtn.interactable = modified;
         }
 
-        private void ShowPerspectivePanelHander(INotification notification)
+        private void ShowPerspectivePanelHandler(INotification notification)
         {
             string msg = (notification as Notification<string>).Body;
             // The labels are inverted: "show" hides the top bar and "hide" shows it, so the two

@@ -33,14 +33,14 @@ namespace DordaTra.LCC.UI.View
                     _positionCount = value;
                 }
                 _positions = new Vector3[_positionCount];
-                _screenPositoins = new Vector2[_positionCount];
+                _screenPositions = new Vector2[_positionCount];
             }
         }
 
         // Sized for the default count of 1 until PositionCount is set.
         private Vector3[] _positions { get; set; } = new Vector3[1];
 
-        private Vector2[] _screenPositoins { get; set; } = new Vector2[1];
+        private Vector2[] _screenPositions { get; set; } = new Vector2[1];
 
         public void SetPosition(int index, Vector3 pos)
         {
@@ -74,13 +74,13 @@ namespace DordaTra.LCC.UI.View
                 {
                     continue;
                 }
-                _screenPositoins[i] = Camera.WorldToScreenPoint(pos);
+                _screenPositions[i] = Camera.WorldToScreenPoint(pos);
             }
 
             for (int i = 0; i < _positionCount - 1; i++)
             {
-                Vector2 prevScreenPos = _screenPositoins[i];
-                Vector2 currentScreenPos = _screenPositoins[i + 1];
+                Vector2 prevScreenPos = _screenPositions[i];
+                Vector2 currentScreenPos = _screenPositions[i + 1];
                 DrawLine(prevScreenPos.x, prevScreenPos.y, currentScreenPos.x, currentScreenPos.y);
             }
 

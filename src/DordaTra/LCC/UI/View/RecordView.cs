@@ -1535,16 +1535,16 @@ namespace DordaTra.LCC.UI.View
                 float elapsedTime = 0;//时间分割
                 var curFrameDataIndex = 0;//秒
                 var startIndex = 0;
-                var accumalatedDistance = 0f;
+                var accumulatedDistance = 0f;
                 var speed = _totalPathLength / totalFrame;
                 var fixedDeltaTime = Time.fixedDeltaTime;
                 // One sample per fixed step from 0 to totalFrame inclusive. Sample i sits at
                 // roughly i*fixedDeltaTime seconds, which the lookups below rely on.
                 while (elapsedTime <= totalFrame)
                 {
-                    var currentPosition = GetPositionAtTimeOptimize(curve,  _totalPathLength,  elapsedTime,  totalFrame,startIndex,accumalatedDistance, out var idx,out var distance);
+                    var currentPosition = GetPositionAtTimeOptimize(curve,  _totalPathLength,  elapsedTime,  totalFrame,startIndex,accumulatedDistance, out var idx,out var distance);
                     startIndex = idx;
-                    accumalatedDistance = distance;
+                    accumulatedDistance = distance;
                     _fixedTimeFrameDatas.Add(new Model.FixedFrameData()
                     {
                         Index = curFrameDataIndex,
